@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DemoOnly : MonoBehaviour
+{
+    private void Awake()
+    {
+        gameObject.SetActive(false);
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Selects a door's exit; Primary is 0, so it is the default.
+/// </summary>
+public enum DoorExitType
+{
+	Primary, Secondary
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ExitTrack : Track
+{
+	public GameObject halfTrack;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[RequireComponent(typeof(Config))]
+public class GooglePlayGameServices : MonoBehaviour
+{
+}

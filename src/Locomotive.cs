@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class Locomotive : Piece
+{
+	public Driver driver;
+}

@@ -1,0 +1,114 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using DG.Tweening;
+
+public class OpenDoors : MonoBehaviour
+{
+    public bool open;
+    public bool close;
+    float openState1;
+    float openState2;
+    SkinnedMeshRenderer skinnedMeshRenderer;
+    IEnumerator transition;
+    Tweener tween;
+
+    void Start()
+    {
+        openState1 = 0;
+        openState2 = 0;
+        skinnedMeshRenderer = GetComponent<SkinnedMeshRenderer>();
+    }
+
+    void Update()
+    {
+        if (open)
+        {
+            OpenDoor();
+            open = false;
+        }
+
+        if (close)
+        {
+            CloseDoor();
+            close = false;
+        }
+
+        skinnedMeshRenderer.SetBlendShapeWeight(1, openState1);
+        skinnedMeshRenderer.SetBlendShapeWeight(0, openState2);
+    }
+
+    public void OpenDoor(float delay = 1f)
+    {
+        StopTransition();
+        tween.Kill();
+
+        if (delay == 0)
+        {
+            openState1 = 0f;
+            openState2 = 100f;
+        }
+        else
+        {
+            StartTransition(OpenDoorTransition(delay));
+        }
+    }
+
+    public void CloseDoor(float delay = 1f)
+    {
+        StopTransition();
+        tween.Kill();
+
+        if (delay == 0)
+        {
+            openState1 = 0;
+            openState2 = 0;
+        }
+        else
+        {
+            StartTransition(CloseDoorTransition(delay));
+        }
+    }
+
+    private void StopTransition()
+    {
+        if (transition != null)
+        {
+            StopCoroutine(transition);
+            transition = null;
+        }
+    }
+
+    private void StartTransition(IEnumerator enumerator)
+    {
+        StartCoroutine(transition = enumerator);
+    }
+
+    IEnumerator OpenDoorTransition(float delay)
+    {
+        openState1 = 0f;
+        openState2 = 0f;
+
+        tween = DOTween.To(() => openState1, x => openState1 = x, 100f, delay / 3).SetEase(Ease.Linear);
+        yield return new WaitForSeconds(delay / 3);
+
+        tween = DOTween.To(() => openState2, x => openState2 = x, 100f, delay / 4).SetEase(Ease.Linear);
+        tween = DOTween.To(() => openState1, x => openState1 = x, 0f, delay / 4).SetEase(Ease.Linear);
+
+        StopTransition();
+    }
+
+    IEnumerator CloseDoorTransition(float delay)
+    {
+        openState1 = 0f;
+        openState2 = 100f;
+
+        tween = DOTween.To(() => openState2, x => openState2 = x, 0f, delay / 4).SetEase(Ease.InSine);
+        tween = DOTween.To(() => openState1, x => openState1 = x, 100f, delay / 2).SetEase(Ease.OutSine);
+
+        yield return new WaitForSeconds(delay / 2);
+        tween = DOTween.To(() => openState1, x => openState1 = x, 0f, delay / 3).SetEase(Ease.OutBounce);
+
+        StopTransition();
+    }
+}
