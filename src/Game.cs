@@ -454,7 +454,7 @@ public class Game : MonoBehaviour
 
             for (int i = 0; i < 3; ++i) {
                 if (i < train.carriages.Count) {
-                    carriages.Add(train.carriages[i].Slimy ? GameState.FinalTrainCarriageState.Polluted : GameState.FinalTrainCarriageState.Clean);
+                    carriages.Add(train.carriages[i].Slimy ? GameState.FinalTrainCarriageState.ShownAndSlimed : GameState.FinalTrainCarriageState.Shown);
                 }
                 else {
                     carriages.Add(GameState.FinalTrainCarriageState.Hidden);
@@ -802,7 +802,7 @@ public class Game : MonoBehaviour
 
     private Vector3 AutoFlipCameraRotation(Vector3 eulerAngles)
     {
-        if (level.slant == LevelSlant.TowardZ) {
+        if (level.slant == Level.LevelSlant.Left) {
             return eulerAngles;
         }
 

@@ -342,7 +342,7 @@ public class Simulator : MonoBehaviour
                                 onComplete.Invoke();
                                 sounds.Play(sounds.level_complete, audio);
 
-                                if (exitDoor.exitType == DoorExitType.Regular)
+                                if (exitDoor.exitType == DoorExitType.Primary)
                                 {
                                     game.Complete();
                                 }
