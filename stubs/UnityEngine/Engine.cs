@@ -30,6 +30,9 @@ namespace UnityEngine {
 
         // Clears every object, scene and timer, so that a new game can be started in the same process.
         public static void Reset () {
+            foreach(GameObject go in objects.Where(o => o.transform.parent == null).ToArray()) {
+                DestroyNow(go);
+            }
             foreach(GameObject go in objects) {
                 go.destroyed = true;
                 go.components.ForEach(c => c.destroyed = true);

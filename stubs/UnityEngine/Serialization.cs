@@ -21,7 +21,7 @@ namespace UnityEngine {
             List<FieldInfo> fields = new List<FieldInfo>();
             for(Type t = type; t != null && t != typeof(object); t = t.BaseType) {
                 fields.InsertRange(0, t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .Where(f => !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && IsSerializable(f.FieldType)));
+                    .Where(f => !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && IsSerializable(f.FieldType)));
             }
             return fieldCache[type] = fields.ToArray();
         }
@@ -189,7 +189,10 @@ namespace UnityEngine {
                 items.CopyTo(array, 0);
                 return array;
             }
-            object target = existing ?? New(type);
+            return ReadInto(node, existing ?? New(type), resolve);
+        }
+
+        internal static object ReadInto (JsonNode node, object target, Func<Type, JsonNode, Object> resolve) {
             JsonObject json = node.AsObject();
             foreach(FieldInfo f in Fields(target.GetType())) {
                 if(json.TryGetPropertyValue(f.Name, out JsonNode fieldNode)) {
@@ -221,7 +224,7 @@ namespace UnityEngine {
         // Fills an existing object, as the engine does when it loads an asset; references to other objects
         // are handed to the resolver.
         public static void FromJsonOverwrite (string json, object objectToOverwrite, Func<Type, JsonNode, Object> resolve = null) {
-            SerializedFields.Read(JsonNode.Parse(json), objectToOverwrite.GetType(), objectToOverwrite, resolve);
+            SerializedFields.ReadInto(JsonNode.Parse(json), objectToOverwrite, resolve);
         }
     }
 }

@@ -1,0 +1,62 @@
+// Small helpers for building scene objects the way the editor would have laid them out.
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Example {
+    static class Kit {
+        public static GameObject Node (string name, Transform parent = null, Vector3 localPosition = default(Vector3)) {
+            GameObject go = new GameObject(name);
+            if(parent != null) {
+                go.transform.SetParent(parent, false);
+            }
+            go.transform.localPosition = localPosition;
+            return go;
+        }
+
+        public static T Add<T> (this GameObject go) where T : Component { return go.AddComponent<T>(); }
+
+        public static Material Material (string name) { return new Material { name = name }; }
+
+        // A blank model: a child with a renderer and its own material.
+        public static Renderer Model (Transform parent, string name = "Model") {
+            MeshRenderer renderer = Node(name, parent).Add<MeshRenderer>();
+            renderer.sharedMaterial = Material(name);
+            return renderer;
+        }
+
+        // A UI element on the screen-space canvas; rect is in screen pixels, from the bottom left.
+        public static RectTransform Ui (string name, Transform parent, Rect rect) {
+            GameObject go = new GameObject(name, typeof(RectTransform));
+            go.layer = 5;
+            RectTransform t = (RectTransform) go.transform;
+            if(parent != null) {
+                t.SetParent(parent, false);
+            }
+            t.sizeDelta = rect.size;
+            t.position = new Vector3(rect.center.x, rect.center.y, 0f);
+            return t;
+        }
+
+        public static Rect FullScreen { get { return new Rect(0f, 0f, Screen.width, Screen.height); } }
+
+        public static CanvasGroup Group (string name, Transform parent, Rect rect) {
+            return Ui(name, parent, rect).gameObject.Add<CanvasGroup>();
+        }
+
+        public static Button Button (string name, Transform parent, Rect rect) {
+            RectTransform t = Ui(name, parent, rect);
+            t.gameObject.Add<Image>();
+            t.gameObject.Add<Animator>();
+            return t.gameObject.Add<Button>();
+        }
+
+        public static Text Text (string name, Transform parent, Rect rect, string text = "") {
+            Text label = Ui(name, parent, rect).gameObject.Add<Text>();
+            label.text = text;
+            label.raycastTarget = false;
+            return label;
+        }
+
+        public static Rect Rect (float x, float y, float width, float height) { return new Rect(x, y, width, height); }
+    }
+}
