@@ -1,0 +1,55 @@
+// Starts the game as the example does, in a fresh data folder, and plays it frame by frame.
+using System;
+using System.IO;
+using System.Linq;
+using Example;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests {
+    class Play {
+        public readonly Player player;
+        public readonly string data;
+
+        public Play (string data = null, Action<Settings> configure = null) {
+            this.data = data ?? Path.Combine(Path.GetTempPath(), "trains-test-" + Guid.NewGuid().ToString("N"));
+            Settings settings = new Settings { data = this.data };
+            configure?.Invoke(settings);
+            Debug.quiet = true;
+            player = new Player(settings);
+            player.Wait(0.5f);
+        }
+
+        // A new start of the program on the same data folder.
+        public Play Restart () { return new Play(data); }
+
+        public static T Find<T> () where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
+
+        public Level Level { get { return Find<Level>(); } }
+
+        public void WaitUntil (Func<bool> condition, float seconds = 30f) {
+            for(float t = 0f; t < seconds; t += Player.FrameTime) {
+                if(condition()) {
+                    return;
+                }
+                player.Frame();
+            }
+            Assert.True(condition(), "waited " + seconds + " s in vain\n" + player.Show());
+        }
+
+        // From the title, a key opens the default profile and goes to the last level played.
+        public Play IntoLevel () {
+            player.Tap("Space");
+            WaitUntil(() => Find<FatController>().Scene != null && !Find<FatController>().Transitioning && Find<Simulator>().Ready);
+            return this;
+        }
+
+        public void NoErrors () { Assert.Empty(Debug.errors); }
+
+        public static Vector2i[] Tiles (string path) {
+            return path.Split(' ').Select(s => s.Split(',')).Select(xy => new Vector2i(int.Parse(xy[0]), int.Parse(xy[1]))).ToArray();
+        }
+    }
+}
