@@ -57,6 +57,19 @@ namespace Example {
             return label;
         }
 
+        // Lays a spline's points out as the editor saved them: its serialized fields are read from JSON.
+        public static BezierSpline Spline (BezierSpline spline, params Vector3[] points) {
+            string json = JsonUtility.ToJson(new SplineData { points = points, modes = new BezierControlPointMode[(points.Length - 1) / 3 + 1] });
+            JsonUtility.FromJsonOverwrite(json, spline);
+            return spline;
+        }
+
+        [System.Serializable]
+        class SplineData {
+            public Vector3[] points;
+            public BezierControlPointMode[] modes;
+        }
+
         public static Rect Rect (float x, float y, float width, float height) { return new Rect(x, y, width, height); }
     }
 }

@@ -242,11 +242,7 @@ namespace Example {
         // A curve that leads away from the board: its spline starts at the board's side of the tile.
         void Curve (Vector2i p, Vector2i outward) {
             TrackCurve curve = Piece<TrackCurve>("Track Curve", p, outward);
-            curve.spline = curve.GetComponent<BezierSpline>();
-            curve.spline.Reset();
-            for(int i = 0; i < 4; i++) {
-                curve.spline.SetControlPoint(i, new Vector3(0f, 0.3f, -0.5f + i * 5f));
-            }
+            curve.spline = Kit.Spline(curve.GetComponent<BezierSpline>(), new Vector3(0f, 0.3f, -0.5f), new Vector3(0f, 0.3f, 4.5f), new Vector3(0f, 0.3f, 9.5f), new Vector3(0f, 0.3f, 14.5f));
             curve.curvedTrack = curve.transform.GetChild(0).gameObject;
             for(int i = 0; i < 3; i++) {
                 Kit.Model(curve.transform, "Segment " + i);

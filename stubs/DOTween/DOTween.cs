@@ -101,7 +101,7 @@ namespace DG.Tweening {
                 onComplete();
             }
             catch(Exception e) {
-                Debug.LogWarning("DOTween: an error inside a tween callback was taken care of: " + e);
+                Debug.LogException(e);
             }
         }
     }
@@ -287,7 +287,7 @@ namespace DG.Tweening {
                     done = t.Advance(dt);
                 }
                 catch(Exception e) {
-                    Debug.LogWarning("DOTween: a tween was killed after an error in its update: " + e);
+                    Debug.LogException(e);
                     Kill(t);
                     continue;
                 }
