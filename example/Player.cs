@@ -91,6 +91,8 @@ namespace Example {
                 Engine.RegisterScene(level.filename, () => new LevelScene(assets, file).Build());
             }
             Engine.RegisterScene(MainScene.Name, () => MainScene.Build(assets));
+            Engine.RegisterScene(LevelSelectScene.Name, () => LevelSelectScene.Build(assets));
+            Engine.RegisterScene(CreditsScene.Name, () => CreditsScene.Build(assets));
             Engine.LoadScene(MainScene.Name);
         }
 
