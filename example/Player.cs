@@ -117,9 +117,10 @@ namespace Example {
             return (Vector2) rect.TransformPoint(rect.rect.center);
         }
 
+        // A tile's centre on the screen, on the raised plane that the board's pieces stand on.
         public Vector2 TileOnScreen (Vector2i tile) {
             Level level = UnityEngine.Object.FindObjectOfType<Level>() ?? throw new InvalidOperationException("No level is showing.");
-            return Camera.main.WorldToScreenPoint(level.container.TransformPoint(tile.ToVector3()));
+            return Camera.main.WorldToScreenPoint(level.container.TransformPoint(tile.ToVector3() + new Vector3(0f, 0.3f, 0f)));
         }
 
         public void Pointer (Vector2 position) {
