@@ -70,6 +70,15 @@ namespace Example {
             public BezierControlPointMode[] modes;
         }
 
+        // A text whose words come from the strings table, in the chosen language.
+        public static Text Label (string name, Transform parent, Rect rect, Strings strings, string id) {
+            Text text = Text(name, parent, rect);
+            SetLocalizedText localized = text.gameObject.Add<SetLocalizedText>();
+            localized.strings = strings;
+            localized.id = id;
+            return text;
+        }
+
         public static Rect Rect (float x, float y, float width, float height) { return new Rect(x, y, width, height); }
     }
 }

@@ -163,7 +163,18 @@ namespace Example {
             wormhole.right = Kit.Node("Right", wormhole.transform).gameObject;
         }
 
+        // The platform a passenger waits on, or a home stands on.
+        void Platform (Vector2i p) {
+            ColoredPlatform platform = Piece<ColoredPlatform>("Platform", p, Vector2i.up);
+            platform.one = Kit.Node("One", platform.transform).gameObject;
+            platform.two = Kit.Node("Two", platform.transform).gameObject;
+            platform.three = Kit.Node("Three", platform.transform).gameObject;
+            platform.four = Kit.Node("Four", platform.transform).gameObject;
+            platform.opposite = Kit.Node("Opposite", platform.transform).gameObject;
+        }
+
         Passenger Passenger (Vector2i p, PassengerColor color) {
+            Platform(p);
             Passenger passenger = Piece<Passenger>(color + " Passenger", p, Vector2i.down);
             passenger.color = color;
             passenger.transform.GetChild(0).gameObject.Add<Animator>();
@@ -178,6 +189,7 @@ namespace Example {
         }
 
         Home Home (Vector2i p, PassengerColor color) {
+            Platform(p);
             Home home = Piece<Home>(color + " Home", p, Vector2i.down);
             home.color = color;
             home.transform.GetChild(0).gameObject.Add<Animator>();
@@ -281,6 +293,7 @@ namespace Example {
                 float x = i < 4 ? Screen.width - 120f : 20f + (i - 4) * 100f;
                 float y = i < 4 ? 20f + (i % 2) * 90f + (i / 2) * 180f : 20f;
                 buttons[i] = Kit.Button(ButtonNames[i], ui.buttons.transform, Kit.Rect(x, y, 80f, 80f));
+                buttons[i].gameObject.Add<DragFromButton>();
             }
             ui.fastForwardSimulation = buttons[0];
             ui.resumeSimulation = buttons[1];

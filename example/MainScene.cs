@@ -29,7 +29,7 @@ namespace Example {
             controller.beamMaterials = new[] { assets.Material("beam") };
 
             Music(assets);
-            TitleScreen();
+            TitleScreen(assets);
             GameObject camera = Kit.Node("Placeholder Camera");
             camera.tag = "MainCamera";
             camera.Add<Camera>();
@@ -52,7 +52,7 @@ namespace Example {
             return new Music.AudioSourceWithMixerVolumeParameter { sounds = assets.sounds, audio = audio, volumeParameter = name + "Volume" };
         }
 
-        static void TitleScreen () {
+        static void TitleScreen (Assets assets) {
             RectTransform root = Kit.Ui("Title Screen", null, Kit.FullScreen);
             TitleScreen title = root.gameObject.Add<TitleScreen>();
             title.group = root.gameObject.Add<CanvasGroup>();
@@ -60,7 +60,7 @@ namespace Example {
             title.content = Kit.Ui("Content", title.container, Kit.FullScreen);
             title.background = Kit.Button("Background", title.content, Kit.FullScreen);
             Kit.Text("Title", title.content, Kit.Rect(340f, 440f, 600f, 120f), "Trains");
-            title.play = Kit.Text("Play", title.content, Kit.Rect(440f, 200f, 400f, 60f), "Press any key").gameObject;
+            title.play = Kit.Label("Play", title.content, Kit.Rect(440f, 200f, 400f, 60f), assets.strings, "title_play").gameObject;
             title.slots = Kit.Ui("Slots", title.content, Kit.Rect(240f, 120f, 800f, 200f)).gameObject;
             title.slotA = Kit.Button("Slot A", title.slots.transform, Kit.Rect(240f, 120f, 240f, 200f));
             title.slotB = Kit.Button("Slot B", title.slots.transform, Kit.Rect(520f, 120f, 240f, 200f));

@@ -58,6 +58,23 @@ namespace Tests {
         }
 
         [Fact]
+        public void ADragThatStartsUnderAButtonStillDraws () {
+            Play play = new Play().IntoLevel();
+            play.player.Drag(Play.Tiles("1,1 1,2"));
+            RectTransform button = (RectTransform) Player.Find("Level Select").transform;
+            Rect rect = new Rect((Vector2) button.TransformPoint(button.rect.min), button.rect.size);
+            Vector2i end = new Vector2i(1, 2);
+            play.player.Press("PageUp", true);
+            play.WaitUntil(() => rect.Contains(play.player.TileOnScreen(end)), 10f);
+            play.player.Press("PageUp", false);
+            play.player.Drag(Play.Tiles("1,2 1,1"));
+            Assert.Equal(TrackType.Partial, TrackAt(play.Level, 1, 1));
+            Assert.Null(TrackAt(play.Level, 1, 2));
+            Assert.Equal("level-1-1", Play.Find<FatController>().Scene);
+            Assert.False(Play.Find<FatController>().Transitioning);
+        }
+
+        [Fact]
         public void TheHoverIndicatorFollowsThePointerOverTrack () {
             Play play = new Play().IntoLevel();
             GameObject indicator = play.Level.GetComponent<Build>().activeTileIndicator;
