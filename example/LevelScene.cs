@@ -8,7 +8,13 @@
 //   p o g  passengers (purple, orange, green)   P O G  their homes   *  wildcard home
 //   s  slimy passenger (green)   q  secret passenger (purple)   Q  secret home (purple)
 //   E  the entry (the inner entry door, next to the board)   X  the exit   Y  a secondary exit
+//   1 2 3  the final level's secret obstacles raised for each condition (outer four passengers, first
+//          carriage slimed, other)
 // The train waits outside the entry, behind its doors; each exit leads through its two doors to a curve.
+// Settings: "carriages N"; "slant Left|Right"; "marker X,Y", the secret solution marker at a tile; and for
+// the final level "outer X,Y X,Y X,Y X,Y", its outer four passengers, and "displays A:B A:B ...", one secret
+// solution display a floating island, each showing level A's secret, or level B's after the two-monolith
+// ending.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -52,6 +58,14 @@ namespace Example {
         public static bool IsFloor (char c) { return c != ' ' && c != 'E' && c != 'X' && c != 'Y'; }
 
         int Setting (string key, int fallback) { return settings.TryGetValue(key, out string v) ? int.Parse(v) : fallback; }
+
+        static Vector2i Tile (string xy) {
+            string[] parts = xy.Split(',');
+            return new Vector2i(int.Parse(parts[0]), int.Parse(parts[1]));
+        }
+
+        readonly List<SecretObstacle>[] obstacles = { new List<SecretObstacle>(), new List<SecretObstacle>(), new List<SecretObstacle>() };
+        readonly List<TrackCurve> exitCurves = new List<TrackCurve>();
 
         public void Build () {
             GameObject root = new GameObject("Level");
@@ -112,7 +126,14 @@ namespace Example {
                     case 'E': Entry(p, Inward(p), Setting("carriages", 2)); break;
                     case 'X': Exit(p, -Inward(p), DoorExitType.Primary); break;
                     case 'Y': Exit(p, -Inward(p), DoorExitType.Secondary); break;
+                    case '1': case '2': case '3': obstacles[c - '1'].Add(SecretObstacle(p)); break;
                 }
+            }
+            if(settings.TryGetValue("marker", out string marker)) {
+                Marker(root.transform, Tile(marker));
+            }
+            if(settings.ContainsKey("outer")) {
+                Final(root);
             }
 
             Camera();
@@ -248,17 +269,118 @@ namespace Example {
             exitTrack.type = TrackType.Straight;
             exitTrack.halfTrack = Kit.Node("Half Track", exitTrack.transform).gameObject;
             LockedTrack(exit + outward * 3, outward, TrackType.Straight);
-            Curve(exit + outward * 4, outward);
+            exitCurves.Add(Curve(exit + outward * 4, outward));
         }
 
         // A curve that leads away from the board: its spline starts at the board's side of the tile.
-        void Curve (Vector2i p, Vector2i outward) {
+        TrackCurve Curve (Vector2i p, Vector2i outward) {
             TrackCurve curve = Piece<TrackCurve>("Track Curve", p, outward);
+            curve.direction = outward;
             curve.spline = Kit.Spline(curve.GetComponent<BezierSpline>(), new Vector3(0f, 0.3f, -0.5f), new Vector3(0f, 0.3f, 4.5f), new Vector3(0f, 0.3f, 9.5f), new Vector3(0f, 0.3f, 14.5f));
             curve.curvedTrack = curve.transform.GetChild(0).gameObject;
             for(int i = 0; i < 3; i++) {
                 Kit.Model(curve.transform, "Segment " + i);
             }
+            return curve;
+        }
+
+        // A monolith that rises out of the ground, and the beam it can shine.
+        Monolith Monolith (GameObject go) {
+            Monolith monolith = go.GetComponent<Monolith>() ?? go.Add<Monolith>();
+            monolith.monolith = Kit.Node("Monolith", go.transform).transform;
+            monolith.monolithRenderer = Kit.Model(monolith.monolith);
+            monolith.raiseFallParticleSystem = Kit.Node("Dust", go.transform).Add<ParticleSystem>();
+            monolith.warpDuration = 1f;
+            monolith.warpInitialScale = Vector3.one;
+            monolith.warpIntermediateScale = new Vector3(0.5f, 2f, 0.5f);
+            monolith.warpFinalPosition = new Vector3(0f, 20f, 0f);
+            Beam beam = go.GetComponent<Beam>() ?? go.Add<Beam>();
+            beam.beam = Kit.Node("Beam", go.transform).transform;
+            beam.beamRenderer = Kit.Model(beam.beam);
+            beam.duration = 0.5f;
+            beam.initialScale = new Vector3(0f, 1f, 0f);
+            return monolith;
+        }
+
+        SecretObstacle SecretObstacle (Vector2i p) {
+            SecretObstacle obstacle = Piece<SecretObstacle>("Secret Obstacle", p, Vector2i.up);
+            Monolith(obstacle.gameObject);
+            obstacle.buriedY = -2f;
+            obstacle.raisedY = 0f;
+            obstacle.bashY = -0.5f;
+            obstacle.bashDuration = 0.5f;
+            obstacle.lightAndWarpDelay = 0.5f;
+            obstacle.buriedMaterial = Kit.Material("buried monolith");
+            obstacle.shadow = Kit.Node("Shadow", obstacle.transform).gameObject;
+            return obstacle;
+        }
+
+        static GameObject SquashCollider (Transform parent) {
+            GameObject collider = Kit.Node("Squash Collider", parent, new Vector3(0f, 0.5f, 0f)).gameObject;
+            collider.layer = Squasher.layer;
+            collider.Add<BoxCollider>();
+            return collider;
+        }
+
+        void Marker (Transform parent, Vector2i p) {
+            GameObject go = Kit.Node("Secret Solution Marker", parent, p.ToVector3());
+            go.Add<AudioSource>();
+            Monolith(go);
+            SecretSolutionMarker marker = go.Add<SecretSolutionMarker>();
+            marker.levels = assets.levels;
+            marker.sounds = assets.sounds;
+            marker.hiddenY = -3f;
+            marker.buriedY = -1.5f;
+            marker.raisedY = 0f;
+            marker.buriedMaterial = Kit.Material("buried monolith");
+            SquashCollider(go.transform).Add<PlayMonolithSquashedSounds>().sounds = assets.sounds;
+        }
+
+        // The final level: what decides which obstacles rise, the displays of the secrets done, and the
+        // curve that leads to the credits after the four-monolith ending.
+        void Final (GameObject root) {
+            FinalLevel final = root.Add<FinalLevel>();
+            final.durationForCameraZoom = 2f;
+            final.delayBeforeSecretEnding = 1f;
+            final.delayBetweenLightingObstacles = 0.5f;
+            final.delayBetweenObstaclesAndDisplays = 0.5f;
+            final.delayBetweenWarpingDisplays = 0.5f;
+            final.obstaclesForOuterFourPassengers = obstacles[0].ToArray();
+            final.obstaclesForFirstCarriageSlimed = obstacles[1].ToArray();
+            final.obstaclesForOther = obstacles[2].ToArray();
+            final.outerFourPassengers = settings["outer"].Split(' ').Select(t => level.GetComponentsInChildren<Passenger>().Single(p => Vector2i.FromVector3(p.transform.localPosition) == Tile(t))).ToArray();
+            Locomotive locomotive = level.GetComponentsInChildren<Locomotive>()[0];
+            final.firstCarriage = level.GetComponentsInChildren<Carriage>().Single(c => c.transform.localPosition == locomotive.transform.localPosition - locomotive.transform.forward);
+            string[] displays = settings["displays"].Split(' ');
+            final.secretSolutionDisplays = new SecretSolutionDisplay[displays.Length];
+            for(int i = 0; i < displays.Length; i++) {
+                final.secretSolutionDisplays[i] = Display(root.transform, new Vector3(-3f + i * 3f, 0f, 4f), displays[i]);
+            }
+            foreach(SecretSolutionDisplay display in final.secretSolutionDisplays) {
+                display.linkedDisplays = final.secretSolutionDisplays;
+            }
+            final.regularTrackCurve = exitCurves[0];
+            final.creditsTrackCurve = Curve(Vector2i.FromVector3(exitCurves[0].transform.localPosition), exitCurves[0].direction);
+            final.creditsTrackCurve.gameObject.SetActive(false);
+        }
+
+        SecretSolutionDisplay Display (Transform parent, Vector3 position, string stages) {
+            GameObject island = Kit.Node("Floating Island", parent, position).gameObject;
+            island.Add<Floating>().floatingChildren = new Transform[0];
+            GameObject go = Kit.Node("Secret Solution Display", island.transform);
+            go.Add<AudioSource>();
+            Monolith(go);
+            SecretSolutionDisplay display = go.Add<SecretSolutionDisplay>();
+            display.sounds = assets.sounds;
+            display.buriedY = -1.5f;
+            display.raisedY = 0f;
+            display.dropDuration = 1f;
+            display.dropPositionOffset = new Vector3(0f, -20f, 0f);
+            display.buriedMaterial = Kit.Material("buried monolith");
+            display.firstStageIndex = int.Parse(stages.Split(':')[0]);
+            display.secondStageIndex = int.Parse(stages.Split(':')[1]);
+            SquashCollider(go.transform).Add<PlayMonolithSquashedSounds>().sounds = assets.sounds;
+            return display;
         }
 
         void Camera () {
