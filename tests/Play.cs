@@ -12,31 +12,35 @@ namespace Tests {
     class Play {
         public readonly Player player;
         public readonly string data;
+        readonly Action<Settings> configure;
 
-        public Play (string data = null, Action<Settings> configure = null, int level = -1) {
+        static Play () { Debug.quiet = true; }
+
+        public Play (string data = null, Action<Settings> configure = null, int level = -1, Action<GameState> progress = null) {
             this.data = data ?? Path.Combine(Path.GetTempPath(), "trains-test-" + Guid.NewGuid().ToString("N"));
             if(level >= 0) {
-                PlayingLevel(this.data, level);
+                PlayingLevel(this.data, level, progress);
             }
+            this.configure = configure;
             Settings settings = new Settings { data = this.data };
             configure?.Invoke(settings);
-            Debug.quiet = true;
             player = new Player(settings);
             player.Wait(0.5f);
         }
 
         // A profile that was playing that level when the program last stopped, saved as the game saves it.
-        static void PlayingLevel (string data, int level) {
+        static void PlayingLevel (string data, int level, Action<GameState> progress) {
             Profiles.ProfilesState profiles = new Profiles.ProfilesState();
             profiles.profiles.Add(new Profiles.Profile("profile_1", "", DateTime.UtcNow) { fresh = false });
             GameState state = new GameState { id = GameState.GenerateId(), lastPlayed = level };
+            progress?.Invoke(state);
             Directory.CreateDirectory(Path.Combine(data, "profile_1"));
             File.WriteAllText(Path.Combine(data, "profiles"), JsonUtility.ToJson(profiles));
             File.WriteAllText(Path.Combine(data, "profile_1", "progress"), JsonUtility.ToJson(state));
         }
 
-        // A new start of the program on the same data folder.
-        public Play Restart () { return new Play(data); }
+        // A new start of the program on the same data folder, with the same settings.
+        public Play Restart () { return new Play(data, configure); }
 
         public static T Find<T> () where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
 

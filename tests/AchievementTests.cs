@@ -1,0 +1,70 @@
+// Achievements: completing every enabled level of a pack reports that pack's achievement, all packs the
+// all-packs one; without Steam they are only logged, and what was earned before Steam came up is reported
+// once it is up.
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+namespace Tests {
+    public class AchievementTests {
+        const string FinalRoute = "1,1 2,1 3,1 4,1 5,1 6,1 7,1 8,1 9,1 10,1 11,1 12,1 13,1 14,1 15,1";
+
+        // What the Steam stand-in prints and what the game logs while the action runs.
+        static string Output (Action action) {
+            StringWriter output = new StringWriter();
+            TextWriter standardOut = Console.Out, standardError = Console.Error;
+            Console.SetOut(output);
+            Console.SetError(output);
+            UnityEngine.Debug.quiet = false;
+            try {
+                action();
+            }
+            finally {
+                Console.SetOut(standardOut);
+                Console.SetError(standardError);
+                UnityEngine.Debug.quiet = true;
+            }
+            return output.ToString();
+        }
+
+        static Play CompleteTheFinalLevel (int[] completed, bool steam) {
+            Play play = new Play(level: 5, progress: s => s.completedLevels.AddRange(completed), configure: s => s.steam = steam).IntoLevel();
+            play.player.Drag(Play.Tiles(FinalRoute));
+            play.player.Tap("Play");
+            play.WaitUntil(() => Play.Find<Simulator>().Complete, 30f);
+            return play;
+        }
+
+        [Fact]
+        public void WithSteamRunningThePackAndAllPacksAreSetAndStored () {
+            string output = Output(() => CompleteTheFinalLevel(new[] { 0, 1, 2, 3, 4 }, true));
+            Assert.Contains("[steam] SetAchievement ACH_PACK_2\n[steam] StoreStats", output);
+            Assert.Contains("[steam] SetAchievement ACH_ALL_PACKS\n[steam] StoreStats", output);
+        }
+
+        [Fact]
+        public void WithoutSteamAnAchievementIsOnlyLogged () {
+            string output = Output(() => CompleteTheFinalLevel(new[] { 3, 4 }, false));
+            Assert.Contains("Completed achievement achievement_perseus", output);
+            Assert.DoesNotContain("achievement_cosmos", output);
+            Assert.DoesNotContain("[steam]", output);
+        }
+
+        [Fact]
+        public void WhatWasEarnedBeforeSteamCameUpIsReportedOnceItIsUp () {
+            Play play = null;
+            string before = Output(() => {
+                play = new Play(level: 5, progress: s => s.completedLevels.AddRange(new[] { 3, 4, 5 })).IntoLevel();
+                play.player.Wait(2f);
+            });
+            Assert.DoesNotContain("[steam]", before);
+            string after = Output(() => {
+                Steamworks.SteamAPI.running = true;
+                play.player.Wait(1.5f);
+            });
+            Assert.Contains("[steam] SetAchievement ACH_PACK_2", after);
+            Assert.DoesNotContain("ACH_PACK_1", after);
+        }
+    }
+}

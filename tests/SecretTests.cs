@@ -1,0 +1,175 @@
+// Secrets: the secret solution markers, the final level's stages and conditions, its secret ending, and the
+// achievements that completing packs and the secret ending report.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Example;
+using StatsServer;
+using UnityEngine;
+using Xunit;
+using Debug = UnityEngine.Debug;
+
+namespace Tests {
+    public class SecretTests {
+        // level-2-1 (3) and level-2-2 (4): a secret passenger at 2,0 / 3,0, a purple home on the straight way
+        // and a secret home off it. level-2-3 (5), the final level: a straight row from 1,1 to 15,1 serves
+        // every passenger, the first one aboard being the orange (not one of the outer four) and the slimy one
+        // sliming the first carriage; its secret obstacles for each condition lie on row 3.
+        const int FirstStage = 3, SecondStage = 4, Final = 5;
+        const string FirstStageSecretRoute = "1,1 2,1 3,1 3,0 4,0 5,0 5,1 6,1 7,1 8,1";
+        const string FinalRoute = "1,1 2,1 3,1 4,1 5,1 6,1 7,1 8,1 9,1 10,1 11,1 12,1 13,1 14,1 15,1";
+
+        static Play Playing (int level, Action<GameState> progress, Action<Settings> settings = null) {
+            return new Play(level: level, progress: progress, configure: settings).IntoLevel();
+        }
+
+        static void Run (Play play, string route) {
+            play.player.Drag(Play.Tiles(route));
+            play.player.Tap("Play");
+            play.WaitUntil(() => Play.Find<Simulator>().Complete, 30f);
+        }
+
+        static SecretSolutionMarker Marker (Play play) { return play.Level.GetComponentInChildren<SecretSolutionMarker>(true); }
+
+        static string Sound (Component c) { AudioClip clip = c.GetComponent<AudioSource>().lastOneShot; return clip == null ? null : clip.name; }
+
+        [Fact]
+        public void TheSecretSolutionPulsesRaisesAndRecordsTheMarker () {
+            Server server = new Server();
+            server.Start(0, null, echo: false);
+            try {
+                Play play = Playing(FirstStage, null, s => s.statsUrl = "http://127.0.0.1:" + server.Port);
+                SecretSolutionMarker marker = Marker(play);
+                Assert.False(marker.Raised);
+                play.player.Drag(Play.Tiles(FirstStageSecretRoute));
+                play.player.Tap("Play");
+                play.WaitUntil(() => Sound(marker) == "monolith_pulse");
+                Assert.False(marker.Raised);
+                play.WaitUntil(() => Play.Find<Simulator>().Complete);
+                Assert.True(marker.Raised);
+                Assert.Equal("monolith_raise", Sound(marker));
+                Assert.True(Play.Find<Progress>().IsSecretCompleted(FirstStage));
+                Stopwatch clock = Stopwatch.StartNew();
+                while(!server.Messages.Any(m => m.Level == FirstStage && m.State == 3) && clock.Elapsed.TotalSeconds < 30) {
+                    play.player.Frame();
+                    Thread.Sleep(1);
+                }
+                Assert.Contains(server.Messages, m => m.Level == FirstStage && m.State == 3);
+            }
+            finally {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void TheStraightWayCompletesWithoutTheSecret () {
+            Play play = Playing(FirstStage, null);
+            Run(play, "1,1 2,1 3,1 4,1 5,1 6,1 7,1 8,1");
+            Assert.False(Marker(play).Raised);
+            Assert.False(Play.Find<Progress>().IsSecretCompleted(FirstStage));
+            Assert.True(Play.Find<Progress>().IsCompleted(FirstStage));
+        }
+
+        [Fact]
+        public void ADoneSecretShowsItsMarkerRaisedAtOnce () {
+            Play play = Playing(FirstStage, s => s.completedSecrets.Add(FirstStage));
+            Assert.True(Marker(play).Raised);
+        }
+
+        [Fact]
+        public void ASecondStageMarkerHidesUntilTheTwoMonolithEndingThenPeeksOnce () {
+            Play play = Playing(SecondStage, null);
+            Assert.False(Marker(play).gameObject.activeSelf);
+
+            play = Playing(SecondStage, s => s.finalLevelStage = GameState.FinalLevelStage.CompletedTwoMonoliths);
+            Assert.True(Marker(play).gameObject.activeSelf);
+            Assert.Equal("monolith_peek", Sound(Marker(play)));
+            Assert.True(Play.Find<Progress>().HasShownSecret(SecondStage));
+
+            play = play.Restart().IntoLevel();
+            Assert.True(Marker(play).gameObject.activeSelf);
+            Assert.Null(Sound(Marker(play)));
+        }
+
+        static FinalLevel TheFinalLevel () { return Play.Find<FinalLevel>(); }
+
+        static bool Raised (SecretObstacle[] obstacles) { return obstacles.All(o => o.gameObject.activeSelf); }
+
+        static bool Buried (SecretObstacle[] obstacles) { return obstacles.All(o => !o.gameObject.activeSelf); }
+
+        [Fact]
+        public void CompletingTheFinalLevelRecordsTheConditionThatDecidesTheObstaclesNextTime () {
+            Play play = Playing(Final, s => { s.completedSecrets.Add(FirstStage); s.completedLevels.Add(Final); });
+            FinalLevel final = TheFinalLevel();
+            Assert.True(Buried(final.obstaclesForFirstCarriageSlimed));
+            Run(play, FinalRoute);
+            Progress progress = Play.Find<Progress>();
+            Assert.Equal(FinalLevel.SecretObstacleRaiseCondition.FirstCarriageSlimed, progress.FinalLevelFirstConditionMet);
+            Assert.True(progress.HasShownIntroForFinalLevelTwoMonoliths());
+            Assert.True(Raised(final.obstaclesForFirstCarriageSlimed), "the two-monolith intro raises them");
+            Assert.True(Buried(final.obstaclesForOuterFourPassengers) && Buried(final.obstaclesForOther));
+
+            play.Restart().IntoLevel();
+            final = TheFinalLevel();
+            Assert.True(Raised(final.obstaclesForFirstCarriageSlimed));
+            Assert.True(Buried(final.obstaclesForOuterFourPassengers) && Buried(final.obstaclesForOther));
+        }
+
+        [Fact]
+        public void WithoutTheFirstStageSecretsTheConditionIsOnlyRecorded () {
+            Play play = Playing(Final, s => s.completedLevels.Add(Final));
+            Run(play, FinalRoute);
+            Assert.Equal(FinalLevel.SecretObstacleRaiseCondition.FirstCarriageSlimed, Play.Find<Progress>().FinalLevelFirstConditionMet);
+            Assert.False(Play.Find<Progress>().HasShownIntroForFinalLevelTwoMonoliths());
+            Assert.True(Buried(TheFinalLevel().obstaclesForFirstCarriageSlimed));
+        }
+
+        [Fact]
+        public void AnotherRecordedConditionRaisesItsOwnObstacles () {
+            Playing(Final, s => {
+                s.completedSecrets.Add(FirstStage);
+                s.finalLevelStage = GameState.FinalLevelStage.TwoMonoliths;
+                s.finalLevelFirstConditionMet = FinalLevel.SecretObstacleRaiseCondition.OuterFourPassengers;
+            });
+            Assert.True(Raised(TheFinalLevel().obstaclesForOuterFourPassengers));
+            Assert.True(Buried(TheFinalLevel().obstaclesForFirstCarriageSlimed));
+        }
+
+        [Fact]
+        public void TheFourMonolithStageEndsInTheSecretEnding () {
+            StringWriter log = new StringWriter();
+            Play play = Playing(Final, s => {
+                s.completedSecrets.AddRange(new[] { FirstStage, SecondStage });
+                s.completedLevels.Add(Final);
+                s.finalLevelStage = GameState.FinalLevelStage.CompletedTwoMonoliths;
+                s.finalLevelFirstConditionMet = FinalLevel.SecretObstacleRaiseCondition.FirstCarriageSlimed;
+                s.finalLevelSecondConditionMet = FinalLevel.SecretObstacleRaiseCondition.Other;
+            });
+            FinalLevel final = TheFinalLevel();
+            Progress progress = Play.Find<Progress>();
+            Assert.True(progress.HasShownIntroForFinalLevelFourMonoliths());
+            Assert.True(Raised(final.obstaclesForFirstCarriageSlimed) && Raised(final.obstaclesForOther));
+            Assert.True(final.creditsTrackCurve.gameObject.activeSelf);
+            Assert.False(final.regularTrackCurve.gameObject.activeSelf);
+
+            Debug.quiet = false;
+            TextWriter error = Console.Error;
+            Console.SetError(log);
+            try {
+                Run(play, FinalRoute);
+            }
+            finally {
+                Console.SetError(error);
+                Debug.quiet = true;
+            }
+            Assert.Contains("Completed achievement achievement_monolith", log.ToString());
+            Assert.True(progress.HasCompletedFinalLevelWithFourMonoliths());
+            Assert.False(Play.Find<LevelUI>().returnToLevelSelect.gameObject.activeSelf);
+            play.WaitUntil(() => final.secretSolutionDisplays.All(d => !d.gameObject.activeSelf));
+            Assert.All(final.obstaclesForOther, o => Assert.Equal("monolith_warp", Sound(o)));
+            play.WaitUntil(() => Play.Find<FatController>().Scene == "Credits", 30f);
+        }
+    }
+}
