@@ -59,7 +59,7 @@ namespace Example {
             title.container = Kit.Ui("Container", root, Kit.FullScreen);
             title.content = Kit.Ui("Content", title.container, Kit.FullScreen);
             title.background = Kit.Button("Background", title.content, Kit.FullScreen);
-            Kit.Text("Title", title.content, Kit.Rect(340f, 440f, 600f, 120f), "Trains");
+            Kit.Label("Title", title.content, Kit.Rect(340f, 440f, 600f, 120f), assets.strings, "title_name");
             title.play = Kit.Label("Play", title.content, Kit.Rect(440f, 200f, 400f, 60f), assets.strings, "title_play").gameObject;
             title.slots = Kit.Ui("Slots", title.content, Kit.Rect(240f, 120f, 800f, 200f)).gameObject;
             title.slotA = Kit.Button("Slot A", title.slots.transform, Kit.Rect(240f, 120f, 240f, 200f));

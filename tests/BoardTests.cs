@@ -66,6 +66,24 @@ namespace Tests {
         }
 
         [Fact]
+        public void ASolutionStringRebuildsItsTrackOnAResetLevel () {
+            Play play = new Play(level: 1).IntoLevel();
+            play.player.Drag(Play.Tiles("1,1 2,1 3,1 4,1 5,1 5,2 5,3 6,3"));
+            play.player.Tap("Play");
+            Level level = play.Level;
+            string solution = level.GetSolution();
+            Assert.False(string.IsNullOrEmpty(solution));
+            play.player.Tap("Edit");
+            string drawn = play.player.Show();
+            level.ResetChanges();
+            Assert.Equal(TrackType.Partial, At(level, 1, 1));
+            level.LoadSolution(solution);
+            Assert.Equal(drawn, play.player.Show());
+            Assert.Equal(TrackType.Curved, At(level, 5, 1));
+            Assert.Equal(TrackType.Straight, At(level, 4, 1) == TrackType.Crossing ? At(level, 3, 1) : null);
+        }
+
+        [Fact]
         public void TheTrackLayoutIsSavedAndRestoredWhenTheLevelLoadsAgain () {
             Play play = new Play().IntoLevel();
             Level level = play.Level;

@@ -1,0 +1,28 @@
+// Localised texts: the language is chosen from the config, then the system language, then the default, and a
+// text missing from the chosen language falls back to the default one.
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+namespace Tests {
+    public class TextTests {
+        static string Title (Play play) { return play.player.Show().Split('\n')[1]; }
+
+        [Fact]
+        public void TheSystemLanguageIsShownWithTheDefaultWhereATextIsMissing () {
+            Play play = new Play(configure: s => s.language = SystemLanguage.French);
+            Assert.Equal("texts: Trains | Appuyez sur une touche", Title(play));
+        }
+
+        [Fact]
+        public void TheConfiguredLanguageComesFirstAndAnUnsupportedOneFallsBack () {
+            string data = Path.Combine(Path.GetTempPath(), "trains-test-" + System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            File.WriteAllText(Path.Combine(data, "config"), "{\"language\":\"French\"}");
+            Assert.Equal("texts: Trains | Appuyez sur une touche", Title(new Play(data, s => s.language = SystemLanguage.English)));
+
+            File.WriteAllText(Path.Combine(data, "config"), "{\"language\":\"German\"}");
+            Assert.Equal("texts: Trains | Press any key", Title(new Play(data, s => s.language = SystemLanguage.German)));
+        }
+    }
+}
