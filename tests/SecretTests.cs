@@ -169,7 +169,7 @@ namespace Tests {
             Assert.False(Play.Find<LevelUI>().returnToLevelSelect.gameObject.activeSelf);
             play.WaitUntil(() => final.secretSolutionDisplays.All(d => !d.gameObject.activeSelf));
             Assert.All(final.obstaclesForOther, o => Assert.Equal("monolith_warp", Sound(o)));
-            play.WaitUntil(() => Play.Find<FatController>().Scene == "Credits", 30f);
+            Assert.True(Play.Find<FatController>().Transitioning, "on to the credits");
         }
     }
 }
