@@ -17,8 +17,12 @@ namespace Example {
   hold X,Y | up             hold the pointer down on a tile | let it go
   point X,Y                 move the pointer over a tile
   slider NAME VALUE         set a slider
+  choose NAME N             pick a dropdown's option by its number (from 0)
+  type NAME TEXT            type the text into an input field
   toggle NAME on|off        click a toggle into that state
   scroll DELTA              turn the scroll wheel over the pointer
+  pan DX DY                 drag across the screen from its middle by DX, DY pixels
+  pinch FROM TO             two fingers on the screen's middle move from FROM to TO pixels apart
   quit";
 
         static Vector2i Tile (string s) {
@@ -44,8 +48,12 @@ namespace Example {
                 case "up": player.Release(); break;
                 case "point": player.Pointer(player.TileOnScreen(Tile(words[1]))); break;
                 case "slider": player.SetSlider(Rest(words, 1, 1), float.Parse(words[words.Length - 1])); break;
+                case "choose": player.Choose(Rest(words, 1, 1), int.Parse(words[words.Length - 1])); break;
+                case "type": player.Type(Rest(words, 1, 1), words[words.Length - 1]); break;
                 case "toggle": player.SetToggle(Rest(words, 1, 1), words[words.Length - 1] == "on"); break;
                 case "scroll": Input.mouseScrollDelta = new Vector2(0f, float.Parse(words[1])); player.Frame(); Input.mouseScrollDelta = Vector2.zero; break;
+                case "pan": player.Pan(new Vector2(float.Parse(words[1]), float.Parse(words[2]))); break;
+                case "pinch": player.Pinch(float.Parse(words[1]), float.Parse(words[2])); break;
                 case "quit": return false;
                 default: Console.WriteLine(Help); break;
             }

@@ -14,7 +14,7 @@
 // Settings: "carriages N"; "slant Left|Right"; "marker X,Y", the secret solution marker at a tile; and for
 // the final level "outer X,Y X,Y X,Y X,Y", its outer four passengers, and "displays A:B A:B ...", one secret
 // solution display a floating island, each showing level A's secret, or level B's after the two-monolith
-// ending.
+// ending; "tutorial", the swipe tutorial of the first level.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -138,6 +138,9 @@ namespace Example {
 
             Camera();
             Interface();
+            if(settings.ContainsKey("tutorial")) {
+                Tutorial(build, simulator);
+            }
             Island();
             Kit.Node("Color Level Pack").Add<ColorLevelPack>().materials = new[] { Kit.Material("level pack") };
         }
@@ -416,6 +419,7 @@ namespace Example {
                 float y = i < 4 ? 20f + (i % 2) * 90f + (i / 2) * 180f : 20f;
                 buttons[i] = Kit.Button(ButtonNames[i], ui.buttons.transform, Kit.Rect(x, y, 80f, 80f));
                 buttons[i].gameObject.Add<DragFromButton>();
+                ButtonTooltip(buttons[i], i < 4 ? Kit.Rect(x - 170f, y + 20f, 160f, 40f) : Kit.Rect(x - 40f, y + 90f, 160f, 40f));
             }
             ui.fastForwardSimulation = buttons[0];
             ui.resumeSimulation = buttons[1];
@@ -429,6 +433,29 @@ namespace Example {
             buttons[3].gameObject.SetActive(false);
             ui.levelName = Kit.Ui("Level Name", ui.transform, Kit.Rect(20f, Screen.height - 60f, 400f, 40f)).gameObject.Add<TextMeshProUGUI>();
             ui.levelName.raycastTarget = false;
+        }
+
+        // A tooltip beside a button, naming it; its group is hidden until the pointer is over the button.
+        static void ButtonTooltip (Button button, Rect rect) {
+            CanvasGroup group = Kit.Group("Tooltip", button.transform, rect);
+            group.alpha = 0f;
+            group.blocksRaycasts = false;
+            Kit.Text("Label", group.transform, rect, button.name);
+            button.gameObject.Add<Tooltip>().group = group;
+        }
+
+        // The swipe tutorial: a finger on the screen that shows the way from the active track toward the exit.
+        void Tutorial (Build build, Simulator simulator) {
+            SwipeTutorial tutorial = Kit.Ui("Swipe Tutorial", null, Kit.FullScreen).gameObject.Add<SwipeTutorial>();
+            tutorial.build = build;
+            tutorial.level = level;
+            tutorial.simulator = simulator;
+            tutorial.fingerIndicator = Kit.Ui("Finger", tutorial.transform, Kit.Rect(0f, 0f, 80f, 80f)).gameObject.Add<Image>();
+            tutorial.fingerIndicator.raycastTarget = false;
+            tutorial.durationPerTile = 0.25f;
+            tutorial.maxLength = 4f;
+            tutorial.pause = 0.5f;
+            tutorial.delayAfterDrawingTrack = 2f;
         }
 
         void Island () {

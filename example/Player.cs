@@ -17,13 +17,16 @@ namespace Example {
         public bool steam;
         public string statsUrl;
         public int seed = 1;
+        public bool demo;
+        public bool trailer;
+        public string scene;
 
         // From the environment first, then the command line: --data, --assets, --platform, --language,
-        // --steam, --stats-url, --seed.
+        // --steam, --stats-url, --seed, --demo, --trailer, --scene.
         public static Settings Read (string[] args) {
             Settings s = new Settings();
             Dictionary<string, string> values = new Dictionary<string, string>();
-            foreach(string key in new[] { "data", "assets", "platform", "language", "steam", "stats-url", "seed" }) {
+            foreach(string key in new[] { "data", "assets", "platform", "language", "steam", "stats-url", "seed", "demo", "trailer", "scene" }) {
                 string env = Environment.GetEnvironmentVariable("TRAINS_" + key.ToUpperInvariant().Replace('-', '_'));
                 if(env != null) {
                     values[key] = env;
@@ -32,7 +35,7 @@ namespace Example {
             for(int i = 0; i < args.Length; i++) {
                 if(args[i].StartsWith("--")) {
                     string key = args[i].Substring(2);
-                    values[key] = key == "steam" && (i + 1 >= args.Length || args[i + 1].StartsWith("--")) ? "1" : args[++i];
+                    values[key] = (key == "steam" || key == "demo" || key == "trailer") && (i + 1 >= args.Length || args[i + 1].StartsWith("--")) ? "1" : args[++i];
                 }
             }
             foreach(KeyValuePair<string, string> v in values) {
@@ -44,6 +47,9 @@ namespace Example {
                     case "steam": s.steam = v.Value == "1" || v.Value == "true"; break;
                     case "stats-url": s.statsUrl = v.Value; break;
                     case "seed": s.seed = int.Parse(v.Value); break;
+                    case "demo": s.demo = v.Value == "1" || v.Value == "true"; break;
+                    case "trailer": s.trailer = v.Value == "1" || v.Value == "true"; break;
+                    case "scene": s.scene = v.Value; break;
                     default: throw new ArgumentException("Unknown setting: " + v.Key);
                 }
             }
@@ -83,6 +89,7 @@ namespace Example {
             Steamworks.SteamAPI.running = settings.steam;
             WWW.serverBaseUrl = settings.statsUrl;
             Input.mousePresent = !Application.isMobilePlatform;
+            Screen.SetResolution(1280, 720, false);
             UnityEngine.Random.InitState(settings.seed);
             assets = new Assets(settings.AssetsFolder());
             Resources.folder = assets.Path("Resources");
@@ -90,10 +97,11 @@ namespace Example {
                 string file = assets.Path(Path.Combine("levels", level.filename + ".txt"));
                 Engine.RegisterScene(level.filename, () => new LevelScene(assets, file).Build());
             }
-            Engine.RegisterScene(MainScene.Name, () => MainScene.Build(assets));
+            Engine.RegisterScene(MainScene.Name, () => MainScene.Build(assets, settings));
             Engine.RegisterScene(LevelSelectScene.Name, () => LevelSelectScene.Build(assets));
             Engine.RegisterScene(CreditsScene.Name, () => CreditsScene.Build(assets));
-            Engine.LoadScene(MainScene.Name);
+            ToolScenes.Register();
+            Engine.LoadScene(settings.scene ?? MainScene.Name);
         }
 
         public bool Quit { get { return Engine.QuitRequested; } }
@@ -130,7 +138,12 @@ namespace Example {
 
         public void Click (string name) { Click(ScreenCentre(Find(name))); }
 
+        // Where no mouse is present, a click is a tap of a finger.
         public void Click (Vector2 position) {
+            if(!Input.mousePresent) {
+                Fingers(new[] { position }, new[] { position }, 1);
+                return;
+            }
             Pointer(position);
             Input.SetMouseButton(0, true);
             Frame();
@@ -161,6 +174,39 @@ namespace Example {
             Release();
         }
 
+        // Fingers on the screen: each moves from its start to its end over the frames, then lifts.
+        public void Fingers (Vector2[] from, Vector2[] to, int frames = 10) {
+            for(int f = 0; f <= frames; f++) {
+                Input.touches = from.Select((p, i) => new Touch { fingerId = i, position = Vector2.Lerp(p, to[i], (float) f / frames), phase = f == 0 ? TouchPhase.Began : TouchPhase.Moved }).ToArray();
+                Frame();
+            }
+            Input.touches = to.Select((p, i) => new Touch { fingerId = i, position = p, phase = TouchPhase.Ended }).ToArray();
+            Frame();
+            Input.touches = null;
+            Frame();
+        }
+
+        static Vector2 ScreenMiddle { get { return new Vector2(Screen.width, Screen.height) * 0.5f; } }
+
+        // Drags across the screen from its middle by the offset, with the mouse or, where there is none, a finger.
+        public void Pan (Vector2 offset, int frames = 10) {
+            if(!Input.mousePresent) {
+                Fingers(new[] { ScreenMiddle }, new[] { ScreenMiddle + offset }, frames);
+                return;
+            }
+            Hold(ScreenMiddle);
+            for(int f = 1; f <= frames; f++) {
+                Pointer(ScreenMiddle + offset * f / frames);
+            }
+            Release();
+        }
+
+        // Two fingers either side of the screen's middle, moving from one distance apart to the other.
+        public void Pinch (float from, float to) {
+            Vector2 a = new Vector2(from * 0.5f, 0f), b = new Vector2(to * 0.5f, 0f);
+            Fingers(new[] { ScreenMiddle - a, ScreenMiddle + a }, new[] { ScreenMiddle - b, ScreenMiddle + b });
+        }
+
         // An input button ("Play", "Undo", ...) or, where the name is one, a key.
         public void Press (string name, bool pressed) {
             if(Enum.TryParse(name, true, out KeyCode key)) {
@@ -179,6 +225,16 @@ namespace Example {
 
         public void SetSlider (string name, float value) {
             Find(name).GetComponent<Slider>().value = value;
+            Frame();
+        }
+
+        public void Choose (string name, int option) {
+            Find(name).GetComponent<Dropdown>().value = option;
+            Frame();
+        }
+
+        public void Type (string name, string text) {
+            Find(name).GetComponent<InputField>().text = text;
             Frame();
         }
 

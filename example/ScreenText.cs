@@ -22,7 +22,7 @@ namespace Example {
         public static string Describe () {
             StringBuilder s = new StringBuilder();
             FatController controller = Object.FindObjectOfType<FatController>();
-            s.AppendLine("scene: " + (controller == null ? "?" : controller.Scene ?? "Title Screen") + (controller != null && controller.Transitioning ? " (changing)" : ""));
+            s.AppendLine("scene: " + (controller == null ? UnityEngine.SceneManagement.SceneManager.GetActiveScene().name : controller.Scene ?? "Title Screen") + (controller != null && controller.Transitioning ? " (changing)" : ""));
             List<string> texts = Object.FindObjectsOfType<Text>().Where(Visible).Select(t => t.text)
                 .Concat(Object.FindObjectsOfType<TMP_Text>().Where(Visible).Select(t => t.text))
                 .Where(t => !string.IsNullOrEmpty(t)).Select(t => t.Replace("\n", " / ")).ToList();
@@ -30,15 +30,45 @@ namespace Example {
                 s.AppendLine("texts: " + string.Join(" | ", texts));
             }
             List<string> buttons = Object.FindObjectsOfType<Selectable>().Where(Visible)
-                .Select(b => b.IsInteractable() ? b.name : b.name + " (off)").ToList();
+                .Select(b => (b.IsInteractable() ? b.name : b.name + " (off)") + State(b)).ToList();
             if(buttons.Count > 0) {
                 s.AppendLine("buttons: " + string.Join(", ", buttons));
             }
+            LevelSelect map = Object.FindObjectOfType<LevelSelect>();
+            if(map != null && Visible(map.scrollRect)) {
+                IEnumerable<string> icons = map.GetComponentsInChildren<LevelIcon>().Where(Visible).Select(i => i.name + (Shown(i.completed) ? " completed" : Shown(i.locked) ? " locked" : " unlocked"));
+                Vector2 at = map.container.anchoredPosition;
+                s.AppendLine("map: zoom " + map.scrollRect.scale.ToString("0.00") + " at " + at.x.ToString("0") + "," + at.y.ToString("0") + "; " + string.Join(", ", icons));
+            }
+            Credits credits = Object.FindObjectOfType<Credits>();
+            if(credits != null) {
+                IEnumerable<Piece> train = new Piece[] { credits.locomotive }.Concat(credits.carriages).Where(p => p.gameObject.activeInHierarchy);
+                s.AppendLine("train: " + string.Concat(train.Select(p => Glyph(new List<Piece> { p }, false))) + (credits.locomotive.driver.gameObject.activeInHierarchy ? "" : " (no driver)")
+                    + " at " + Object.FindObjectOfType<MoveTrainAlongSpline>().position.ToString("0.0") + " along the credits track");
+            }
+            if(controller == null) {
+                IEnumerable<string> objects = Object.FindObjectsOfType<Renderer>().Select(r => r.transform)
+                    .Select(t => t.name + " at " + t.position + " turned " + t.eulerAngles + " scaled " + t.localScale);
+                s.AppendLine("objects: " + string.Join(", ", objects));
+            }
             Level level = Object.FindObjectOfType<Level>();
+            AutoSizeCamera camera = Object.FindObjectOfType<AutoSizeCamera>();
+            if(level != null && camera != null) {
+                s.AppendLine("camera: zoom " + camera.Scale.ToString("0.00") + " at " + camera.Offset.x.ToString("0") + "," + camera.Offset.y.ToString("0"));
+            }
             if(level != null && level.GetPieces() != null) {
                 Board(s, level);
             }
             return s.ToString();
+        }
+
+        // A part of a level icon that shows: its badge or its lock, while unlock animations scale them.
+        static bool Shown (GameObject part) { return part.activeInHierarchy && part.transform.localScale.x > 0f; }
+
+        // A toggle's, a slider's, a dropdown's or an input field's setting.
+        static string State (Selectable b) {
+            return b is Toggle toggle ? (toggle.isOn ? " [on]" : " [off]") : b is Slider slider ? " [" + slider.value.ToString("0.00") + "]"
+                : b is Dropdown dropdown ? " [" + dropdown.value + "]" : b is InputField field ? " [" + field.text + "]" : "";
         }
 
         static void Board (StringBuilder s, Level level) {
@@ -69,12 +99,13 @@ namespace Example {
                 case Obstacle _: return '#';
                 case TrackCurve _: return '~';
                 case Track t: return Track(t);
+                case ColoredPlatform _: return '.';
                 case null: return floor ? '.' : ' ';
                 default: return '?';
             }
         }
 
-        static int Rank (Piece p) { return p is Locomotive || p is Carriage ? 0 : p is Passenger ? 1 : p is Home ? 2 : p is Door ? 3 : 4; }
+        static int Rank (Piece p) { return p is Locomotive || p is Carriage ? 0 : p is Passenger ? 1 : p is Home ? 2 : p is Door ? 3 : p is ColoredPlatform ? 5 : 4; }
 
         static char Track (Track t) {
             if(t.type == TrackType.Crossing) {

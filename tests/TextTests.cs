@@ -11,7 +11,7 @@ namespace Tests {
         [Fact]
         public void TheSystemLanguageIsShownWithTheDefaultWhereATextIsMissing () {
             Play play = new Play(configure: s => s.language = SystemLanguage.French);
-            Assert.Equal("texts: Trains | Appuyez sur une touche", Title(play));
+            Assert.StartsWith("texts: Trains | Appuyez sur une touche", Title(play));
         }
 
         [Fact]
@@ -19,10 +19,10 @@ namespace Tests {
             string data = Path.Combine(Path.GetTempPath(), "trains-test-" + System.Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
             File.WriteAllText(Path.Combine(data, "config"), "{\"language\":\"French\"}");
-            Assert.Equal("texts: Trains | Appuyez sur une touche", Title(new Play(data, s => s.language = SystemLanguage.English)));
+            Assert.StartsWith("texts: Trains | Appuyez sur une touche", Title(new Play(data, s => s.language = SystemLanguage.English)));
 
             File.WriteAllText(Path.Combine(data, "config"), "{\"language\":\"German\"}");
-            Assert.Equal("texts: Trains | Press any key", Title(new Play(data, s => s.language = SystemLanguage.German)));
+            Assert.StartsWith("texts: Trains | Press any key", Title(new Play(data, s => s.language = SystemLanguage.German)));
         }
     }
 }

@@ -125,10 +125,13 @@ namespace UnityEngine {
 
         public static float GetAxis (string axisName) { return axes.TryGetValue(axisName, out float value) ? value : 0f; }
 
-        public static bool GetMouseButton (int button) { return state.held.Contains("mouse:" + button); }
+        // The first touch also works mouse button 0, as the player simulates the mouse with touches.
+        static bool FirstTouch (int button, Func<TouchPhase, bool> phase) { return button == 0 && currentTouches.Length > 0 && phase(currentTouches[0].phase); }
 
-        public static bool GetMouseButtonDown (int button) { return state.down.Contains("mouse:" + button); }
+        public static bool GetMouseButton (int button) { return state.held.Contains("mouse:" + button) || FirstTouch(button, p => p != TouchPhase.Ended && p != TouchPhase.Canceled); }
 
-        public static bool GetMouseButtonUp (int button) { return state.up.Contains("mouse:" + button); }
+        public static bool GetMouseButtonDown (int button) { return state.down.Contains("mouse:" + button) || FirstTouch(button, p => p == TouchPhase.Began); }
+
+        public static bool GetMouseButtonUp (int button) { return state.up.Contains("mouse:" + button) || FirstTouch(button, p => p == TouchPhase.Ended || p == TouchPhase.Canceled); }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Transform and RectTransform: a real transform hierarchy with local and world
-// position, rotation and scale. Canvas layout is not computed: a RectTransform keeps what it is given.
+// position, rotation and scale. Canvas layout is not computed: a RectTransform keeps what it is given, and a
+// rect stretched between anchors takes its size from its parent's.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -161,7 +162,13 @@ namespace UnityEngine {
             }
         }
 
-        public Rect rect { get { return new Rect(-Vector2.Scale(sizeDelta, pivot), sizeDelta); } }
+        // sizeDelta plus the part of the parent's rect between the anchors, as a stretched rect has it.
+        public Rect rect {
+            get {
+                Vector2 size = sizeDelta + (parent is RectTransform p ? Vector2.Scale(p.rect.size, anchorMax - anchorMin) : Vector2.zero);
+                return new Rect(-Vector2.Scale(size, pivot), size);
+            }
+        }
 
         internal override void CopyValues (Transform other) {
             base.CopyValues(other);
