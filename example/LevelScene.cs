@@ -97,6 +97,11 @@ namespace Example {
             squasher.scale = new Vector3(1.2f, 0.5f, 1.2f);
 
             build.activeTileIndicator = Kit.Node("Active Tile Indicator", container).gameObject;
+            Kit.Model(build.activeTileIndicator.transform);
+            MaintainPhysicalSize size = build.activeTileIndicator.Add<MaintainPhysicalSize>();
+            size.minimumScale = 1f;
+            size.maximumScale = 2f;
+            size.widthInches = 0.75f;
             build.activeTileIndicatorMaterial = Kit.Material("active tile indicator");
             build.activeTileIndicatorHoverAlpha = 0.5f;
             build.activeTileIndicatorDownAlpha = 1f;

@@ -137,6 +137,21 @@ namespace Tests {
         }
 
         [Fact]
+        public void TheActiveTileIndicatorKeepsItsPhysicalSizeWhenTheBoardIsZoomedOut () {
+            Play play = new Play().IntoLevel();
+            Transform indicator = play.Level.GetComponent<Build>().activeTileIndicator.transform;
+            play.player.Pointer(play.player.TileOnScreen(new Vector2i(1, 1)));
+            play.player.Frame();
+            Assert.Equal(1f, indicator.localScale.x);
+            play.player.Press("PageDown", true);
+            play.player.Wait(2f);
+            play.player.Press("PageDown", false);
+            play.player.Pointer(play.player.TileOnScreen(new Vector2i(1, 1)));
+            play.player.Frame();
+            Assert.True(indicator.localScale.x > 1.1f, "scaled to " + indicator.localScale.x);
+        }
+
+        [Fact]
         public void MobileHelpersWorkOnAndroidAndStayOutOfTheWayOnTheDesktop () {
             Screen.dpi = 192f;
             try {
