@@ -70,6 +70,9 @@ namespace StatsServer {
                 catch(ObjectDisposedException) {
                     return;
                 }
+                catch(InvalidOperationException) {
+                    return;
+                }
                 using(client) {
                     try {
                         Handle(client.GetStream());
