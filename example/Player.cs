@@ -15,7 +15,7 @@ namespace Example {
         public RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
         public SystemLanguage language = SystemLanguage.English;
         public bool steam;
-        public string statsUrl;
+        public string statsUrl = "http://127.0.0.1:8765";
         public int seed = 1;
         public bool demo;
         public bool trailer;
