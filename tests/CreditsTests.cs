@@ -14,12 +14,8 @@ namespace Tests {
         static Play AtLevelSelect (Action<GameState> progress = null) {
             Play play = new Play(level: 0, progress: s => { s.playing = false; progress?.Invoke(s); });
             play.player.Tap("Space");
-            Arrive(play, "Level Select");
+            play.Arrive("Level Select");
             return play;
-        }
-
-        static void Arrive (Play play, string scene) {
-            play.WaitUntil(() => Play.Find<FatController>().Scene == scene && !Play.Find<FatController>().Transitioning);
         }
 
         // The options menu's credits button, under About.
@@ -28,7 +24,7 @@ namespace Tests {
                 play.player.Click(name);
                 play.player.Wait(1.5f);
             }
-            Arrive(play, "Credits");
+            play.Arrive("Credits");
         }
 
         [Fact]
@@ -47,19 +43,19 @@ namespace Tests {
             Assert.Contains("train: LCCC at", play.player.Show());
 
             play.player.Click("Exit");
-            Arrive(play, "Level Select");
+            play.Arrive("Level Select");
             Assert.Equal("Level Select Camera", Camera.main.name);
             Assert.Null(Play.Find<Credits>());
 
             IntoCredits(play);
             play.player.Tap("Cancel");
-            Arrive(play, "Level Select");
+            play.Arrive("Level Select");
 
             IntoCredits(play);
             FadeBetweenCredits pages = Play.Find<FadeBetweenCredits>();
             play.WaitUntil(() => pages.credits[pages.credits.Length - 1].alpha == 1f);
             Assert.Equal("Credits", Play.Find<FatController>().Scene);
-            Arrive(play, "Level Select");
+            play.Arrive("Level Select");
             play.NoErrors();
         }
 

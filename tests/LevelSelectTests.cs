@@ -25,12 +25,8 @@ namespace Tests {
         static Play AtLevelSelect (Action<GameState> change, Action<Settings> configure = null) {
             Play play = Saved(change, configure);
             play.player.Tap("Space");
-            Arrive(play, "Level Select");
+            play.Arrive("Level Select");
             return play;
-        }
-
-        static void Arrive (Play play, string scene) {
-            play.WaitUntil(() => Play.Find<FatController>().Scene == scene && !Play.Find<FatController>().Transitioning);
         }
 
         static string Map (Play play) { return play.player.Show().Split('\n').First(l => l.StartsWith("map:")); }
@@ -66,7 +62,7 @@ namespace Tests {
             play.IntoLevel();
             play.player.Drag(Play.Tiles("1,1 2,1 3,1 4,1 5,1 6,1 7,1 8,1"));
             play.player.Tap("Play");
-            Arrive(play, "Level Select");
+            play.Arrive("Level Select");
             LevelSelect levelSelect = Play.Find<LevelSelect>();
             LevelIcon completed = levelSelect.GetIcon(1), reached = levelSelect.GetIcon(3);
             LevelConnectionLine line = levelSelect.GetComponentsInChildren<LevelConnectionLine>().Single(l => l.from == completed && l.to == reached);
@@ -94,7 +90,7 @@ namespace Tests {
             Assert.False(Play.Find<FatController>().Transitioning);
 
             play.player.Click("level-1-3");
-            Arrive(play, "level-1-3");
+            play.Arrive("level-1-3");
             Assert.Contains("scene: level-1-3", play.player.Show());
             Assert.Equal(2, Play.Find<Progress>().LastPlayed);
             play.NoErrors();
@@ -125,7 +121,7 @@ namespace Tests {
             scale = map.scale;
             play = play.Restart();
             play.player.Tap("Space");
-            Arrive(play, "Level Select");
+            play.Arrive("Level Select");
             Assert.Equal(scale, Play.Find<ScrollRectWithZoom>().scale);
             play.NoErrors();
         }
@@ -214,7 +210,7 @@ namespace Tests {
 
             long old = Play.Find<Progress>().State.id;
             Click(play, "Menu", "Progress", "Clear Progress", "Yes");
-            play.WaitUntil(() => Play.Find<FatController>().Scene == null && !Play.Find<FatController>().Transitioning);
+            play.Arrive(null);
             Assert.Contains("Press any key", play.player.Show());
             Assert.True(Play.Find<Profiles>().Current.fresh);
             GameState state = JsonUtility.FromJson<GameState>(Progress(play));
@@ -229,11 +225,11 @@ namespace Tests {
         public void SwitchProfileShowsTheSlotsWithTheirDescriptions () {
             Play play = AtLevelSelect(s => s.completedLevels.Add(0));
             Click(play, "Menu", "Progress", "Switch Profile");
-            play.WaitUntil(() => Play.Find<FatController>().Scene == null && !Play.Find<FatController>().Transitioning);
+            play.Arrive(null);
             Assert.Equal("1/6", Player.Find("Slot A Description").GetComponent<Text>().text);
             Assert.Equal("", Player.Find("Slot B Description").GetComponent<Text>().text);
             play.player.Click("Slot B");
-            Arrive(play, "level-1-1");
+            play.Arrive("level-1-1");
             Assert.Equal("profile_2", Play.Find<Profiles>().Current.id);
             play.NoErrors();
         }

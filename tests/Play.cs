@@ -63,6 +63,11 @@ namespace Tests {
             return this;
         }
 
+        // Waits until the game has settled in that scene (null: the title screen).
+        public void Arrive (string scene, float seconds = 30f) {
+            WaitUntil(() => Find<FatController>().Scene == scene && !Find<FatController>().Transitioning, seconds);
+        }
+
         public void NoErrors () { Assert.Empty(Debug.errors); }
 
         public static Vector2i[] Tiles (string path) {

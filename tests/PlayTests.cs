@@ -192,10 +192,6 @@ namespace Tests {
             Assert.Equal(1f, Time.timeScale);
         }
 
-        static void Arrive (Play play, string scene) {
-            play.WaitUntil(() => Play.Find<FatController>().Scene == scene && !Play.Find<FatController>().Transitioning);
-        }
-
         [Fact]
         public void CompletingByThePrimaryExitShowsItsTrackRunsTheOutroAndReturnsToTheLevelSelect () {
             Play play = new Play().IntoLevel();
@@ -207,7 +203,7 @@ namespace Tests {
             Assert.True(exit.halfTrack.activeSelf);
             TrackCurve curve = play.Level.GetPieces<TrackCurve>().Single(c => c.position.x > 5);
             play.WaitUntil(() => Vector3.Distance(locomotive.transform.position, curve.transform.position) < 3f);
-            Arrive(play, "Level Select");
+            play.Arrive("Level Select");
             play.WaitUntil(() => play.player.Show().Contains("level-1-1 completed"), 3f);
             play.NoErrors();
         }
@@ -217,14 +213,14 @@ namespace Tests {
             Play play = new Play().IntoLevel();
             play.player.Drag(Play.Tiles("1,1 2,1 3,1"));
             play.player.Click("Level Select");
-            Arrive(play, "Level Select");
+            play.Arrive("Level Select");
             Assert.False(Play.Find<Progress>().IsPlaying());
             play.player.Click("level-1-1");
-            Arrive(play, "level-1-1");
+            play.Arrive("level-1-1");
             Assert.Equal(TrackType.Straight, TrackAt(play.Level, 2, 1));
             Assert.Equal(TrackType.Partial, TrackAt(play.Level, 3, 1));
             play.player.Tap("Cancel");
-            Arrive(play, "Level Select");
+            play.Arrive("Level Select");
             play.NoErrors();
         }
 

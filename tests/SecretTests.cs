@@ -143,7 +143,7 @@ namespace Tests {
             Locomotive locomotive = play.Level.GetPiece<Locomotive>();
             Carriage first = play.Level.GetComponent<FinalLevel>().firstCarriage;
             Run(play, FinalRoute);
-            play.WaitUntil(() => Play.Find<FatController>().Scene == "Credits" && !Play.Find<FatController>().Transitioning, 40f);
+            play.Arrive("Credits", 40f);
             Credits credits = Play.Find<Credits>();
             Assert.Same(locomotive, credits.locomotive);
             Assert.Same(first, credits.carriages[0]);
@@ -151,7 +151,7 @@ namespace Tests {
             Assert.False(credits.carriages[2].gameObject.activeSelf, "the saved final train has two carriages");
             Assert.Contains("train: LcC", play.player.Show());
             play.player.Click("Exit");
-            play.WaitUntil(() => Play.Find<FatController>().Scene == "Level Select" && !Play.Find<FatController>().Transitioning);
+            play.Arrive("Level Select");
         }
 
         [Fact]
