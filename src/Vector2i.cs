@@ -31,13 +31,13 @@ public struct Vector2i
         return new Vector3(x, 0f, -y);
     }
 
-    // n quarter turns clockwise seen from above: up, right, down, left.
+    // n quarter turns anticlockwise seen from above: up, left, down, right.
     public Vector2i Rotate(int n)
     {
         Vector2i result = this;
         for (int i = ((n % 4) + 4) % 4; i > 0; i--)
         {
-            result = new Vector2i(-result.y, result.x);
+            result = new Vector2i(result.y, -result.x);
         }
         return result;
     }
