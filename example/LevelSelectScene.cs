@@ -30,7 +30,7 @@ namespace Example {
             return t.gameObject.Add<T>();
         }
 
-        public static void Build (Assets assets) {
+        public static void Build (Assets assets, bool demo) {
             GameObject camera = Kit.Node("Level Select Camera");
             camera.tag = "MainCamera";
             camera.Add<Camera>();
@@ -52,7 +52,12 @@ namespace Example {
             levelSelect.container = scrollRect.content;
             levelSelect.ui = Buttons(root);
             levelSelect.clearProgressButton = Kit.Button("Clear Progress Now", levelSelect.ui.buttons.transform, Kit.Rect(120f, Screen.height - 100f, 80f, 80f));
-            Options(assets, levelSelect);
+            if(demo) {
+                DemoOptions(levelSelect);
+            }
+            else {
+                Options(assets, levelSelect);
+            }
         }
 
         static ScrollRectWithZoom Map (Assets assets, Transform map) {
@@ -243,6 +248,28 @@ namespace Example {
             options.progressMenu = Rects(progress, openClearProgress, cloudSave, unlockAllLevels, switchProfile);
             options.clearProgressMenu = Rects(openClearProgress, yes, no);
             options.aboutMenu = Rects(about, moreGames, rate, credits);
+        }
+
+        // The demo build's options menu in place of the regular one: two headers, unlock all levels and clear
+        // progress. It is on the menu object itself, shown as the scene loads, so that its Awake hides it.
+        static void DemoOptions (LevelSelect levelSelect) {
+            CanvasGroup menu = levelSelect.ui.menu;
+            menu.gameObject.SetActive(true);
+            RectTransform container = Kit.Ui("Options", menu.transform, Kit.FullScreen);
+            CanvasGroup unlockHeader = Kit.Group("Unlock All Levels Header", container, Kit.FullScreen);
+            Button unlock = Kit.Button("Unlock All Levels", unlockHeader.transform, Centred(new Vector2(-100f, 0f), 80f, 80f));
+            CanvasGroup clearHeader = Kit.Group("Clear Progress Header", container, Kit.FullScreen);
+            Button clear = Kit.Button("Clear Progress", clearHeader.transform, Centred(new Vector2(100f, 0f), 80f, 80f));
+            OptionsMenuDemo options = menu.gameObject.Add<OptionsMenuDemo>();
+            options.container = container;
+            options.menu = menu;
+            options.buttons = levelSelect.ui.menuButtons;
+            options.levelSelect = levelSelect;
+            options.unlockAllLevelsHeader = unlockHeader;
+            options.clearProgressHeader = clearHeader;
+            options.unlockAllLevelsButton = unlock;
+            options.openClearProgress = clear;
+            options.topLevelMenu = Rects(unlock, clear);
         }
 
         static RectTransform[] Rects (params Selectable[] selectables) { return selectables.Select(s => (RectTransform) s.transform).ToArray(); }

@@ -98,7 +98,7 @@ namespace Example {
                 Engine.RegisterScene(level.filename, () => new LevelScene(assets, file).Build());
             }
             Engine.RegisterScene(MainScene.Name, () => MainScene.Build(assets, settings));
-            Engine.RegisterScene(LevelSelectScene.Name, () => LevelSelectScene.Build(assets));
+            Engine.RegisterScene(LevelSelectScene.Name, () => LevelSelectScene.Build(assets, settings.demo));
             Engine.RegisterScene(CreditsScene.Name, () => CreditsScene.Build(assets));
             ToolScenes.Register();
             Engine.LoadScene(settings.scene ?? MainScene.Name);

@@ -281,7 +281,7 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 				{
 					foreach (LevelConnectionLine nextLine in lines)
 					{
-						if (!(nextLine.from == item))
+						if (!(nextLine.from == item || nextLine.to == item))
 						{
 							continue;
 						}

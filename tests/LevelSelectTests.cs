@@ -68,7 +68,7 @@ namespace Tests {
             LevelConnectionLine line = levelSelect.GetComponentsInChildren<LevelConnectionLine>().Single(l => l.from == completed && l.to == reached);
             Assert.True(completed.completed.transform.localScale.x < 1f && line.transform.localScale.x < 1f);
             Assert.True(levelSelect.showingPackUnlockAnimation);
-            Assert.False(reached.gameObject.activeSelf);
+            Assert.False(reached.gameObject.activeSelf || levelSelect.GetIcon(4).gameObject.activeSelf);
 
             play.player.Wait(3f);
             Assert.Equal(Vector3.one, completed.completed.transform.localScale);
@@ -218,6 +218,19 @@ namespace Tests {
             Assert.False(state.unlockAllLevels);
             Assert.Contains(old, state.ignored);
             Assert.Equal(GameState.MergeResult.Ignore, state.MergeIn(new GameState { id = old }));
+            play.NoErrors();
+        }
+
+        [Fact]
+        public void TheDemoBuildsMenuUnlocksAllLevelsAndClearsProgress () {
+            Play play = AtLevelSelect(s => s.completedLevels.Add(0), s => s.demo = true);
+            Click(play, "Menu");
+            Assert.Contains("buttons: Close Menu, Unlock All Levels, Clear Progress", play.player.Show());
+            Click(play, "Unlock All Levels");
+            Assert.EndsWith("level-2-2 unlocked, level-2-3 unlocked", Map(play));
+            Click(play, "Menu", "Clear Progress");
+            play.Arrive(null);
+            Assert.Empty(JsonUtility.FromJson<GameState>(Progress(play)).completedLevels);
             play.NoErrors();
         }
 
