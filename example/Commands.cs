@@ -23,6 +23,7 @@ namespace Example {
   scroll DELTA              turn the scroll wheel over the pointer
   pan DX DY                 drag across the screen from its middle by DX, DY pixels
   pinch FROM TO             two fingers on the screen's middle move from FROM to TO pixels apart
+  background                the window loses its focus, or a phone sends the app to the background
   quit";
 
         static Vector2i Tile (string s) {
@@ -54,6 +55,7 @@ namespace Example {
                 case "scroll": Input.mouseScrollDelta = new Vector2(0f, float.Parse(words[1])); player.Frame(); Input.mouseScrollDelta = Vector2.zero; break;
                 case "pan": player.Pan(new Vector2(float.Parse(words[1]), float.Parse(words[2]))); break;
                 case "pinch": player.Pinch(float.Parse(words[1]), float.Parse(words[2])); break;
+                case "background": player.Background(); break;
                 case "quit": return false;
                 default: Console.WriteLine(Help); break;
             }

@@ -14,7 +14,10 @@ namespace Example {
         public static void Build (Assets assets, Settings settings) {
             GameObject game = new GameObject("Game");
             Config config = game.Add<Config>();
-            config.audioMixer = new AudioMixer("musicVolume", "soundsVolume");
+            // One mixer, as one mixer asset in a scene: Config sets its music and sounds volumes, each music
+            // channel its own.
+            AudioMixer mixer = new AudioMixer("musicVolume", "soundsVolume", "menuVolume", "ambienceVolume", "overlayVolume", "creditsVolume");
+            config.audioMixer = mixer;
             config.sounds = assets.sounds;
             config.minimumPortraitScreenSizeInches = 6f;
             game.Add<Profiles>();
@@ -30,7 +33,7 @@ namespace Example {
             controller.trackCurveMaterial = assets.Material("track curve");
             controller.beamMaterials = new[] { assets.Material("beam") };
 
-            Music(assets);
+            Music(assets, mixer);
             TitleScreen(assets);
             GameObject camera = Kit.Node("Placeholder Camera");
             camera.tag = "MainCamera";
@@ -93,9 +96,8 @@ namespace Example {
             controls.maximumTriggerZoomSpeed = 2f;
         }
 
-        static void Music (Assets assets) {
+        static void Music (Assets assets, AudioMixer mixer) {
             Music music = Kit.Node("Music").Add<Music>();
-            AudioMixer mixer = new AudioMixer("menuVolume", "ambienceVolume", "overlayVolume", "creditsVolume");
             music.menu = Channel(music, assets, mixer, "menu");
             music.ambience = Channel(music, assets, mixer, "ambience");
             music.overlay = Channel(music, assets, mixer, "overlay");

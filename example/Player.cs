@@ -127,13 +127,28 @@ namespace Example {
 
         // A tile's centre on the screen, on the raised plane that the board's pieces stand on.
         public Vector2 TileOnScreen (Vector2i tile) {
-            Level level = UnityEngine.Object.FindObjectOfType<Level>() ?? throw new InvalidOperationException("No level is showing.");
+            Level level = UnityEngine.Object.FindObjectOfType<Level>() ?? throw new ArgumentException("No level is showing.");
             return Camera.main.WorldToScreenPoint(level.container.TransformPoint(tile.ToVector3() + new Vector3(0f, 0.3f, 0f)));
         }
 
+        // Moves the mouse or, where there is none, the finger that is held down.
         public void Pointer (Vector2 position) {
+            if(finger != null) {
+                Finger(position, TouchPhase.Moved);
+                return;
+            }
             Input.mousePosition = position;
             Frame();
+        }
+
+        Vector2? finger;
+
+        // Where no mouse is present, one finger touches, moves or lifts for a frame, then stays still where it is.
+        void Finger (Vector2 position, TouchPhase phase) {
+            Input.touches = new[] { new Touch { position = position, phase = phase } };
+            Frame();
+            finger = phase == TouchPhase.Ended ? (Vector2?) null : position;
+            Input.touches = finger == null ? null : new[] { new Touch { position = position, phase = TouchPhase.Stationary } };
         }
 
         public void Click (string name) { Click(ScreenCentre(Find(name))); }
@@ -152,12 +167,20 @@ namespace Example {
         }
 
         public void Hold (Vector2 position) {
+            if(!Input.mousePresent) {
+                Finger(position, TouchPhase.Began);
+                return;
+            }
             Pointer(position);
             Input.SetMouseButton(0, true);
             Frame();
         }
 
         public void Release () {
+            if(finger != null) {
+                Finger(finger.Value, TouchPhase.Ended);
+                return;
+            }
             Input.SetMouseButton(0, false);
             Frame();
         }
@@ -242,6 +265,13 @@ namespace Example {
             if(Find(name).GetComponent<Toggle>().isOn != on) {
                 Click(name);
             }
+        }
+
+        // The window loses its focus, or a phone sends the app to the background.
+        public void Background () {
+            Engine.Broadcast("OnApplicationFocus", false);
+            Engine.Broadcast("OnApplicationPause", true);
+            Frame();
         }
 
         public string Show () { return ScreenText.Describe(); }

@@ -36,7 +36,8 @@ namespace Example {
             }
             LevelSelect map = Object.FindObjectOfType<LevelSelect>();
             if(map != null && Visible(map.scrollRect)) {
-                IEnumerable<string> icons = map.GetComponentsInChildren<LevelIcon>().Where(Visible).Select(i => i.name + (Shown(i.completed) ? " completed" : Shown(i.locked) ? " locked" : " unlocked"));
+                IEnumerable<string> icons = map.GetComponentsInChildren<LevelIcon>().Where(Visible).Select(i => i.name + (Shown(i.completed) ? " completed" : Shown(i.locked) ? " locked" : " unlocked")
+                    + (i.animator.runtimeAnimatorController == null ? "" : " (" + i.animator.runtimeAnimatorController.name + ")"));
                 Vector2 at = map.container.anchoredPosition;
                 s.AppendLine("map: zoom " + map.scrollRect.scale.ToString("0.00") + " at " + at.x.ToString("0") + "," + at.y.ToString("0") + "; " + string.Join(", ", icons));
             }
@@ -51,6 +52,11 @@ namespace Example {
                     .Select(t => t.name + " at " + t.position + " turned " + t.eulerAngles + " scaled " + t.localScale);
                 s.AppendLine("objects: " + string.Join(", ", objects));
             }
+            Music music = Object.FindObjectOfType<Music>();
+            if(music != null) {
+                IEnumerable<string> playing = new[] { music.menu, music.ambience, music.overlay, music.credits }.Where(c => c.audio.isPlaying).Select(Channel);
+                s.AppendLine("music: " + (playing.Any() ? string.Join(", ", playing) : "none"));
+            }
             Level level = Object.FindObjectOfType<Level>();
             AutoSizeCamera camera = Object.FindObjectOfType<AutoSizeCamera>();
             if(level != null && camera != null) {
@@ -60,6 +66,12 @@ namespace Example {
                 Board(s, level);
             }
             return s.ToString();
+        }
+
+        // A music channel's clip, its own volume and the music volume of the mixer that it plays through.
+        static string Channel (Music.AudioSourceWithMixerVolumeParameter channel) {
+            channel.audio.outputAudioMixerGroup.audioMixer.GetFloat("musicVolume", out float music);
+            return channel.audio.clip.name + " at " + channel.Volume.ToString("0.00") + " (music volume " + channel.sounds.DecibelsToPercentage(music).ToString("0.00") + ")";
         }
 
         // A part of a level icon that shows: its badge or its lock, while unlock animations scale them.
@@ -85,7 +97,43 @@ namespace Example {
                 }
                 s.AppendLine("  " + row.ToString().TrimEnd());
             }
+            GameObject indicator = level.GetComponent<Build>().activeTileIndicator;
+            if(indicator.activeInHierarchy) {
+                s.AppendLine("indicator: " + Xy(Vector2i.FromVector3(level.container.InverseTransformPoint(indicator.transform.position))));
+            }
+            List<string> squashed = level.GetPieces<Passenger>().Where(p => p.transform.localScale.y < 1f).Select(p => Xy(p.position)).ToList();
+            if(squashed.Count > 0) {
+                s.AppendLine("squashed: " + string.Join(" ", squashed));
+            }
+            SwipeTutorial tutorial = Object.FindObjectOfType<SwipeTutorial>();
+            if(tutorial != null && tutorial.fingerIndicator.gameObject.activeInHierarchy && tutorial.fingerIndicator.crossFadeAlpha > 0f) {
+                Ray ray = Camera.main.ScreenPointToRay(tutorial.fingerIndicator.transform.position);
+                new Plane(level.container.up, level.container.position).Raycast(ray, out float distance);
+                s.AppendLine("finger: " + Xy(Vector2i.FromVector3(level.container.InverseTransformPoint(ray.GetPoint(distance)))));
+            }
+            foreach(SecretSolutionMarker marker in level.GetComponentsInChildren<SecretSolutionMarker>(true)) {
+                bool hidden = !marker.gameObject.activeInHierarchy || marker.GetComponent<Monolith>().monolith.localPosition.y <= marker.hiddenY;
+                s.AppendLine("marker: " + (marker.Raised ? "raised" : hidden ? "hidden" : "peeking"));
+            }
+            FinalLevel final = level.GetComponent<FinalLevel>();
+            if(final != null) {
+                Progress progress = Object.FindObjectOfType<Progress>();
+                s.AppendLine("displays: " + string.Join(", ", final.secretSolutionDisplays.Select(d => Display(d, progress))));
+            }
         }
+
+        // A secret solution display on its floating island: "gone" once it has warped away, else the level whose
+        // secret it shows at this stage of the final level, and whether it is raised.
+        static string Display (SecretSolutionDisplay display, Progress progress) {
+            Transform monolith = display.GetComponent<Monolith>().monolith;
+            if(!display.gameObject.activeInHierarchy || monolith.localScale.x <= 0f) {
+                return "gone";
+            }
+            int secret = progress.HasCompletedFinalLevelWithTwoMonoliths() ? display.secondStageIndex : display.firstStageIndex;
+            return progress.levels.Metadata[secret].filename + (monolith.localPosition.y >= display.raisedY ? " raised" : " buried");
+        }
+
+        static string Xy (Vector2i p) { return p.x + "," + p.y; }
 
         static char Glyph (List<Piece> here, bool floor) {
             Piece top = here.OrderBy(Rank).FirstOrDefault();
@@ -97,8 +145,8 @@ namespace Example {
                 case Door d: return d.IsOpen() ? 'd' : 'D';
                 case Wormhole _: return '@';
                 case Obstacle _: return '#';
-                case TrackCurve _: return '~';
-                case Track t: return Track(t);
+                case TrackCurve c: return c.transform.Cast<Transform>().Any(segment => segment.gameObject.activeSelf) ? '~' : ' ';
+                case Track t: return t.GetComponentInChildren<Renderer>()?.enabled == false ? ' ' : Track(t);
                 case ColoredPlatform _: return '.';
                 case null: return floor ? '.' : ' ';
                 default: return '?';

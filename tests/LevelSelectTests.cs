@@ -43,15 +43,15 @@ namespace Tests {
         [Fact]
         public void IconsAndPacksFollowProgressThroughTheAndOrAndSecondaryGates () {
             Play play = AtLevelSelect(s => s.completedLevels.Add(0));
-            Assert.EndsWith("level-1-1 completed, level-1-2 unlocked, level-1-3 unlocked", Map(play));
+            Assert.EndsWith("level-1-1 completed (yellow star), level-1-2 unlocked, level-1-3 unlocked", Map(play));
             Assert.DoesNotContain("Vela", play.player.Show());
 
             play = AtLevelSelect(s => { s.completedLevels.Add(0); s.completedLevels.Add(2); s.completedSecondaryLevels.Add(1); });
-            Assert.EndsWith("level-1-3 completed, level-2-1 unlocked, level-2-2 unlocked, level-2-3 locked", Map(play));
+            Assert.EndsWith("level-1-3 completed (yellow star), level-2-1 unlocked, level-2-2 unlocked, level-2-3 locked", Map(play));
             Assert.Contains("Vela", play.player.Show());
 
             play = AtLevelSelect(s => s.completedLevels.AddRange(new[] { 0, 1, 3 }));
-            Assert.EndsWith("level-2-1 completed, level-2-2 locked, level-2-3 locked", Map(play));
+            Assert.EndsWith("level-2-1 completed (yellow star), level-2-2 locked, level-2-3 locked", Map(play));
             play.NoErrors();
         }
 
@@ -77,7 +77,7 @@ namespace Tests {
             Assert.False(levelSelect.showingPackUnlockAnimation);
             Assert.Equal("levelselect_unlocked_new_pack", levelSelect.GetComponent<AudioSource>().lastOneShot.name);
             Assert.Contains("Vela", play.player.Show());
-            Assert.Contains("level-1-2 completed, level-1-3 unlocked, level-2-1 unlocked, level-2-2 locked", Map(play));
+            Assert.Contains("level-1-2 completed (white star), level-1-3 unlocked, level-2-1 unlocked, level-2-2 locked", Map(play));
             play.NoErrors();
         }
 
@@ -205,7 +205,7 @@ namespace Tests {
             play.player.SetToggle("Unlock All Levels", true);
             play.player.Wait(1.5f);
             Assert.False(Play.Find<LevelSelectButtons>().menu.gameObject.activeSelf);
-            Assert.EndsWith("level-1-1 completed, level-1-2 unlocked, level-1-3 unlocked, level-2-1 unlocked, level-2-2 unlocked, level-2-3 unlocked", Map(play));
+            Assert.EndsWith("level-1-1 completed (yellow star), level-1-2 unlocked, level-1-3 unlocked, level-2-1 unlocked, level-2-2 unlocked, level-2-3 unlocked", Map(play));
             Assert.Contains("\"unlockAllLevels\":true", Progress(play));
 
             long old = Play.Find<Progress>().State.id;

@@ -32,14 +32,14 @@ namespace Tests {
         public void DraggingDrawsErasesAndReroutesTrack () {
             Play play = new Play().IntoLevel();
             play.player.Drag(Play.Tiles("1,1 2,1 3,1 4,1 5,1"));
-            Assert.EndsWith("d─────D─D─~", Row(play, 1));
+            Assert.EndsWith("d─────D─D", Row(play, 1));
             play.player.Drag(Play.Tiles("5,1 4,1 3,1"));
-            Assert.EndsWith("d──╴.╶D─D─~", Row(play, 1));
+            Assert.EndsWith("d──╴.╶D─D", Row(play, 1));
             play.player.Drag(Play.Tiles("2,1 2,0 3,0 4,0 5,0 5,1"));
             Assert.EndsWith(".┌──┐", Row(play, 0));
-            Assert.EndsWith("d─┘..└D─D─~", Row(play, 1));
+            Assert.EndsWith("d─┘..└D─D", Row(play, 1));
             play.player.Drag(Play.Tiles("2,1 2,2"));
-            Assert.EndsWith("d─╴..└D─D─~", Row(play, 1));
+            Assert.EndsWith("d─╴..└D─D", Row(play, 1));
             play.NoErrors();
         }
 
@@ -80,6 +80,7 @@ namespace Tests {
             GameObject indicator = play.Level.GetComponent<Build>().activeTileIndicator;
             play.player.Pointer(play.player.TileOnScreen(new Vector2i(5, 1)));
             Assert.True(indicator.activeSelf);
+            Assert.Contains("indicator: 5,1", play.player.Show());
             Assert.Equal(new Vector2i(5, 1), Vector2i.FromVector3(play.Level.container.InverseTransformPoint(indicator.transform.position)));
             play.player.Pointer(play.player.TileOnScreen(new Vector2i(3, 0)));
             Assert.False(indicator.activeSelf);
@@ -198,9 +199,11 @@ namespace Tests {
             play.player.Drag(Play.Tiles("1,1 2,1 3,1 4,1 5,1"));
             ExitTrack exit = play.Level.GetPieces<ExitTrack>().Single();
             Locomotive locomotive = play.Level.GetPiece<Locomotive>();
+            Assert.DoesNotContain("─~", play.player.Show());
             Run(play);
             Assert.True(Play.Find<Progress>().IsCompleted(First));
             Assert.True(exit.halfTrack.activeSelf);
+            Assert.Contains("─~", play.player.Show());
             TrackCurve curve = play.Level.GetPieces<TrackCurve>().Single(c => c.position.x > 5);
             play.WaitUntil(() => Vector3.Distance(locomotive.transform.position, curve.transform.position) < 3f);
             play.Arrive("Level Select");

@@ -1,5 +1,5 @@
-// Squashing passengers by holding the pointer on them, the level buttons' tooltips, and the first level's swipe
-// tutorial.
+// Squashing passengers by holding the pointer or, on a phone, a finger on them, the level buttons' tooltips,
+// and the first level's swipe tutorial.
 using System.Linq;
 using Example;
 using UnityEngine;
@@ -20,6 +20,7 @@ namespace Tests {
             play.player.Hold(play.player.TileOnScreen(Tile(2, 2)));
             play.player.Wait(0.2f);
             Assert.Equal(0.5f, passenger.transform.localScale.y);
+            Assert.Contains("squashed: 2,2", play.player.Show());
             Assert.Equal("alien_squash_tall", Sound(play.Level));
             play.player.Release();
             play.player.Wait(0.5f);
@@ -36,6 +37,19 @@ namespace Tests {
             }
             play.player.Release();
             Assert.Equal(TrackType.Partial, play.Level.GetPieceAt<Track>(Tile(4, 1)).type);
+            play.NoErrors();
+        }
+
+        [Fact]
+        public void OnAPhoneAFingerSquashesAPassengerAndDrawsTheTrackThatCompletesTheLevel () {
+            Play play = new Play(configure: s => s.platform = RuntimePlatform.Android).IntoLevel();
+            play.player.Hold(play.player.TileOnScreen(Tile(2, 2)));
+            play.player.Wait(0.2f);
+            Assert.Contains("squashed: 2,2", play.player.Show());
+            play.player.Release();
+            play.player.Drag(Play.Tiles("1,1 2,1 3,1 4,1 5,1"));
+            play.player.Click("Play");
+            play.WaitUntil(() => Play.Find<Simulator>().Complete, 15f);
             play.NoErrors();
         }
 
@@ -62,6 +76,7 @@ namespace Tests {
             Level level = play.Level;
             System.Func<Vector2i, float> distance = tile => Vector2.Distance(finger.transform.position, Camera.main.WorldToScreenPoint(level.container.TransformPoint(tile.ToVector3())));
             play.WaitUntil(() => finger.gameObject.activeSelf && finger.crossFadeAlpha == 1f && distance(Tile(1, 1)) < 1f, 5f);
+            Assert.Contains("finger: 1,1", play.player.Show());
             play.WaitUntil(() => distance(Tile(3, 1)) < 10f, 2f);
             play.WaitUntil(() => distance(Tile(5, 1)) < 1f, 2f);
 

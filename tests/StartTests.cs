@@ -23,7 +23,7 @@ namespace Tests {
             string screen = play.player.Show();
             Assert.Contains("scene: level-1-1", screen);
             Assert.Contains("Level Select", screen);
-            Assert.Contains("~DCLd╴...╶D─D─~", screen);
+            Assert.Contains("~DCLd╴...╶D─D\n", screen);
             Assert.Contains("\"lastPlayed\":0", File.ReadAllText(Path.Combine(play.data, "profile_1", "progress")));
             Assert.Contains("\"id\":\"profile_1\"", File.ReadAllText(Path.Combine(play.data, "profiles")));
             play.NoErrors();

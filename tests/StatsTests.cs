@@ -1,5 +1,6 @@
 // Stats messages: what Logger queues while playing reaches the stats server (run in-process on a free port),
-// and messages queued while the server is down go once it is up.
+// and messages queued while the server is down are saved when the game goes to the background and go once it
+// is up, after a restart.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -55,7 +56,7 @@ namespace Tests {
         }
 
         [Fact]
-        public void MessagesQueuedWhileTheServerIsDownGoOnceItIsUp () {
+        public void MessagesQueuedWhileTheServerIsDownAreSavedInTheBackgroundAndGoAfterARestartOnceItIsUp () {
             Server server = new Server();
             server.Start(0, null, echo: false);
             int port = server.Port;
@@ -63,12 +64,18 @@ namespace Tests {
 
             Play play = new Play(configure: s => s.statsUrl = "http://127.0.0.1:" + port).IntoLevel();
             int level = Play.Find<Progress>().LastPlayed;
-            play.player.Wait(6f);
+            play.player.Drag(Play.Tiles("1,1 2,1 3,1 4,1 5,1"));
+            play.player.Tap("Play");
+            play.Arrive("Level Select");
+            play.player.Background();
+            play = play.Restart();
+            play.player.Tap("Space");
 
             server = new Server();
             server.Start(port, null, echo: false);
             try {
-                UntilServerHas(play, () => server.Messages.Any(m => !m.NewUser && m.Level == level && m.State == 0));
+                // Only the saved queue holds the completion with its solution: catching up after a restart sends none.
+                UntilServerHas(play, () => server.Messages.Any(m => m.Level == level && m.State == 1 && !string.IsNullOrEmpty(m.Solution)));
                 StatsMessage[] messages = server.Messages;
                 Assert.True(messages[0].NewUser);
                 Assert.Equal(messages.Last(m => m.NewUser).User, messages.Last().User);
