@@ -1,7 +1,7 @@
 // Builds the main scene: the game object (Config, Profiles, Progress, Logger, FatController), the music
 // channels, the title screen, a placeholder camera and the event system; the demo kiosk's auto-reset (on only
-// in a demo build), the screen timeout kept off while touching (Android), and, in a trailer build, the trailer
-// camera controls.
+// in a demo build), the screen timeout kept off while touching (Android), the full screen resolution fixed
+// (macOS), and, in a trailer build, the trailer camera controls.
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.EventSystems;
@@ -41,6 +41,7 @@ namespace Example {
             controller.placeholderCamera = camera;
             Kit.Node("EventSystem").Add<EventSystem>().gameObject.Add<SetDragThresholdByDPI>().dragThresholdAt96dpi = 10;
             Kit.Node("Screen Timeout").Add<DelayScreenTimeout>().delay = 30f;
+            Kit.Node("Full Screen Resolution").Add<FixFullScreenResolution>();
             Demo(assets, controller, progress, settings.demo);
             if(settings.trailer) {
                 TrailerCameraControls(assets);

@@ -52,6 +52,7 @@ namespace Example {
                     .Select(t => t.name + " at " + t.position + " turned " + t.eulerAngles + " scaled " + t.localScale);
                 s.AppendLine("objects: " + string.Join(", ", objects));
             }
+            s.AppendLine("screen: " + Screen.width + "x" + Screen.height + (Screen.fullScreen ? " fullscreen" : ""));
             Music music = Object.FindObjectOfType<Music>();
             if(music != null) {
                 IEnumerable<string> playing = new[] { music.menu, music.ambience, music.overlay, music.credits }.Where(c => c.audio.isPlaying).Select(Channel);

@@ -1,5 +1,5 @@
 // The tools in scenes, from the example's settings and input: the version label, the demo kiosk's auto-reset,
-// the trailer camera controls, DOTween's sample scenes and the mobile-only helpers.
+// the trailer camera controls, DOTween's sample scenes, the mobile-only helpers and the macOS full screen one.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -149,6 +149,16 @@ namespace Tests {
             play.player.Pointer(play.player.TileOnScreen(new Vector2i(1, 1)));
             play.player.Frame();
             Assert.True(indicator.localScale.x > 1.1f, "scaled to " + indicator.localScale.x);
+        }
+
+        [Fact]
+        public void OnMacOSGoingFullscreenTakesTheFullResolution () {
+            foreach(RuntimePlatform platform in new[] { RuntimePlatform.LinuxPlayer, RuntimePlatform.OSXPlayer }) {
+                Play play = new Play(configure: s => s.platform = platform);
+                Screen.fullScreen = true;
+                play.player.Wait(0.1f);
+                Assert.Contains(platform == RuntimePlatform.OSXPlayer ? "screen: 1920x1080 fullscreen" : "screen: 1280x720 fullscreen", play.player.Show());
+            }
         }
 
         [Fact]
