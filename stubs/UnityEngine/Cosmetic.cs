@@ -94,11 +94,7 @@ namespace UnityEngine {
     public class MeshRenderer : Renderer {}
 
     public class SkinnedMeshRenderer : Renderer {
-        readonly Dictionary<int, float> weights = new Dictionary<int, float>();
-
-        public void SetBlendShapeWeight (int index, float value) { weights[index] = value; }
-
-        public float GetBlendShapeWeight (int index) { return weights.TryGetValue(index, out float value) ? value : 0f; }
+        public void SetBlendShapeWeight (int index, float value) { }
     }
 
     public class RuntimeAnimatorController : Object {}

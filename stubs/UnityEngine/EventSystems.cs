@@ -69,8 +69,6 @@ namespace UnityEngine.EventSystems {
 
         public static EventSystem current { get; set; }
 
-        internal GameObject currentSelectedGameObject { get; private set; }
-
         protected override void OnEnable () { current = this; }
 
         protected override void OnDisable () {
@@ -79,7 +77,7 @@ namespace UnityEngine.EventSystems {
             }
         }
 
-        public void SetSelectedGameObject (GameObject selected) { currentSelectedGameObject = selected; }
+        public void SetSelectedGameObject (GameObject selected) { }
 
         public void RaycastAll (PointerEventData eventData, List<RaycastResult> raycastResults) {
             raycastResults.Clear();

@@ -28,7 +28,6 @@ namespace UnityEngine.Events {
             }
         }
 
-        public int listenerCount { get { return listeners.Count; } }
     }
 
     [Serializable]

@@ -157,7 +157,7 @@ namespace UnityEngine {
 
         public override string name { get { return owner.name; } set { owner.name = value; } }
 
-        public string tag { get { return owner.tag; } set { owner.tag = value; } }
+        public string tag { get { return owner.tag; } }
 
         public T GetComponent<T> () { return owner.GetComponent<T>(); }
 
@@ -245,7 +245,6 @@ namespace UnityEngine {
 
         public void StopCoroutine (string methodName) { Coroutines.Stop(this, c => c.methodName == methodName); }
 
-        public void StopAllCoroutines () { Coroutines.Stop(this, c => true); }
 
         public void Invoke (string methodName, float time) { Coroutines.Invoke(this, methodName, time); }
 
