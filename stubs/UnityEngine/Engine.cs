@@ -48,6 +48,7 @@ namespace UnityEngine {
             Coroutines.Reset();
             Time.Reset();
             Input.Reset();
+            Social.Reset();
             Debug.errors.Clear();
         }
 

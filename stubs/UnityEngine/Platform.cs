@@ -103,6 +103,8 @@ namespace UnityEngine {
         class Platform : ISocialPlatform, ILocalUser {
             public ILocalUser localUser { get { return this; } }
 
+            public bool authenticated { get { return false; } }
+
             public void Authenticate (Action<bool> callback) { callback(false); }
 
             public void ShowAchievementsUI () { Console.WriteLine("[social] achievements"); }
@@ -111,6 +113,9 @@ namespace UnityEngine {
         public static ISocialPlatform Active { get; set; } = new Platform();
 
         public static ILocalUser localUser { get { return Active.localUser; } }
+
+        // A new start: no other platform is active.
+        internal static void Reset () { Active = new Platform(); }
     }
 
     // A real HTTP GET. Where the stats server setting is given, it takes the place of the scheme and host of
@@ -164,6 +169,8 @@ namespace UnityEngine {
 
 namespace UnityEngine.SocialPlatforms {
     public interface ILocalUser {
+        bool authenticated { get; }
+
         void Authenticate (System.Action<bool> callback);
     }
 
