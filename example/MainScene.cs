@@ -20,6 +20,7 @@ namespace Example {
             config.audioMixer = mixer;
             config.sounds = assets.sounds;
             config.minimumPortraitScreenSizeInches = 6f;
+            game.Add<GooglePlayGameServices>();
             game.Add<Profiles>();
             Progress progress = game.Add<Progress>();
             progress.achievements = assets.achievements;

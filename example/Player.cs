@@ -20,13 +20,14 @@ namespace Example {
         public bool demo;
         public bool trailer;
         public string scene;
+        public string cloud;
 
         // From the environment first, then the command line: --data, --assets, --platform, --language,
-        // --steam, --stats-url, --seed, --demo, --trailer, --scene.
+        // --steam, --stats-url, --seed, --demo, --trailer, --scene, --cloud.
         public static Settings Read (string[] args) {
             Settings s = new Settings();
             Dictionary<string, string> values = new Dictionary<string, string>();
-            foreach(string key in new[] { "data", "assets", "platform", "language", "steam", "stats-url", "seed", "demo", "trailer", "scene" }) {
+            foreach(string key in new[] { "data", "assets", "platform", "language", "steam", "stats-url", "seed", "demo", "trailer", "scene", "cloud" }) {
                 string env = Environment.GetEnvironmentVariable("TRAINS_" + key.ToUpperInvariant().Replace('-', '_'));
                 if(env != null) {
                     values[key] = env;
@@ -50,6 +51,7 @@ namespace Example {
                     case "demo": s.demo = v.Value == "1" || v.Value == "true"; break;
                     case "trailer": s.trailer = v.Value == "1" || v.Value == "true"; break;
                     case "scene": s.scene = v.Value; break;
+                    case "cloud": s.cloud = v.Value; break;
                     default: throw new ArgumentException("Unknown setting: " + v.Key);
                 }
             }
@@ -88,6 +90,7 @@ namespace Example {
             Application.systemLanguage = settings.language;
             Steamworks.SteamAPI.running = settings.steam;
             WWW.serverBaseUrl = settings.statsUrl;
+            GooglePlayGames.PlayGamesPlatform.cloudFolder = settings.cloud == null ? null : Path.GetFullPath(settings.cloud);
             Input.mousePresent = !Application.isMobilePlatform;
             Screen.SetResolution(1280, 720, false);
             UnityEngine.Random.InitState(settings.seed);

@@ -11,6 +11,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
+using GooglePlayGames.BasicApi;
+using GooglePlayGames.BasicApi.SavedGame;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -37,6 +40,7 @@ public class Progress : MonoBehaviour
     private Config config;
     private Logger logger;
     private Profiles profiles;
+    private ISavedGameClient savedGameClient;
     /// <summary>
     /// Non-null while the achievement coroutine runs, so repeated Load calls start it only once.
     /// </summary>
@@ -104,6 +108,12 @@ public class Progress : MonoBehaviour
         get { return loaded; }
     }
 
+    public ISavedGameClient SavedGameClient
+    {
+        get { return savedGameClient; }
+        set { savedGameClient = value; }
+    }
+
     private void Awake()
     {
         loaded = false;
@@ -167,6 +177,12 @@ public class Progress : MonoBehaviour
         state.modified = DateTime.UtcNow;
         persistence.Save(state);
 
+        if (config.CloudSave && savedGameClient != null && Social.localUser.authenticated)
+        {
+            savedGameClient.OpenWithAutomaticConflictResolution(profiles.Current.id, DataSource.ReadCacheOrNetwork,
+                ConflictResolutionStrategy.UseLongestPlaytime, OnCloudSaveOpenedToCommit);
+        }
+
         profiles.Current.description = GetSaveDescription();
         profiles.Current.modified = DateTime.UtcNow;
         profiles.Save();
@@ -209,6 +225,11 @@ public class Progress : MonoBehaviour
 
         if (config.CloudSave)
         {
+            if (savedGameClient != null && Social.localUser.authenticated)
+            {
+                savedGameClient.OpenWithAutomaticConflictResolution(profiles.Current.id, DataSource.ReadCacheOrNetwork,
+                    ConflictResolutionStrategy.UseLongestPlaytime, OnCloudSaveOpenedToRead);
+            }
         }
 
         logger.Load();
@@ -218,6 +239,44 @@ public class Progress : MonoBehaviour
         if (checkAchievements == null)
         {
             checkAchievements = StartCoroutine(CheckAchievements());
+        }
+    }
+
+    private void OnCloudSaveOpenedToRead(SavedGameRequestStatus status, ISavedGameMetadata metadata)
+    {
+        if (status == SavedGameRequestStatus.Success)
+        {
+            savedGameClient.ReadBinaryData(metadata, OnCloudSaveRead);
+        }
+    }
+
+    /// <summary>
+    /// An empty saved game is one never committed. MergeIn leaves the result in state, which is
+    /// then saved and committed back.
+    /// </summary>
+    private void OnCloudSaveRead(SavedGameRequestStatus status, byte[] data)
+    {
+        if (status != SavedGameRequestStatus.Success)
+        {
+            return;
+        }
+
+        GameState cloudState = null;
+        if (data.Length > 0)
+        {
+            cloudState = JsonUtility.FromJson<GameState>(Encoding.UTF8.GetString(data));
+        }
+
+        state.MergeIn(cloudState);
+        Save();
+    }
+
+    private void OnCloudSaveOpenedToCommit(SavedGameRequestStatus status, ISavedGameMetadata metadata)
+    {
+        if (status == SavedGameRequestStatus.Success)
+        {
+            savedGameClient.CommitUpdate(metadata, new SavedGameMetadataUpdate(),
+                Encoding.UTF8.GetBytes(JsonUtility.ToJson(state)), delegate { });
         }
     }
 
