@@ -190,6 +190,7 @@ public class OptionsMenu : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
 		sounds.onValueChanged.RemoveListener(SetSoundsVolumeTo);
 		
 		allowPortrait.isOn = config.AllowPortrait;
+		cloudSave.isOn = config.CloudSave;
 		toggleFullScreen.isOn = Screen.fullScreen;
 		unlockAllLevels.isOn = progress.UnlockAllLevels;
 		music.value = config.MusicVolume;
@@ -625,6 +626,28 @@ public class OptionsMenu : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
 	
 	void SetCloudSaveTo(bool enabled)
 	{
+		config.CloudSave = enabled;
+		config.Save();
+		
+		if (enabled && !Social.localUser.authenticated)
+		{
+			cloudSaveBox.SetActive(false);
+			cloudSaveLoading.SetActive(true);
+			
+			Social.localUser.Authenticate(OnAuthenticatedCloudSave);
+		}
+	}
+	
+	void OnAuthenticatedCloudSave(bool success)
+	{
+		cloudSaveBox.SetActive(true);
+		cloudSaveLoading.SetActive(false);
+		
+		if (success)
+		{
+			config.ShouldLogIn = true;
+			config.Save();
+		}
 	}
 	
 	IEnumerator UpdateFullScreenState()
