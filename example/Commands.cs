@@ -26,11 +26,6 @@ namespace Example {
   background                the window loses its focus, or a phone sends the app to the background
   quit";
 
-        static Vector2i Tile (string s) {
-            string[] xy = s.Split(',');
-            return new Vector2i(int.Parse(xy[0]), int.Parse(xy[1]));
-        }
-
         static string Rest (string[] words, int from, int dropLast = 0) { return string.Join(" ", words.Skip(from).Take(words.Length - from - dropLast)); }
 
         // Runs one command; false ends the program.
@@ -44,10 +39,10 @@ namespace Example {
                 case "press": player.Press(Rest(words, 1), true); break;
                 case "release": player.Press(Rest(words, 1), false); break;
                 case "axis": Input.SetAxis(Rest(words, 1, 1), float.Parse(words[words.Length - 1])); player.Frame(); break;
-                case "drag": player.Drag(words.Skip(1).Select(Tile).ToList()); break;
-                case "hold": player.Hold(player.TileOnScreen(Tile(words[1]))); break;
+                case "drag": player.Drag(words.Skip(1).Select(Player.Tile).ToList()); break;
+                case "hold": player.Hold(player.TileOnScreen(Player.Tile(words[1]))); break;
                 case "up": player.Release(); break;
-                case "point": player.Pointer(player.TileOnScreen(Tile(words[1]))); break;
+                case "point": player.Pointer(player.TileOnScreen(Player.Tile(words[1]))); break;
                 case "slider": player.SetSlider(Rest(words, 1, 1), float.Parse(words[words.Length - 1])); break;
                 case "choose": player.Choose(Rest(words, 1, 1), int.Parse(words[words.Length - 1])); break;
                 case "type": player.Type(Rest(words, 1, 1), words[words.Length - 1]); break;

@@ -85,11 +85,7 @@ namespace Example {
             Locomotive locomotive = Kit.Node("Locomotive", parent).Add<Locomotive>();
             locomotive.sounds = assets.sounds;
             Kit.Model(locomotive.transform);
-            GameObject driver = Kit.Node("Driver", locomotive.transform);
-            driver.Add<Animator>();
-            locomotive.driver = driver.Add<Driver>();
-            locomotive.driver.minimumFiddleDelay = locomotive.driver.minimumStretchOrWaveDelay = 2f;
-            locomotive.driver.maximumFiddleDelay = locomotive.driver.maximumStretchOrWaveDelay = 5f;
+            Kit.Driver(locomotive);
             return locomotive;
         }
 
@@ -97,9 +93,7 @@ namespace Example {
             Carriage carriage = Kit.Node("Carriage", parent).Add<Carriage>();
             carriage.sounds = assets.sounds;
             Kit.Model(carriage.transform);
-            carriage.slimeRenderer = Kit.Model(carriage.transform, "Slime");
-            carriage.slimeSplash = Kit.Node("Slime Splash", carriage.transform).Add<ParticleSystem>();
-            carriage.stinkLines = Kit.Node("Stink Lines", carriage.transform).Add<ParticleSystem>();
+            Kit.Slime(carriage);
             return carriage;
         }
     }

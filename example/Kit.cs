@@ -50,6 +50,29 @@ namespace Example {
             return t.gameObject.Add<Button>();
         }
 
+        // A locomotive's driver, who fiddles, stretches or waves every few seconds.
+        public static void Driver (Locomotive locomotive) {
+            GameObject driver = Node("Driver", locomotive.transform);
+            driver.Add<Animator>();
+            locomotive.driver = driver.Add<Driver>();
+            locomotive.driver.minimumFiddleDelay = locomotive.driver.minimumStretchOrWaveDelay = 2f;
+            locomotive.driver.maximumFiddleDelay = locomotive.driver.maximumStretchOrWaveDelay = 5f;
+        }
+
+        // A carriage's slime, with its splash and stink lines.
+        public static void Slime (Carriage carriage) {
+            carriage.slimeRenderer = Model(carriage.transform, "Slime");
+            carriage.slimeSplash = Node("Slime Splash", carriage.transform).Add<ParticleSystem>();
+            carriage.stinkLines = Node("Stink Lines", carriage.transform).Add<ParticleSystem>();
+        }
+
+        // A control with its image, as UI controls are made.
+        public static T Control<T> (string name, Transform parent, Rect rect) where T : Component {
+            RectTransform t = Ui(name, parent, rect);
+            t.gameObject.Add<Image>();
+            return t.gameObject.Add<T>();
+        }
+
         public static Text Text (string name, Transform parent, Rect rect, string text = "") {
             Text label = Ui(name, parent, rect).gameObject.Add<Text>();
             label.text = text;
@@ -59,7 +82,7 @@ namespace Example {
 
         // Lays a spline's points out as the editor saved them: its serialized fields are read from JSON.
         public static BezierSpline Spline (BezierSpline spline, params Vector3[] points) {
-            string json = JsonUtility.ToJson(new SplineData { points = points, modes = new BezierControlPointMode[(points.Length - 1) / 3 + 1] });
+            string json = JsonUtility.ToJson(new SplineData { points = points });
             JsonUtility.FromJsonOverwrite(json, spline);
             return spline;
         }
@@ -67,7 +90,6 @@ namespace Example {
         [System.Serializable]
         class SplineData {
             public Vector3[] points;
-            public BezierControlPointMode[] modes;
         }
 
         // A text whose words come from the strings table, in the chosen language.

@@ -59,11 +59,6 @@ namespace Example {
 
         int Setting (string key, int fallback) { return settings.TryGetValue(key, out string v) ? int.Parse(v) : fallback; }
 
-        static Vector2i Tile (string xy) {
-            string[] parts = xy.Split(',');
-            return new Vector2i(int.Parse(parts[0]), int.Parse(parts[1]));
-        }
-
         readonly List<SecretObstacle>[] obstacles = { new List<SecretObstacle>(), new List<SecretObstacle>(), new List<SecretObstacle>() };
         readonly List<TrackCurve> exitCurves = new List<TrackCurve>();
 
@@ -135,7 +130,7 @@ namespace Example {
                 }
             }
             if(settings.TryGetValue("marker", out string marker)) {
-                Marker(root.transform, Tile(marker));
+                Marker(root.transform, Player.Tile(marker));
             }
             if(settings.ContainsKey("outer")) {
                 Final(root);
@@ -246,24 +241,12 @@ namespace Example {
             for(int i = 0; i <= carriages + 2; i++, p -= inward) {
                 LockedTrack(p, inward, TrackType.Straight);
             }
-            Locomotive locomotive = Piece<Locomotive>("Locomotive", entry - inward, inward);
-            GameObject driver = Kit.Node("Driver", locomotive.transform).gameObject;
-            driver.Add<Animator>();
-            locomotive.driver = driver.Add<Driver>();
-            locomotive.driver.minimumFiddleDelay = locomotive.driver.minimumStretchOrWaveDelay = 2f;
-            locomotive.driver.maximumFiddleDelay = locomotive.driver.maximumStretchOrWaveDelay = 5f;
+            Kit.Driver(Piece<Locomotive>("Locomotive", entry - inward, inward));
             for(int i = 0; i < carriages; i++) {
-                Carriage(entry - inward * (2 + i), inward);
+                Kit.Slime(Piece<Carriage>("Carriage", entry - inward * (2 + i), inward));
             }
             Door(p + inward, -inward);
             Curve(p, -inward);
-        }
-
-        void Carriage (Vector2i p, Vector2i direction) {
-            Carriage carriage = Piece<Carriage>("Carriage", p, direction);
-            carriage.slimeRenderer = Kit.Model(carriage.transform, "Slime");
-            carriage.slimeSplash = Kit.Node("Slime Splash", carriage.transform).Add<ParticleSystem>();
-            carriage.stinkLines = Kit.Node("Stink Lines", carriage.transform).Add<ParticleSystem>();
         }
 
         // Each exit: the inner exit door at the board's edge, a track, the outer exit door with its exit
@@ -356,7 +339,7 @@ namespace Example {
             final.obstaclesForOuterFourPassengers = obstacles[0].ToArray();
             final.obstaclesForFirstCarriageSlimed = obstacles[1].ToArray();
             final.obstaclesForOther = obstacles[2].ToArray();
-            final.outerFourPassengers = settings["outer"].Split(' ').Select(t => level.GetComponentsInChildren<Passenger>().Single(p => Vector2i.FromVector3(p.transform.localPosition) == Tile(t))).ToArray();
+            final.outerFourPassengers = settings["outer"].Split(' ').Select(t => level.GetComponentsInChildren<Passenger>().Single(p => Vector2i.FromVector3(p.transform.localPosition) == Player.Tile(t))).ToArray();
             Locomotive locomotive = level.GetComponentsInChildren<Locomotive>()[0];
             final.firstCarriage = level.GetComponentsInChildren<Carriage>().Single(c => c.transform.localPosition == locomotive.transform.localPosition - locomotive.transform.forward);
             string[] displays = settings["displays"].Split(' ');

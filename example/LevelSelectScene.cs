@@ -24,12 +24,6 @@ namespace Example {
             return graphic;
         }
 
-        static T Control<T> (string name, Transform parent, Rect rect) where T : Component {
-            RectTransform t = Kit.Ui(name, parent, rect);
-            t.gameObject.Add<Image>();
-            return t.gameObject.Add<T>();
-        }
-
         public static void Build (Assets assets, bool demo) {
             GameObject camera = Kit.Node("Level Select Camera");
             camera.tag = "MainCamera";
@@ -61,7 +55,7 @@ namespace Example {
         }
 
         static ScrollRectWithZoom Map (Assets assets, Transform map) {
-            ScrollRectWithZoom scrollRect = Control<ScrollRectWithZoom>("Map View", map, Kit.FullScreen);
+            ScrollRectWithZoom scrollRect = Kit.Control<ScrollRectWithZoom>("Map View", map, Kit.FullScreen);
             scrollRect.scrollSensitivity = 0.25f;
             scrollRect.viewport = Kit.Ui("Viewport", scrollRect.transform, Kit.FullScreen);
             scrollRect.viewport.anchorMin = Vector2.zero;
@@ -174,16 +168,16 @@ namespace Example {
             aboutToProgress.end = (RectTransform) progress.transform;
 
             CanvasGroup settingsGroup = Kit.Group("Settings Menu", container, Kit.FullScreen);
-            Toggle fullScreen = Control<Toggle>("Fullscreen", settingsGroup.transform, Kit.Rect(0f, 0f, 80f, 80f));
-            Toggle allowPortrait = Control<Toggle>("Allow Portrait", settingsGroup.transform, Kit.Rect(0f, 0f, 80f, 80f));
-            Slider music = Control<Slider>("Music Volume", settingsGroup.transform, Kit.Rect(0f, 0f, 80f, 80f));
-            Slider sounds = Control<Slider>("Sounds Volume", settingsGroup.transform, Kit.Rect(0f, 0f, 80f, 80f));
+            Toggle fullScreen = Kit.Control<Toggle>("Fullscreen", settingsGroup.transform, Kit.Rect(0f, 0f, 80f, 80f));
+            Toggle allowPortrait = Kit.Control<Toggle>("Allow Portrait", settingsGroup.transform, Kit.Rect(0f, 0f, 80f, 80f));
+            Slider music = Kit.Control<Slider>("Music Volume", settingsGroup.transform, Kit.Rect(0f, 0f, 80f, 80f));
+            Slider sounds = Kit.Control<Slider>("Sounds Volume", settingsGroup.transform, Kit.Rect(0f, 0f, 80f, 80f));
 
             CanvasGroup progressGroup = Kit.Group("Progress Menu", container, Kit.FullScreen);
             Button openClearProgress = Kit.Button("Clear Progress", progressGroup.transform, Kit.Rect(0f, 0f, 80f, 80f));
             CanvasGroup otherProgressGroup = Kit.Group("Other Progress Options", container, Kit.FullScreen);
-            Toggle cloudSave = Control<Toggle>("Cloud Save", otherProgressGroup.transform, Kit.Rect(0f, 0f, 80f, 80f));
-            Toggle unlockAllLevels = Control<Toggle>("Unlock All Levels", otherProgressGroup.transform, Kit.Rect(0f, 0f, 80f, 80f));
+            Toggle cloudSave = Kit.Control<Toggle>("Cloud Save", otherProgressGroup.transform, Kit.Rect(0f, 0f, 80f, 80f));
+            Toggle unlockAllLevels = Kit.Control<Toggle>("Unlock All Levels", otherProgressGroup.transform, Kit.Rect(0f, 0f, 80f, 80f));
             Button switchProfile = Kit.Button("Switch Profile", otherProgressGroup.transform, Kit.Rect(0f, 0f, 80f, 80f));
             CanvasGroup clearProgressGroup = Kit.Group("Clear Progress Menu", container, Kit.FullScreen);
             Button yes = Kit.Button("Yes", clearProgressGroup.transform, Kit.Rect(0f, 0f, 80f, 80f));

@@ -69,12 +69,6 @@ namespace Example {
             reset.resetWarning = "Returning to the title screen in {0}";
         }
 
-        static T Control<T> (string name, Transform parent, Rect rect) where T : Component {
-            RectTransform t = Kit.Ui(name, parent, rect);
-            t.gameObject.Add<Image>();
-            return t.gameObject.Add<T>();
-        }
-
         // The trailer camera controls: its settings panel, hidden as it starts, and the ranges of its settings.
         static void TrailerCameraControls (Assets assets) {
             RectTransform root = Kit.Ui("Trailer Camera Controls", null, Kit.Rect(20f, 120f, 300f, 480f));
@@ -82,12 +76,12 @@ namespace Example {
             controls.sounds = assets.sounds;
             RectTransform panel = Kit.Ui("Camera Controls", root, Kit.Rect(20f, 120f, 300f, 480f));
             controls.container = panel.gameObject;
-            controls.toggleTransitionEase = Control<Dropdown>("Transition Ease", panel, Kit.Rect(40f, 520f, 260f, 40f));
-            controls.toggleTransitionTime = Control<InputField>("Transition Time", panel, Kit.Rect(40f, 460f, 260f, 40f));
-            controls.analogueStickPanSmoothing = Control<Slider>("Pan Smoothing", panel, Kit.Rect(40f, 400f, 260f, 40f));
-            controls.analogueStickPanSpeed = Control<Slider>("Pan Speed", panel, Kit.Rect(40f, 340f, 260f, 40f));
-            controls.triggerZoomSmoothing = Control<Slider>("Zoom Smoothing", panel, Kit.Rect(40f, 280f, 260f, 40f));
-            controls.triggerZoomSpeed = Control<Slider>("Zoom Speed", panel, Kit.Rect(40f, 220f, 260f, 40f));
+            controls.toggleTransitionEase = Kit.Control<Dropdown>("Transition Ease", panel, Kit.Rect(40f, 520f, 260f, 40f));
+            controls.toggleTransitionTime = Kit.Control<InputField>("Transition Time", panel, Kit.Rect(40f, 460f, 260f, 40f));
+            controls.analogueStickPanSmoothing = Kit.Control<Slider>("Pan Smoothing", panel, Kit.Rect(40f, 400f, 260f, 40f));
+            controls.analogueStickPanSpeed = Kit.Control<Slider>("Pan Speed", panel, Kit.Rect(40f, 340f, 260f, 40f));
+            controls.triggerZoomSmoothing = Kit.Control<Slider>("Zoom Smoothing", panel, Kit.Rect(40f, 280f, 260f, 40f));
+            controls.triggerZoomSpeed = Kit.Control<Slider>("Zoom Speed", panel, Kit.Rect(40f, 220f, 260f, 40f));
             controls.minimumAnalogueStickPanSmoothing = 0.02f;
             controls.maximumAnalogueStickPanSmoothing = 0.5f;
             controls.minimumAnalogueStickPanSpeed = 50f;

@@ -128,6 +128,12 @@ namespace Example {
             return (Vector2) rect.TransformPoint(rect.rect.center);
         }
 
+        // A board tile written "X,Y".
+        public static Vector2i Tile (string xy) {
+            string[] parts = xy.Split(',');
+            return new Vector2i(int.Parse(parts[0]), int.Parse(parts[1]));
+        }
+
         // A tile's centre on the screen, on the raised plane that the board's pieces stand on.
         public Vector2 TileOnScreen (Vector2i tile) {
             Level level = UnityEngine.Object.FindObjectOfType<Level>() ?? throw new ArgumentException("No level is showing.");

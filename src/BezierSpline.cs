@@ -1,7 +1,6 @@
 /*
  * A chain of cubic Bézier curves sharing end points, kept in local space and evaluated in world
- * space. The parameter t runs from 0 to 1 across all curves; each curve joint has a control point
- * mode, kept for the editor that lays the points out.
+ * space. The parameter t runs from 0 to 1 across all curves.
  */
 using UnityEngine;
 
@@ -9,9 +8,6 @@ public class BezierSpline : MonoBehaviour {
 
 	[SerializeField]
 	private Vector3[] points;
-
-	[SerializeField]
-	private BezierControlPointMode[] modes;
 
 	[SerializeField]
 	private bool loop;

@@ -71,7 +71,7 @@ namespace Tests {
         public void NoErrors () { Assert.Empty(Debug.errors); }
 
         public static Vector2i[] Tiles (string path) {
-            return path.Split(' ').Select(s => s.Split(',')).Select(xy => new Vector2i(int.Parse(xy[0]), int.Parse(xy[1]))).ToArray();
+            return path.Split(' ').Select(Player.Tile).ToArray();
         }
     }
 }
