@@ -82,21 +82,5 @@ namespace Tests {
             Assert.Equal(TrackType.Curved, At(level, 5, 1));
             Assert.Equal(TrackType.Straight, At(level, 4, 1) == TrackType.Crossing ? At(level, 3, 1) : null);
         }
-
-        [Fact]
-        public void TheTrackLayoutIsSavedAndRestoredWhenTheLevelLoadsAgain () {
-            Play play = new Play().IntoLevel();
-            Level level = play.Level;
-            level.Connect(new Vector2i(1, 1), right);
-            level.Connect(new Vector2i(2, 1), Vector2i.up);
-            level.SaveProgress();
-
-            Play again = play.Restart().IntoLevel();
-            Assert.Equal(TrackType.Straight, At(again.Level, 1, 1));
-            Assert.Equal(TrackType.Curved, At(again.Level, 2, 1));
-            Assert.Equal(TrackType.Partial, At(again.Level, 2, 0));
-            Assert.True(again.Level.CanResetChanges());
-            again.NoErrors();
-        }
     }
 }

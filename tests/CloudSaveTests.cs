@@ -10,7 +10,7 @@ namespace Tests {
     public class CloudSaveTests {
         static Action<Settings> Cloud (string folder) { return s => { s.platform = RuntimePlatform.Android; s.cloud = folder; }; }
 
-        static string NewCloud () { return Path.Combine(Path.GetTempPath(), "trains-cloud-" + Guid.NewGuid().ToString("N")); }
+        static string NewCloud () { return Play.NewFolder("cloud"); }
 
         [Fact]
         public void ALevelCompletedWithOneDataFolderShowsCompletedWithAFreshOne () {

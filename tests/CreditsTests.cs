@@ -11,13 +11,6 @@ using CarriageState = GameState.FinalTrainCarriageState;
 namespace Tests {
     public class CreditsTests {
         // A profile saved at the level select with this progress; a key on the title opens it.
-        static Play AtLevelSelect (Action<GameState> progress = null) {
-            Play play = new Play(level: 0, progress: s => { s.playing = false; progress?.Invoke(s); });
-            play.player.Tap("Space");
-            play.Arrive("Level Select");
-            return play;
-        }
-
         // The options menu's credits button, under About.
         static void IntoCredits (Play play) {
             foreach(string name in new[] { "Menu", "About", "Credits" }) {
@@ -29,7 +22,7 @@ namespace Tests {
 
         [Fact]
         public void FromTheMenuTheTrainRunsUnderTheCameraUntilExitCancelOrTheLastPage () {
-            Play play = AtLevelSelect();
+            Play play = Play.AtLevelSelect();
             IntoCredits(play);
             MoveTrainAlongSpline move = Play.Find<MoveTrainAlongSpline>();
             Camera camera = Camera.main;
@@ -61,7 +54,7 @@ namespace Tests {
 
         [Fact]
         public void TheSavedFinalTrainShowsWithoutTheDriverAfterTheFourMonolithsAndALevelsTrainWarps () {
-            Play play = AtLevelSelect(s => {
+            Play play = Play.AtLevelSelect(s => {
                 s.finalTrain = new List<CarriageState> { CarriageState.ShownAndSlimed, CarriageState.Hidden, CarriageState.Shown };
                 s.finalLevelStage = GameState.FinalLevelStage.CompletedFourMonoliths;
             });

@@ -11,24 +11,6 @@ using Xunit;
 
 namespace Tests {
     public class LevelSelectTests {
-        // A profile saved at the level select with this progress; a key on the title opens it.
-        static Play Saved (Action<GameState> change, Action<Settings> configure = null) {
-            Play play = new Play(configure: configure, level: 0);
-            string file = Path.Combine(play.data, "profile_1", "progress");
-            GameState state = JsonUtility.FromJson<GameState>(File.ReadAllText(file));
-            state.playing = false;
-            change(state);
-            File.WriteAllText(file, JsonUtility.ToJson(state));
-            return play;
-        }
-
-        static Play AtLevelSelect (Action<GameState> change, Action<Settings> configure = null) {
-            Play play = Saved(change, configure);
-            play.player.Tap("Space");
-            play.Arrive("Level Select");
-            return play;
-        }
-
         static string Map (Play play) { return play.player.Show().Split('\n').First(l => l.StartsWith("map:")); }
 
         static void Click (Play play, params string[] names) {
@@ -42,24 +24,22 @@ namespace Tests {
 
         [Fact]
         public void IconsAndPacksFollowProgressThroughTheAndOrAndSecondaryGates () {
-            Play play = AtLevelSelect(s => s.completedLevels.Add(0));
+            Play play = Play.AtLevelSelect(s => s.completedLevels.Add(0));
             Assert.EndsWith("level-1-1 completed (yellow star), level-1-2 unlocked, level-1-3 unlocked", Map(play));
             Assert.DoesNotContain("Vela", play.player.Show());
 
-            play = AtLevelSelect(s => { s.completedLevels.Add(0); s.completedLevels.Add(2); s.completedSecondaryLevels.Add(1); });
+            play = Play.AtLevelSelect(s => { s.completedLevels.Add(0); s.completedLevels.Add(2); s.completedSecondaryLevels.Add(1); });
             Assert.EndsWith("level-1-3 completed (yellow star), level-2-1 unlocked, level-2-2 unlocked, level-2-3 locked", Map(play));
             Assert.Contains("Vela", play.player.Show());
 
-            play = AtLevelSelect(s => s.completedLevels.AddRange(new[] { 0, 1, 3 }));
+            play = Play.AtLevelSelect(s => s.completedLevels.AddRange(new[] { 0, 1, 3 }));
             Assert.EndsWith("level-2-1 completed (yellow star), level-2-2 locked, level-2-3 locked", Map(play));
             play.NoErrors();
         }
 
         [Fact]
         public void ACompletionShowsItsBadgeLineAndUnlocksAndANewPackAppearsWithItsSound () {
-            Play play = new Play(level: 1);
-            File.WriteAllText(Path.Combine(play.data, "profile_1", "progress"), Progress(play).Replace("\"completedLevels\":[]", "\"completedLevels\":[0]"));
-            play.IntoLevel();
+            Play play = new Play(level: 1, progress: s => s.completedLevels.Add(0)).IntoLevel();
             play.player.Drag(Play.Tiles("1,1 2,1 3,1 4,1 5,1 6,1 7,1 8,1"));
             play.player.Tap("Play");
             play.Arrive("Level Select");
@@ -83,7 +63,7 @@ namespace Tests {
 
         [Fact]
         public void AnUnlockedIconOpensItsLevelAndALockedOneDoesNothing () {
-            Play play = AtLevelSelect(s => s.completedLevels.AddRange(new[] { 0, 1 }));
+            Play play = Play.AtLevelSelect(s => s.completedLevels.AddRange(new[] { 0, 1 }));
             play.player.Click("level-2-2");
             play.player.Wait(1f);
             Assert.Equal("Level Select", Play.Find<FatController>().Scene);
@@ -98,7 +78,7 @@ namespace Tests {
 
         [Fact]
         public void TheMapPansAndZoomsAndItsZoomIsSavedAndRestored () {
-            Play play = AtLevelSelect(s => { s.completedLevels.Add(0); s.unlockAllLevels = true; });
+            Play play = Play.AtLevelSelect(s => { s.completedLevels.Add(0); s.unlockAllLevels = true; });
             ScrollRectWithZoom map = Play.Find<ScrollRectWithZoom>();
             Vector2 at = map.content.anchoredPosition;
             play.player.Pan(new Vector2(100f, 50f));
@@ -128,7 +108,7 @@ namespace Tests {
 
         [Fact]
         public void TheOptionsMenuAndItsSubmenusOpenAndClose () {
-            Play play = AtLevelSelect(s => s.completedLevels.Add(0));
+            Play play = Play.AtLevelSelect(s => s.completedLevels.Add(0));
             LevelSelectButtons ui = Play.Find<LevelSelectButtons>();
             Click(play, "Menu");
             Assert.True(ui.menu.interactable && ui.menu.alpha == 1f && Play.Find<LevelSelect>().group.alpha == 0f);
@@ -161,7 +141,7 @@ namespace Tests {
 
         [Fact]
         public void VolumeSlidersSetTheMixerAndWriteTheConfig () {
-            Play play = AtLevelSelect(s => s.completedLevels.Add(0));
+            Play play = Play.AtLevelSelect(s => s.completedLevels.Add(0));
             Click(play, "Menu", "Settings");
             play.player.SetSlider("Music Volume", 0.5f);
             play.player.SetSlider("Sounds Volume", 0.25f);
@@ -178,7 +158,7 @@ namespace Tests {
 
         [Fact]
         public void FullscreenTogglesOnADesktopAndPortraitOnAPhone () {
-            Play play = AtLevelSelect(s => s.completedLevels.Add(0));
+            Play play = Play.AtLevelSelect(s => s.completedLevels.Add(0));
             Click(play, "Menu", "Settings");
             Assert.DoesNotContain("Allow Portrait", play.player.Show());
             play.player.SetToggle("Fullscreen", true);
@@ -188,7 +168,7 @@ namespace Tests {
             Assert.False(Screen.fullScreen);
             Assert.Equal(1280, Screen.width);
 
-            play = AtLevelSelect(s => s.completedLevels.Add(0), s => s.platform = RuntimePlatform.Android);
+            play = Play.AtLevelSelect(s => s.completedLevels.Add(0), s => s.platform = RuntimePlatform.Android);
             Click(play, "Menu", "Settings");
             Assert.DoesNotContain("Fullscreen", play.player.Show());
             Assert.True(Play.Find<OptionsMenu>().allowPortrait.isOn && Screen.autorotateToPortrait);
@@ -200,7 +180,7 @@ namespace Tests {
 
         [Fact]
         public void UnlockAllLevelsThenClearProgressBackToAFreshProfile () {
-            Play play = AtLevelSelect(s => s.completedLevels.Add(0));
+            Play play = Play.AtLevelSelect(s => s.completedLevels.Add(0));
             Click(play, "Menu", "Progress");
             play.player.SetToggle("Unlock All Levels", true);
             play.player.Wait(1.5f);
@@ -223,7 +203,7 @@ namespace Tests {
 
         [Fact]
         public void TheDemoBuildsMenuUnlocksAllLevelsAndClearsProgress () {
-            Play play = AtLevelSelect(s => s.completedLevels.Add(0), s => s.demo = true);
+            Play play = Play.AtLevelSelect(s => s.completedLevels.Add(0), s => s.demo = true);
             Click(play, "Menu");
             Assert.Contains("buttons: Close Menu, Unlock All Levels, Clear Progress", play.player.Show());
             Click(play, "Unlock All Levels");
@@ -236,7 +216,7 @@ namespace Tests {
 
         [Fact]
         public void SwitchProfileShowsTheSlotsWithTheirDescriptions () {
-            Play play = AtLevelSelect(s => s.completedLevels.Add(0));
+            Play play = Play.AtLevelSelect(s => s.completedLevels.Add(0));
             Click(play, "Menu", "Progress", "Switch Profile");
             play.Arrive(null);
             Assert.Equal("1/6", Player.Find("Slot A Description").GetComponent<Text>().text);
@@ -253,14 +233,14 @@ namespace Tests {
             StringWriter printed = new StringWriter();
             Console.SetOut(printed);
             try {
-                Play play = AtLevelSelect(s => s.completedLevels.Add(0), s => s.steam = true);
+                Play play = Play.AtLevelSelect(s => s.completedLevels.Add(0), s => s.steam = true);
                 Click(play, "Menu", "Achievements", "About", "More Games");
                 Assert.Contains("[steam] ActivateGameOverlay Achievements", printed.ToString());
                 Assert.Contains("[open url] http://www.games-publisher.example/games/more/?platform=pc&from=cosmic", printed.ToString());
                 Click(play, "About", "Save and Quit");
                 Assert.True(play.player.Quit);
 
-                play = AtLevelSelect(s => s.completedLevels.Add(0), s => s.platform = RuntimePlatform.Android);
+                play = Play.AtLevelSelect(s => s.completedLevels.Add(0), s => s.platform = RuntimePlatform.Android);
                 Click(play, "Menu", "About", "Rate the Game");
                 Assert.Contains("[open url] market://details?id=com.example.trains", printed.ToString());
                 play.NoErrors();

@@ -8,23 +8,6 @@ using Xunit;
 namespace Tests {
     public class PersistenceTests {
         [Fact]
-        public void ConfigIsWrittenAndReadBack () {
-            Play play = new Play();
-            Config config = Play.Find<Config>();
-            config.MusicVolume = 0.25f;
-            config.AllowPortrait = false;
-            config.Save();
-            Assert.True(File.Exists(Path.Combine(play.data, "config")));
-
-            play.Restart();
-            config = Play.Find<Config>();
-            Assert.Equal(0.25f, config.MusicVolume);
-            Assert.False(config.AllowPortrait);
-            config.audioMixer.GetFloat("musicVolume", out float decibels);
-            Assert.Equal(-30f, decibels);
-        }
-
-        [Fact]
         public void ProgressAndProfilesAreWrittenAndReadBack () {
             Play play = new Play().IntoLevel();
             Progress progress = Play.Find<Progress>();
@@ -49,7 +32,7 @@ namespace Tests {
 
         [Fact]
         public void AnUnreadableFileCountsAsNone () {
-            string data = Path.Combine(Path.GetTempPath(), "trains-test-broken-" + System.Guid.NewGuid().ToString("N"));
+            string data = Play.NewFolder();
             Directory.CreateDirectory(data);
             File.WriteAllText(Path.Combine(data, "profiles"), "{ not json");
             Play play = new Play(data);

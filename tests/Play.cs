@@ -14,10 +14,18 @@ namespace Tests {
         public readonly string data;
         readonly Action<Settings> configure;
 
-        static Play () { Debug.quiet = true; }
+        // Every folder that the tests make lies in one, removed as the test run ends.
+        static readonly string root = Path.Combine(Path.GetTempPath(), "trains-tests-" + Environment.ProcessId);
+
+        static Play () {
+            Debug.quiet = true;
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => { if(Directory.Exists(root)) Directory.Delete(root, true); };
+        }
+
+        public static string NewFolder (string name = "data") { return Path.Combine(root, name + "-" + Guid.NewGuid().ToString("N")); }
 
         public Play (string data = null, Action<Settings> configure = null, int level = -1, Action<GameState> progress = null) {
-            this.data = data ?? Path.Combine(Path.GetTempPath(), "trains-test-" + Guid.NewGuid().ToString("N"));
+            this.data = data ?? NewFolder();
             if(level >= 0) {
                 PlayingLevel(this.data, level, progress);
             }
@@ -54,6 +62,14 @@ namespace Tests {
                 player.Frame();
             }
             Assert.True(condition(), "waited " + seconds + " s in vain\n" + player.Show());
+        }
+
+        // A profile saved at the level select with this progress; a key on the title opens it.
+        public static Play AtLevelSelect (Action<GameState> progress = null, Action<Settings> configure = null) {
+            Play play = new Play(configure: configure, level: 0, progress: s => { s.playing = false; progress?.Invoke(s); });
+            play.player.Tap("Space");
+            play.Arrive("Level Select");
+            return play;
         }
 
         // From the title, a key opens the default profile and goes to the last level played.

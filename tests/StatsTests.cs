@@ -22,7 +22,7 @@ namespace Tests {
             Assert.True(condition(), "the stats server waited " + seconds + " s in vain");
         }
 
-        static string LogFile () { return Path.Combine(Path.GetTempPath(), "trains-stats-" + Guid.NewGuid().ToString("N") + ".log"); }
+        static string LogFile () { return Directory.CreateDirectory(Play.NewFolder("stats")).FullName + "/stats.log"; }
 
         [Fact]
         public void PlayingALevelSendsNewUserOpenedAndCompletedWithItsSolution () {
@@ -51,7 +51,6 @@ namespace Tests {
             }
             finally {
                 server.Stop();
-                File.Delete(log);
             }
         }
 

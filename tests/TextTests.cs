@@ -16,7 +16,7 @@ namespace Tests {
 
         [Fact]
         public void TheConfiguredLanguageComesFirstAndAnUnsupportedOneFallsBack () {
-            string data = Path.Combine(Path.GetTempPath(), "trains-test-" + System.Guid.NewGuid().ToString("N"));
+            string data = Play.NewFolder();
             Directory.CreateDirectory(data);
             File.WriteAllText(Path.Combine(data, "config"), "{\"language\":\"French\"}");
             Assert.StartsWith("texts: Trains | Appuyez sur une touche", Title(new Play(data, s => s.language = SystemLanguage.English)));

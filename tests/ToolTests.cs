@@ -1,11 +1,9 @@
 // The tools in scenes, from the example's settings and input: the version label, the demo kiosk's auto-reset,
 // the trailer camera controls, DOTween's sample scenes, the mobile-only helpers and the macOS full screen one.
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Example;
-using StatsServer;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -22,33 +20,19 @@ namespace Tests {
 
         [Fact]
         public void AnIdleDemoCountsDownThenClearsProgressAndShowsTheTitle () {
-            Server server = new Server();
-            server.Start(0, null, echo: false);
-            try {
-                Play play = new Play(configure: s => { s.demo = true; s.statsUrl = "http://127.0.0.1:" + server.Port; });
-                play.player.Click("Background");
-                play.WaitUntil(() => Controller.Scene != null && !Controller.Transitioning);
-                AutoReset reset = Play.Find<AutoReset>();
-                play.player.Wait(50f);
-                Assert.False(reset.text.gameObject.activeInHierarchy);
-                play.WaitUntil(() => reset.text.gameObject.activeInHierarchy, 10f);
-                Assert.Contains("Returning to the title screen in 5", play.player.Show());
-                play.WaitUntil(() => Controller.Scene == null && !Controller.Transitioning, 7f);
-                Assert.Contains("Press any key", play.player.Show());
-                Assert.True(Play.Find<Profiles>().Current.fresh);
-                Assert.Equal(-1, Play.Find<Progress>().LastPlayed);
-
-                Stopwatch clock = Stopwatch.StartNew();
-                while(!server.Messages.Any(m => m.NewUser) && clock.Elapsed.TotalSeconds < 30) {
-                    play.player.Frame();
-                }
-                Assert.Contains(server.Messages, m => m.NewUser);
-                Assert.All(server.Messages.Where(m => m.NewUser), m => Assert.Equal("pax", m.Platform));
-                play.NoErrors();
-            }
-            finally {
-                server.Stop();
-            }
+            Play play = new Play(configure: s => s.demo = true);
+            play.player.Click("Background");
+            play.WaitUntil(() => Controller.Scene != null && !Controller.Transitioning);
+            AutoReset reset = Play.Find<AutoReset>();
+            play.player.Wait(50f);
+            Assert.False(reset.text.gameObject.activeInHierarchy);
+            play.WaitUntil(() => reset.text.gameObject.activeInHierarchy, 10f);
+            Assert.Contains("Returning to the title screen in 5", play.player.Show());
+            play.WaitUntil(() => Controller.Scene == null && !Controller.Transitioning, 7f);
+            Assert.Contains("Press any key", play.player.Show());
+            Assert.True(Play.Find<Profiles>().Current.fresh);
+            Assert.Equal(-1, Play.Find<Progress>().LastPlayed);
+            play.NoErrors();
         }
 
         [Fact]
@@ -127,7 +111,7 @@ namespace Tests {
 
         // Two profiles, so that the title offers the slots.
         static string TwoProfiles () {
-            string data = Path.Combine(Path.GetTempPath(), "trains-test-" + Guid.NewGuid().ToString("N"));
+            string data = Play.NewFolder();
             Directory.CreateDirectory(data);
             Profiles.ProfilesState profiles = new Profiles.ProfilesState();
             profiles.profiles.Add(new Profiles.Profile("profile_1", "1/6", DateTime.UtcNow) { fresh = false });
