@@ -28,9 +28,9 @@ namespace Tests {
             return output.ToString();
         }
 
-        static Play CompleteTheFinalLevel (int[] completed, bool steam) {
-            Play play = new Play(level: 5, progress: s => s.completedLevels.AddRange(completed), configure: s => s.steam = steam).IntoLevel();
-            play.player.Drag(Play.Tiles(FinalRoute));
+        static Play Complete (int level, string route, int[] completed, bool steam) {
+            Play play = new Play(level: level, progress: s => s.completedLevels.AddRange(completed), configure: s => s.steam = steam).IntoLevel();
+            play.player.Drag(Play.Tiles(route));
             play.player.Tap("Play");
             play.WaitUntil(() => Play.Find<Simulator>().Complete, 30f);
             return play;
@@ -38,14 +38,14 @@ namespace Tests {
 
         [Fact]
         public void WithSteamRunningThePackAndAllPacksAreSetAndStored () {
-            string output = Output(() => CompleteTheFinalLevel(new[] { 0, 1, 2, 3, 4 }, true));
-            Assert.Contains("[steam] SetAchievement ACH_PACK_2\n[steam] StoreStats", output);
+            string output = Output(() => Complete(2, PlayTests.PassengersRoute, new[] { 0, 1, 3, 4, 5 }, true));
+            Assert.Contains("[steam] SetAchievement ACH_PACK_1\n[steam] StoreStats", output);
             Assert.Contains("[steam] SetAchievement ACH_ALL_PACKS\n[steam] StoreStats", output);
         }
 
         [Fact]
         public void WithoutSteamAnAchievementIsOnlyLogged () {
-            string output = Output(() => CompleteTheFinalLevel(new[] { 3, 4 }, false));
+            string output = Output(() => Complete(5, FinalRoute, new[] { 3, 4 }, false));
             Assert.Contains("Completed achievement achievement_perseus", output);
             Assert.DoesNotContain("achievement_cosmos", output);
             Assert.DoesNotContain("[steam]", output);

@@ -1,5 +1,6 @@
 // Playing a level from the example's input: drawing, erasing and re-routing track with the pointer and the
 // keys, undo, redo and reset, the run itself, failing, stopping, fast-forwarding and completing.
+using System.Collections.Generic;
 using System.Linq;
 using Example;
 using UnityEngine;
@@ -9,9 +10,11 @@ namespace Tests {
     public class PlayTests {
         // level-1-1 ("Ursa 1"): entry at 0,1, exit at 6,1, floor 1..5 x 0..2, a purple passenger at 2,2 and its home at 4,2.
         // level-1-2 ("Ursa 2"): a crossing at 4,1, wormholes at 2,2 and 7,2, a secondary exit below 6,3.
-        // level-1-3 ("Ursa 3"): two orange passengers facing each other at 2,0 and 2,2, a slimy passenger at 5,0 with
-        // its home at 6,2, a purple passenger at 7,0 and a wildcard home at 8,2.
+        // level-1-3 ("Ursa 3"): two orange passengers facing each other at 2,0 and 2,2, orange homes at 6,0 and 6,2, a
+        // slimy passenger at 7,0 over its home at 7,2 and a purple passenger at 8,0 over a wildcard home at 8,2; the way
+        // that turns up right after the bounce takes both oranges.
         const int First = 0, Crossings = 1, Passengers = 2;
+        internal const string PassengersRoute = "1,1 2,1 3,1 3,0 4,0 5,0 5,1 6,1 7,1 8,1 9,1 10,1";
 
         static string Row (Play play, int y) {
             return play.player.Show().Split('\n').SkipWhile(l => !l.StartsWith("board")).Skip(1 + y).First();
@@ -131,29 +134,27 @@ namespace Tests {
         public void PassengersBoardAlightBounceRefuseAndSlime () {
             Play play = new Play(level: Passengers).IntoLevel();
             Simulator simulator = Play.Find<Simulator>();
-            int boarded = 0, alighted = 0, slimed = 0;
-            simulator.onPassengerBoarded.AddListener((p, c) => boarded++);
+            List<Carriage> boarded = new List<Carriage>();
+            int alighted = 0, slimed = 0;
+            simulator.onPassengerBoarded.AddListener((p, c) => boarded.Add(c));
             simulator.onPassengerAlighted.AddListener((p, h) => alighted++);
             simulator.onCarriageSlimed.AddListener(c => slimed++);
-            play.player.Drag(Play.Tiles("1,1 2,1 3,1 4,1 5,1 6,1 7,1 8,1 9,1 10,1"));
+            play.player.Drag(Play.Tiles(PassengersRoute));
             Level level = play.Level;
-            Passenger purple = level.GetPieces<Passenger>().Single(p => p.color == PassengerColor.Purple);
+            Passenger[] oranges = level.GetPieces<Passenger>().Where(p => p.color == PassengerColor.Orange).ToArray();
             play.player.Tap("Play");
-            play.WaitUntil(() => purple.Turning);
-            Assert.Equal(1, boarded);
-            Run(play);
+            play.WaitUntil(() => oranges.All(o => true.Equals(o.GetComponentInChildren<Animator>().GetParameter("trigger_jump"))));
+            Assert.Empty(boarded);
+            play.WaitUntil(() => simulator.Complete);
 
-            Home wildcard = level.GetPieces<Home>().Single(h => h.color == PassengerColor.Wildcard);
-            Passenger slimy = level.GetPieces<Passenger>().Single(p => p.slimy);
-            Assert.Equal(wildcard.position, purple.position);
-            Assert.Equal(level.GetPieces<Home>().Single(h => h.color == PassengerColor.Green).position, slimy.position);
-            Assert.Equal("2 2 1", boarded + " " + alighted + " " + slimed);
-            Assert.True(simulator.Trains[0].carriages[0].Slimy);
-            foreach(Passenger orange in level.GetPieces<Passenger>().Where(p => p.color == PassengerColor.Orange)) {
-                Assert.Equal(true, orange.GetComponentInChildren<Animator>().GetParameter("trigger_jump"));
-                Assert.True(level.IsValid(orange.position), "bounced back, not aboard");
-            }
-            Assert.True(simulator.Failed);
+            List<Carriage> carriages = simulator.Trains[0].carriages;
+            Assert.Equal("0 2 0 1", string.Join(" ", boarded.Select(c => carriages.IndexOf(c))));
+            Assert.Equal("4 1", alighted + " " + slimed);
+            Assert.True(carriages[0].Slimy, "the purple refused the slimed first carriage for the second");
+            Assert.All(oranges, o => Assert.Equal(PassengerColor.Orange, level.GetPieceAt<Home>(o.position).color));
+            Assert.Equal(PassengerColor.Wildcard, level.GetPieceAt<Home>(level.GetPieces<Passenger>().Single(p => p.color == PassengerColor.Purple).position).color);
+            Assert.Equal(PassengerColor.Green, level.GetPieceAt<Home>(level.GetPieces<Passenger>().Single(p => p.slimy).position).color);
+            Assert.True(Play.Find<Progress>().IsCompleted(Passengers));
             play.NoErrors();
         }
 
