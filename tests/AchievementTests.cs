@@ -8,8 +8,6 @@ using Xunit;
 
 namespace Tests {
     public class AchievementTests {
-        const string FinalRoute = "1,1 2,1 3,1 4,1 5,1 6,1 7,1 8,1 9,1 10,1 11,1 12,1 13,1 14,1 15,1";
-
         // What the Steam stand-in prints and what the game logs while the action runs.
         static string Output (Action action) {
             StringWriter output = new StringWriter();
@@ -45,7 +43,7 @@ namespace Tests {
 
         [Fact]
         public void WithoutSteamAnAchievementIsOnlyLogged () {
-            string output = Output(() => Complete(5, FinalRoute, new[] { 3, 4 }, false));
+            string output = Output(() => Complete(5, SecretTests.SlimedRoute, new[] { 3, 4 }, false));
             Assert.Contains("Completed achievement achievement_perseus", output);
             Assert.DoesNotContain("achievement_cosmos", output);
             Assert.DoesNotContain("[steam]", output);

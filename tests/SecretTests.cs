@@ -14,12 +14,15 @@ using Debug = UnityEngine.Debug;
 namespace Tests {
     public class SecretTests {
         // level-2-1 (3) and level-2-2 (4): a secret passenger at 2,0 / 3,0, a purple home on the straight way
-        // and a secret home off it. level-2-3 (5), the final level: a straight row from 1,1 to 15,1 serves
-        // every passenger, the first one aboard being the orange (not one of the outer four) and the slimy one
-        // sliming the first carriage; its secret obstacles for each condition lie on row 3.
+        // and a secret home off it. level-2-3 (5), the final level: three ways in from 1,3, each meeting its own
+        // condition and each blocked by that condition's secret obstacle: along the bottom (obstacle at 1,4) the
+        // purple at 6,5, one of the outer four, boards first; straight in (2,3) the slimy passenger at 4,4 boards
+        // the first carriage; over the top (1,0) the orange at 6,3 boards the first carriage, the slimy one the second.
         const int FirstStage = 3, SecondStage = 4, Final = 5;
         const string FirstStageSecretRoute = "1,1 2,1 3,1 3,0 4,0 5,0 5,1 6,1 7,1 8,1";
-        const string FinalRoute = "1,1 2,1 3,1 4,1 5,1 6,1 7,1 8,1 9,1 10,1 11,1 12,1 13,1 14,1 15,1";
+        const string OuterRoute = "1,3 1,4 1,5 1,6 2,6 3,6 4,6 5,6 5,5 5,4 5,3 5,2 5,1 5,0 6,0 7,0 7,1 7,2 7,3 7,4 7,5 7,6 8,6 9,6 9,5 9,4 9,3 10,3 11,3 12,3 13,3 14,3";
+        internal const string SlimedRoute = "1,3 2,3 3,3 4,3 5,3 5,4 5,5 5,6 6,6 7,6 7,5 7,4 7,3 7,2 7,1 7,0 8,0 9,0 9,1 9,2 9,3 10,3 11,3 12,3 13,3 14,3";
+        const string OtherRoute = "1,3 1,2 1,1 1,0 2,0 3,0 4,0 5,0 5,1 5,2 5,3 5,4 5,5 5,6 6,6 7,6 7,5 7,4 7,3 7,2 7,1 7,0 8,0 9,0 9,1 9,2 9,3 10,3 11,3 12,3 13,3 14,3";
 
         static Play Playing (int level, Action<GameState> progress, Action<Settings> settings = null) {
             return new Play(level: level, progress: progress, configure: settings).IntoLevel();
@@ -99,28 +102,40 @@ namespace Tests {
 
         static bool Buried (SecretObstacle[] obstacles) { return obstacles.All(o => !o.gameObject.activeSelf); }
 
-        [Fact]
-        public void CompletingTheFinalLevelRecordsTheConditionThatDecidesTheObstaclesNextTime () {
+        // Each condition's secret obstacles, by the condition's number.
+        static SecretObstacle[][] Obstacles (FinalLevel final) {
+            return new[] { final.obstaclesForOuterFourPassengers, final.obstaclesForFirstCarriageSlimed, final.obstaclesForOther };
+        }
+
+        static void OnlyRaised (FinalLevel final, FinalLevel.SecretObstacleRaiseCondition condition) {
+            for(int c = 0; c < 3; c++) {
+                Assert.True(c == (int) condition ? Raised(Obstacles(final)[c]) : Buried(Obstacles(final)[c]), (FinalLevel.SecretObstacleRaiseCondition) c + " obstacles");
+            }
+        }
+
+        [Theory]
+        [InlineData(OuterRoute, FinalLevel.SecretObstacleRaiseCondition.OuterFourPassengers)]
+        [InlineData(SlimedRoute, FinalLevel.SecretObstacleRaiseCondition.FirstCarriageSlimed)]
+        [InlineData(OtherRoute, FinalLevel.SecretObstacleRaiseCondition.Other)]
+        public void EachWayInRecordsItsConditionWhoseObstaclesThenBlockIt (string route, FinalLevel.SecretObstacleRaiseCondition condition) {
             Play play = Playing(Final, s => { s.completedSecrets.Add(FirstStage); s.completedLevels.Add(Final); });
-            FinalLevel final = TheFinalLevel();
-            Assert.True(Buried(final.obstaclesForFirstCarriageSlimed));
-            Run(play, FinalRoute);
+            OnlyRaised(TheFinalLevel(), FinalLevel.SecretObstacleRaiseCondition.None);
+            Run(play, route);
             Progress progress = Play.Find<Progress>();
-            Assert.Equal(FinalLevel.SecretObstacleRaiseCondition.FirstCarriageSlimed, progress.FinalLevelFirstConditionMet);
+            Assert.Equal(condition, progress.FinalLevelFirstConditionMet);
             Assert.True(progress.HasShownIntroForFinalLevelTwoMonoliths());
-            Assert.True(Raised(final.obstaclesForFirstCarriageSlimed), "the two-monolith intro raises them");
-            Assert.True(Buried(final.obstaclesForOuterFourPassengers) && Buried(final.obstaclesForOther));
+            OnlyRaised(TheFinalLevel(), condition);
 
             play.Restart().IntoLevel();
-            final = TheFinalLevel();
-            Assert.True(Raised(final.obstaclesForFirstCarriageSlimed));
-            Assert.True(Buried(final.obstaclesForOuterFourPassengers) && Buried(final.obstaclesForOther));
+            FinalLevel final = TheFinalLevel();
+            OnlyRaised(final, condition);
+            Assert.All(Obstacles(final)[(int) condition], o => Assert.Contains(o.position, Play.Tiles(route)));
         }
 
         [Fact]
         public void WithoutTheFirstStageSecretsTheConditionIsOnlyRecorded () {
             Play play = Playing(Final, s => s.completedLevels.Add(Final));
-            Run(play, FinalRoute);
+            Run(play, SlimedRoute);
             Assert.Equal(FinalLevel.SecretObstacleRaiseCondition.FirstCarriageSlimed, Play.Find<Progress>().FinalLevelFirstConditionMet);
             Assert.False(Play.Find<Progress>().HasShownIntroForFinalLevelTwoMonoliths());
             Assert.True(Buried(TheFinalLevel().obstaclesForFirstCarriageSlimed));
@@ -142,7 +157,7 @@ namespace Tests {
             Play play = Playing(Final, null);
             Locomotive locomotive = play.Level.GetPiece<Locomotive>();
             Carriage first = play.Level.GetComponent<FinalLevel>().firstCarriage;
-            Run(play, FinalRoute);
+            Run(play, SlimedRoute);
             play.Arrive("Credits", 40f);
             Credits credits = Play.Find<Credits>();
             Assert.Same(locomotive, credits.locomotive);
@@ -175,7 +190,7 @@ namespace Tests {
             TextWriter error = Console.Error;
             Console.SetError(log);
             try {
-                Run(play, FinalRoute);
+                Run(play, OuterRoute);
             }
             finally {
                 Console.SetError(error);
