@@ -8,24 +8,6 @@ using Xunit;
 
 namespace Tests {
     public class AchievementTests {
-        // What the Steam stand-in prints and what the game logs while the action runs.
-        static string Output (Action action) {
-            StringWriter output = new StringWriter();
-            TextWriter standardOut = Console.Out, standardError = Console.Error;
-            Console.SetOut(output);
-            Console.SetError(output);
-            UnityEngine.Debug.quiet = false;
-            try {
-                action();
-            }
-            finally {
-                Console.SetOut(standardOut);
-                Console.SetError(standardError);
-                UnityEngine.Debug.quiet = true;
-            }
-            return output.ToString();
-        }
-
         static Play Complete (int level, string route, int[] completed, bool steam) {
             Play play = new Play(level: level, progress: s => s.completedLevels.AddRange(completed), configure: s => s.steam = steam).IntoLevel();
             play.player.Drag(Play.Tiles(route));
@@ -36,14 +18,14 @@ namespace Tests {
 
         [Fact]
         public void WithSteamRunningThePackAndAllPacksAreSetAndStored () {
-            string output = Output(() => Complete(2, PlayTests.PassengersRoute, new[] { 0, 1, 3, 4, 5 }, true));
+            string output = Play.Output(() => Complete(2, PlayTests.PassengersRoute, new[] { 0, 1, 3, 4, 5 }, true));
             Assert.Contains("[steam] SetAchievement ACH_PACK_1\n[steam] StoreStats", output);
             Assert.Contains("[steam] SetAchievement ACH_ALL_PACKS\n[steam] StoreStats", output);
         }
 
         [Fact]
         public void WithoutSteamAnAchievementIsOnlyLogged () {
-            string output = Output(() => Complete(5, SecretTests.SlimedRoute, new[] { 3, 4 }, false));
+            string output = Play.Output(() => Complete(5, SecretTests.SlimedRoute, new[] { 3, 4 }, false));
             Assert.Contains("Completed achievement achievement_perseus", output);
             Assert.DoesNotContain("achievement_cosmos", output);
             Assert.DoesNotContain("[steam]", output);
@@ -52,12 +34,12 @@ namespace Tests {
         [Fact]
         public void WhatWasEarnedBeforeSteamCameUpIsReportedOnceItIsUp () {
             Play play = null;
-            string before = Output(() => {
+            string before = Play.Output(() => {
                 play = new Play(level: 5, progress: s => s.completedLevels.AddRange(new[] { 3, 4, 5 })).IntoLevel();
                 play.player.Wait(2f);
             });
             Assert.DoesNotContain("[steam]", before);
-            string after = Output(() => {
+            string after = Play.Output(() => {
                 Steamworks.SteamAPI.running = true;
                 play.player.Wait(1.5f);
             });

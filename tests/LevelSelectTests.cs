@@ -229,25 +229,19 @@ namespace Tests {
 
         [Fact]
         public void AchievementsOverlayLinksAndSaveAndQuit () {
-            TextWriter console = Console.Out;
-            StringWriter printed = new StringWriter();
-            Console.SetOut(printed);
-            try {
+            string printed = Play.Output(() => {
                 Play play = Play.AtLevelSelect(s => s.completedLevels.Add(0), s => s.steam = true);
                 Click(play, "Menu", "Achievements", "About", "More Games");
-                Assert.Contains("[steam] ActivateGameOverlay Achievements", printed.ToString());
-                Assert.Contains("[open url] http://www.games-publisher.example/games/more/?platform=pc&from=cosmic", printed.ToString());
                 Click(play, "About", "Save and Quit");
                 Assert.True(play.player.Quit);
 
                 play = Play.AtLevelSelect(s => s.completedLevels.Add(0), s => s.platform = RuntimePlatform.Android);
                 Click(play, "Menu", "About", "Rate the Game");
-                Assert.Contains("[open url] market://details?id=com.example.trains", printed.ToString());
                 play.NoErrors();
-            }
-            finally {
-                Console.SetOut(console);
-            }
+            });
+            Assert.Contains("[steam] ActivateGameOverlay Achievements", printed);
+            Assert.Contains("[open url] http://www.games-publisher.example/games/more/?platform=pc&from=cosmic", printed);
+            Assert.Contains("[open url] market://details?id=com.example.trains", printed);
         }
     }
 }

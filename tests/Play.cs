@@ -64,6 +64,24 @@ namespace Tests {
             Assert.True(condition(), "waited " + seconds + " s in vain\n" + player.Show());
         }
 
+        // What the stand-ins print and what the game logs while the action runs.
+        public static string Output (Action action) {
+            StringWriter output = new StringWriter();
+            TextWriter standardOut = Console.Out, standardError = Console.Error;
+            Console.SetOut(output);
+            Console.SetError(output);
+            Debug.quiet = false;
+            try {
+                action();
+            }
+            finally {
+                Console.SetOut(standardOut);
+                Console.SetError(standardError);
+                Debug.quiet = true;
+            }
+            return output.ToString();
+        }
+
         // A profile saved at the level select with this progress; a key on the title opens it.
         public static Play AtLevelSelect (Action<GameState> progress = null, Action<Settings> configure = null) {
             Play play = new Play(configure: configure, level: 0, progress: s => { s.playing = false; progress?.Invoke(s); });

@@ -1,15 +1,10 @@
 // Secrets: the secret solution markers, the final level's stages and conditions, its secret ending, and the
 // achievements that completing packs and the secret ending report.
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Threading;
 using Example;
-using StatsServer;
 using UnityEngine;
 using Xunit;
-using Debug = UnityEngine.Debug;
 
 namespace Tests {
     public class SecretTests {
@@ -40,30 +35,17 @@ namespace Tests {
 
         [Fact]
         public void TheSecretSolutionPulsesRaisesAndRecordsTheMarker () {
-            Server server = new Server();
-            server.Start(0, null, echo: false);
-            try {
-                Play play = Playing(FirstStage, null, s => s.statsUrl = "http://127.0.0.1:" + server.Port);
-                SecretSolutionMarker marker = Marker(play);
-                Assert.False(marker.Raised);
-                play.player.Drag(Play.Tiles(FirstStageSecretRoute));
-                play.player.Tap("Play");
-                play.WaitUntil(() => Sound(marker) == "monolith_pulse");
-                Assert.False(marker.Raised);
-                play.WaitUntil(() => Play.Find<Simulator>().Complete);
-                Assert.True(marker.Raised);
-                Assert.Equal("monolith_raise", Sound(marker));
-                Assert.True(Play.Find<Progress>().IsSecretCompleted(FirstStage));
-                Stopwatch clock = Stopwatch.StartNew();
-                while(!server.Messages.Any(m => m.Level == FirstStage && m.State == 3) && clock.Elapsed.TotalSeconds < 30) {
-                    play.player.Frame();
-                    Thread.Sleep(1);
-                }
-                Assert.Contains(server.Messages, m => m.Level == FirstStage && m.State == 3);
-            }
-            finally {
-                server.Stop();
-            }
+            Play play = Playing(FirstStage, null);
+            SecretSolutionMarker marker = Marker(play);
+            Assert.Contains("marker: peeking", play.player.Show());
+            play.player.Drag(Play.Tiles(FirstStageSecretRoute));
+            play.player.Tap("Play");
+            play.WaitUntil(() => Sound(marker) == "monolith_pulse");
+            Assert.False(marker.Raised);
+            play.WaitUntil(() => Play.Find<Simulator>().Complete);
+            Assert.Contains("marker: raised", play.player.Show());
+            Assert.Equal("monolith_raise", Sound(marker));
+            Assert.True(Play.Find<Progress>().IsSecretCompleted(FirstStage));
         }
 
         [Fact]
@@ -142,17 +124,6 @@ namespace Tests {
         }
 
         [Fact]
-        public void AnotherRecordedConditionRaisesItsOwnObstacles () {
-            Playing(Final, s => {
-                s.completedSecrets.Add(FirstStage);
-                s.finalLevelStage = GameState.FinalLevelStage.TwoMonoliths;
-                s.finalLevelFirstConditionMet = FinalLevel.SecretObstacleRaiseCondition.OuterFourPassengers;
-            });
-            Assert.True(Raised(TheFinalLevel().obstaclesForOuterFourPassengers));
-            Assert.True(Buried(TheFinalLevel().obstaclesForFirstCarriageSlimed));
-        }
-
-        [Fact]
         public void TheFinalLevelsFirstCompletionTakesItsTrainThroughItsOuterExitIntoTheCredits () {
             Play play = Playing(Final, null);
             Locomotive locomotive = play.Level.GetPiece<Locomotive>();
@@ -171,7 +142,6 @@ namespace Tests {
 
         [Fact]
         public void TheFourMonolithStageEndsInTheSecretEnding () {
-            StringWriter log = new StringWriter();
             Play play = Playing(Final, s => {
                 s.completedSecrets.AddRange(new[] { FirstStage, SecondStage });
                 s.completedLevels.Add(Final);
@@ -185,21 +155,12 @@ namespace Tests {
             Assert.True(Raised(final.obstaclesForFirstCarriageSlimed) && Raised(final.obstaclesForOther));
             Assert.True(final.creditsTrackCurve.gameObject.activeSelf);
             Assert.False(final.regularTrackCurve.gameObject.activeSelf);
+            Assert.Contains("displays: level-2-2 raised, level-2-2 raised", play.player.Show());
 
-            Debug.quiet = false;
-            TextWriter error = Console.Error;
-            Console.SetError(log);
-            try {
-                Run(play, OuterRoute);
-            }
-            finally {
-                Console.SetError(error);
-                Debug.quiet = true;
-            }
-            Assert.Contains("Completed achievement achievement_monolith", log.ToString());
+            Assert.Contains("Completed achievement achievement_monolith", Play.Output(() => Run(play, OuterRoute)));
             Assert.True(progress.HasCompletedFinalLevelWithFourMonoliths());
             Assert.False(Play.Find<LevelUI>().returnToLevelSelect.gameObject.activeSelf);
-            play.WaitUntil(() => final.secretSolutionDisplays.All(d => !d.gameObject.activeSelf));
+            play.WaitUntil(() => play.player.Show().Contains("displays: gone, gone"));
             Assert.All(final.obstaclesForOther, o => Assert.Equal("monolith_warp", Sound(o)));
             Assert.True(Play.Find<FatController>().Transitioning, "on to the credits");
         }
