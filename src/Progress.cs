@@ -177,10 +177,9 @@ public class Progress : MonoBehaviour
         state.modified = DateTime.UtcNow;
         persistence.Save(state);
 
-        if (config.CloudSave && savedGameClient != null && Social.localUser.authenticated)
+        if (config.CloudSave)
         {
-            savedGameClient.OpenWithAutomaticConflictResolution(profiles.Current.id, DataSource.ReadCacheOrNetwork,
-                ConflictResolutionStrategy.UseLongestPlaytime, OnCloudSaveOpenedToCommit);
+            OpenCloudSave(OnCloudSaveOpenedToCommit);
         }
 
         profiles.Current.description = GetSaveDescription();
@@ -225,11 +224,7 @@ public class Progress : MonoBehaviour
 
         if (config.CloudSave)
         {
-            if (savedGameClient != null && Social.localUser.authenticated)
-            {
-                savedGameClient.OpenWithAutomaticConflictResolution(profiles.Current.id, DataSource.ReadCacheOrNetwork,
-                    ConflictResolutionStrategy.UseLongestPlaytime, OnCloudSaveOpenedToRead);
-            }
+            OpenCloudSave(OnCloudSaveOpenedToRead);
         }
 
         logger.Load();
@@ -239,6 +234,18 @@ public class Progress : MonoBehaviour
         if (checkAchievements == null)
         {
             checkAchievements = StartCoroutine(CheckAchievements());
+        }
+    }
+
+    /// <summary>
+    /// Opens the profile's saved game, named by the profile's id, where the user is signed in.
+    /// </summary>
+    private void OpenCloudSave(Action<SavedGameRequestStatus, ISavedGameMetadata> opened)
+    {
+        if (savedGameClient != null && Social.localUser.authenticated)
+        {
+            savedGameClient.OpenWithAutomaticConflictResolution(profiles.Current.id, DataSource.ReadCacheOrNetwork,
+                ConflictResolutionStrategy.UseLongestPlaytime, opened);
         }
     }
 

@@ -1,7 +1,6 @@
 // Cloud save on Android: each profile's progress merged with its saved game in the cloud folder, carried from
 // one data folder to another.
 using System;
-using System.IO;
 using Example;
 using UnityEngine;
 using Xunit;
@@ -10,11 +9,9 @@ namespace Tests {
     public class CloudSaveTests {
         static Action<Settings> Cloud (string folder) { return s => { s.platform = RuntimePlatform.Android; s.cloud = folder; }; }
 
-        static string NewCloud () { return Play.NewFolder("cloud"); }
-
         [Fact]
         public void ALevelCompletedWithOneDataFolderShowsCompletedWithAFreshOne () {
-            string cloud = NewCloud();
+            string cloud = Play.NewFolder("cloud");
             Play a = new Play(configure: Cloud(cloud)).IntoLevel();
             a.player.Drag(Play.Tiles("1,1 2,1 3,1 4,1 5,1"));
             a.player.Tap("Play");
@@ -29,7 +26,7 @@ namespace Tests {
 
         [Fact]
         public void AClearedProfileDoesNotComeBackFromTheCloud () {
-            string cloud = NewCloud();
+            string cloud = Play.NewFolder("cloud");
             Play a = new Play(configure: Cloud(cloud), level: 0, progress: s => s.completedLevels.Add(0)).IntoLevel();
             Play b = new Play(configure: Cloud(cloud)).IntoLevel();
             Assert.True(Play.Find<Progress>().IsCompleted(0));
