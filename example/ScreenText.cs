@@ -102,7 +102,7 @@ namespace Example {
             if(indicator.activeInHierarchy) {
                 s.AppendLine("indicator: " + Xy(Vector2i.FromVector3(level.container.InverseTransformPoint(indicator.transform.position))));
             }
-            List<string> squashed = level.GetPieces<Passenger>().Where(p => p.transform.localScale.y < 1f).Select(p => Xy(p.position)).ToList();
+            List<string> squashed = level.GetPieces<Passenger>().Where(p => p.gameObject.activeInHierarchy && p.transform.localScale.y < 1f).Select(p => Xy(p.position)).ToList();
             if(squashed.Count > 0) {
                 s.AppendLine("squashed: " + string.Join(" ", squashed));
             }

@@ -50,6 +50,7 @@ namespace Tests {
             play.player.Drag(Play.Tiles("1,1 2,1 3,1 4,1 5,1"));
             play.player.Click("Play");
             play.WaitUntil(() => Play.Find<Simulator>().Complete, 15f);
+            Assert.DoesNotContain("squashed:", play.player.Show());
             play.NoErrors();
         }
 
