@@ -1,8 +1,6 @@
 // Achievements: completing every enabled level of a pack reports that pack's achievement, all packs the
 // all-packs one; without Steam they are only logged, and what was earned before Steam came up is reported
 // once it is up.
-using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 

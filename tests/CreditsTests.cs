@@ -10,7 +10,6 @@ using CarriageState = GameState.FinalTrainCarriageState;
 
 namespace Tests {
     public class CreditsTests {
-        // A profile saved at the level select with this progress; a key on the title opens it.
         // The options menu's credits button, under About.
         static void IntoCredits (Play play) {
             foreach(string name in new[] { "Menu", "About", "Credits" }) {

@@ -27,7 +27,6 @@ namespace UnityEngine.Events {
                 yield return (T) listener;
             }
         }
-
     }
 
     [Serializable]

@@ -245,7 +245,6 @@ namespace UnityEngine {
 
         public void StopCoroutine (string methodName) { Coroutines.Stop(this, c => c.methodName == methodName); }
 
-
         public void Invoke (string methodName, float time) { Coroutines.Invoke(this, methodName, time); }
 
         public void CancelInvoke (string methodName) { Coroutines.CancelInvoke(this, methodName); }
