@@ -10,7 +10,7 @@ public class Beam : MonoBehaviour {
 
     private Vector3 idealScale;
 
-    private void OnEnable() {
+    private void Awake() {
         idealScale = beam.localScale;
     }
 

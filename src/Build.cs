@@ -280,7 +280,10 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 				{
 					// Otherwise move one position just like a normal drag
 					UpdateDrawingTowards(activeTrack + dir);
-					level.PushUndoGroup();
+					if (level.PushUndoGroup())
+					{
+						level.SaveProgress();
+					}
 					track = GetTrack(activeTrack);
 					// If the selection ended on a track that is neither a straight nor a crossing,
 					// delay the next keyboard move
@@ -1337,7 +1340,7 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 			else if (!t1)
 			{
 				var dirWormhole = level.GetPieceAt<Wormhole>(activeTrack + dir);
-				var track = GetTrack(dirWormhole.Twin.position + dir);
+				var track = dirWormhole ? GetTrack(dirWormhole.Twin.position + dir) : null;
 				if (track && track.type == TrackType.Partial)
 				{
 					best = dir;
@@ -1350,7 +1353,7 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 			else if (!t2)
 			{
 				var otherWormhole = level.GetPieceAt<Wormhole>(activeTrack + other);
-				var track = GetTrack(otherWormhole.Twin.position + other);
+				var track = otherWormhole ? GetTrack(otherWormhole.Twin.position + other) : null;
 				if (track && track.type == TrackType.Partial)
 				{
 					best = other;

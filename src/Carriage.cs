@@ -43,6 +43,7 @@ public class Carriage : Piece
 		StopSlimedTransition();
 		SetSlime(0f);
 		slimeSplash.Clear();
+		stinkLines.Stop();
 		stinkLines.Clear();
 		slimy = false;
 	}

@@ -175,12 +175,12 @@ public class Credits : MonoBehaviour
 
             if (percentage < 0.5f)
             {
-                transform.localScale = Vector3.Lerp(initialScale, intermediateScale, percentage * 0.5f);
+                transform.localScale = Vector3.Lerp(initialScale, intermediateScale, percentage * 2f);
             }
             else
             {
-                transform.localScale = Vector3.Lerp(intermediateScale, finalScale, (percentage - 0.5f) * 0.5f);
-                transform.position += Vector3.Lerp(initialPositionOffset, finalPositionOffset, (percentage - 0.5f) * 0.5f);
+                transform.localScale = Vector3.Lerp(intermediateScale, finalScale, (percentage - 0.5f) * 2f);
+                transform.position += Vector3.Lerp(initialPositionOffset, finalPositionOffset, (percentage - 0.5f) * 2f);
             }
 
             yield return null;

@@ -4,9 +4,24 @@ using DG.Tweening;
 public class Floating : MonoBehaviour
 {
 	public Transform[] floatingChildren;
+	private Vector3 localPosition;
+	private Vector3[] childLocalPositions;
+	
+	void Awake()
+	{
+		localPosition = transform.localPosition;
+		childLocalPositions = System.Array.ConvertAll(floatingChildren, t => t.localPosition);
+	}
 	
 	void OnEnable()
 	{
+		// Float from where the object rests, not from where a disabled float left it
+		transform.localPosition = localPosition;
+		for (int i = 0; i < floatingChildren.Length; i++)
+		{
+			floatingChildren[i].localPosition = childLocalPositions[i];
+		}
+		
 		foreach (Transform t in floatingChildren)
 		{
 			float delta = Random.Range(0.1f, 0.5f);

@@ -184,12 +184,12 @@ public class Monolith : MonoBehaviour
 
             if (percentage < 0.5f)
             {
-                monolith.localScale = Vector3.Lerp(initialScale, intermediateScale, percentage * 0.5f);
+                monolith.localScale = Vector3.Lerp(initialScale, intermediateScale, percentage * 2f);
             }
             else
             {
-                monolith.localScale = Vector3.Lerp(intermediateScale, finalScale, (percentage - 0.5f) * 0.5f);
-                monolith.localPosition = Vector3.Lerp(initialPosition, finalPosition, (percentage - 0.5f) * 0.5f);
+                monolith.localScale = Vector3.Lerp(intermediateScale, finalScale, (percentage - 0.5f) * 2f);
+                monolith.localPosition = Vector3.Lerp(initialPosition, finalPosition, (percentage - 0.5f) * 2f);
             }
 
             yield return null;

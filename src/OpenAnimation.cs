@@ -52,6 +52,8 @@ public class OpenAnimation : MonoBehaviour
             if (trigger1)
             {
                 StopCoroutine("TapeFadeAway");
+                opacity1Tween.Kill();
+                opacity2Tween.Kill();
                 opacity1 = 1;
                 opacity2 = 1;
                 trigger1 = false;

@@ -12,6 +12,7 @@ public class OpenDoors : MonoBehaviour
     SkinnedMeshRenderer skinnedMeshRenderer;
     IEnumerator transition;
     Tweener tween;
+    Tweener tween2;
 
     void Start()
     {
@@ -42,6 +43,7 @@ public class OpenDoors : MonoBehaviour
     {
         StopTransition();
         tween.Kill();
+        tween2.Kill();
 
         if (delay == 0)
         {
@@ -58,6 +60,7 @@ public class OpenDoors : MonoBehaviour
     {
         StopTransition();
         tween.Kill();
+        tween2.Kill();
 
         if (delay == 0)
         {
@@ -92,7 +95,7 @@ public class OpenDoors : MonoBehaviour
         tween = DOTween.To(() => openState1, x => openState1 = x, 100f, delay / 3).SetEase(Ease.Linear);
         yield return new WaitForSeconds(delay / 3);
 
-        tween = DOTween.To(() => openState2, x => openState2 = x, 100f, delay / 4).SetEase(Ease.Linear);
+        tween2 = DOTween.To(() => openState2, x => openState2 = x, 100f, delay / 4).SetEase(Ease.Linear);
         tween = DOTween.To(() => openState1, x => openState1 = x, 0f, delay / 4).SetEase(Ease.Linear);
 
         StopTransition();
@@ -103,7 +106,7 @@ public class OpenDoors : MonoBehaviour
         openState1 = 0f;
         openState2 = 100f;
 
-        tween = DOTween.To(() => openState2, x => openState2 = x, 0f, delay / 4).SetEase(Ease.InSine);
+        tween2 = DOTween.To(() => openState2, x => openState2 = x, 0f, delay / 4).SetEase(Ease.InSine);
         tween = DOTween.To(() => openState1, x => openState1 = x, 100f, delay / 2).SetEase(Ease.OutSine);
 
         yield return new WaitForSeconds(delay / 2);

@@ -43,6 +43,7 @@ public class Passenger : Piece
 	{
 		base.RestoreState();
 		StopTransition();
+		turning = false;
 		base.gameObject.SetActive(true);
 		if ((bool)animator)
 		{

@@ -526,8 +526,10 @@ public class Simulator : MonoBehaviour
                     train.locomotive.audio.Stop();
                     sounds.Play(sounds.train_stopping, train.locomotive.audio);
                 }
-
-                train.state = TrainState.Moving;
+                else
+                {
+                    train.state = TrainState.Moving;
+                }
                 break;
             case TrainState.Starting_1:
                 train.state = TrainState.Starting_2;
@@ -879,7 +881,7 @@ public class Simulator : MonoBehaviour
 
     private void CloseDoorBehindTrain(Train train)
     {
-        Carriage last = train.carriages[train.carriages.Count - 1];
+        Piece last = train.carriages.Count == 0 ? (Piece)train.locomotive : train.carriages[train.carriages.Count - 1];
         Door door = level.GetPieceAt<Door>(last.position);
 
         if (door)

@@ -81,6 +81,7 @@ namespace Tests {
             play.player.Wait(1f);
             Assert.Equal(carriages, Array.FindAll(credits.carriages, c => c.gameObject.activeSelf));
             Assert.True(Vector3.Distance(credits.transform.position, locomotive.transform.position) < 6f);
+            play.WaitUntil(() => locomotive.transform.localScale.x > 0f && locomotive.transform.localScale.x < 0.3f, 10f);
             play.WaitUntil(() => !locomotive.gameObject.activeSelf && Array.TrueForAll(credits.carriages, c => !c.gameObject.activeSelf), 10f);
             Assert.Equal(credits.warpFinalScale, locomotive.transform.localScale);
             Assert.Equal("train_warp", credits.GetComponent<AudioSource>().lastOneShot.name);

@@ -102,6 +102,8 @@ namespace Tests {
             Assert.Equal(TrackType.Straight, TrackAt(play.Level, 2, 1));
             Assert.Equal(TrackType.Curved, TrackAt(play.Level, 3, 1));
             Assert.Equal(TrackType.Partial, TrackAt(play.Level, 3, 0));
+            play = play.Restart().IntoLevel();
+            Assert.Equal(TrackType.Partial, TrackAt(play.Level, 3, 0));
         }
 
         [Fact]
@@ -166,6 +168,7 @@ namespace Tests {
             Door exit = play.Level.GetPieces<Door>().Single(d => d.Type == DoorType.InnerExit);
             Material lights = exit.skinnedMeshRenderer.material;
             Run(play);
+            Assert.Contains(play.Level.GetPieces<Carriage>(), c => c.Slimy);
             Assert.Equal(2f, lights.GetFloat("_Lights"));
             play.player.Wait(1f);
             Assert.True(Player.Find("Reset").activeSelf);
@@ -174,6 +177,7 @@ namespace Tests {
             Locomotive locomotive = play.Level.GetPiece<Locomotive>();
             Assert.Equal(new Vector2i(-1, 1), locomotive.position);
             Assert.True(play.Level.GetComponent<Build>().enabled);
+            Assert.All(play.Level.GetPieces<Carriage>(), c => Assert.False(c.Slimy || c.stinkLines.isPlaying));
             Assert.True(Player.Find("Play").activeSelf);
             Assert.True(play.Level.GetPieces<Passenger>().All(p => p.transform.parent == play.Level.container));
             play.NoErrors();

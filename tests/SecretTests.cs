@@ -161,6 +161,7 @@ namespace Tests {
             Assert.True(progress.HasCompletedFinalLevelWithFourMonoliths());
             Assert.False(Play.Find<LevelUI>().returnToLevelSelect.gameObject.activeSelf);
             play.WaitUntil(() => play.player.Show().Contains("displays: gone, gone"));
+            Assert.All(final.secretSolutionDisplays, d => Assert.True(Vector3.Distance(d.GetComponent<Monolith>().warpFinalPosition, d.GetComponent<Monolith>().monolith.localPosition) < 0.01f));
             Assert.All(final.obstaclesForOther, o => Assert.Equal("monolith_warp", Sound(o)));
             Assert.True(Play.Find<FatController>().Transitioning, "on to the credits");
         }
