@@ -30,8 +30,6 @@ namespace Example {
             camera.Add<Camera>();
             camera.Add<AudioListener>();
 
-            // The map is built before the object that holds it, so that its scroll rect wakes first: its Awake
-            // makes a new onEndZoom, and LevelSelect listens to that one when it wakes.
             CanvasGroup map = Kit.Group("Map", null, Kit.FullScreen);
             ScrollRectWithZoom scrollRect = Map(assets, map.transform);
             RectTransform root = Kit.Ui("Level Select", null, Kit.FullScreen);

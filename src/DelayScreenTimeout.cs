@@ -40,6 +40,7 @@ public class DelayScreenTimeout : MonoBehaviour
 
     private void DisableScreenTimeout()
     {
+        StopCoroutine("EnableScreenTimeoutAfterDelay");
         Screen.sleepTimeout = SleepTimeout.NeverSleep;
     }
 

@@ -268,7 +268,7 @@ public class FatController : MonoBehaviour {
         progress.Save();
 
         if(loadedScene == scene_TitleScreen) {
-            SetScene(scene_Credits);
+            StartCoroutine(TitleScreenToCreditsTransition());
         }
         else if(loadedScene == scene_LevelSelect) {
             StartCoroutine(LevelSelectToCreditsTransition());
@@ -748,6 +748,15 @@ public class FatController : MonoBehaviour {
         loadedScene = scene;
 
         onEnterLevel.Invoke();
+
+        TransitionFinished();
+    }
+
+    IEnumerator TitleScreenToCreditsTransition () {
+        yield return StartCoroutine(SetSceneTransition(scene_Credits));
+
+        placeholderCamera.SetActive(false);
+        titleScreen.gameObject.SetActive(false);
 
         TransitionFinished();
     }

@@ -24,8 +24,9 @@ internal class FilePersistence<T> : IPersistence<T> where T : class
 			string contents = JsonUtility.ToJson(value);
 			File.WriteAllText(path, contents);
 		}
-		catch (System.Exception)
+		catch (System.Exception e)
 		{
+			Debug.LogError(e);
 		}
 	}
 

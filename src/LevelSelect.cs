@@ -195,7 +195,7 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 			container.anchoredPosition = (UnityEngine.Vector2)scrollRect.transform.InverseTransformPoint(container.position) - (UnityEngine.Vector2)scrollRect.transform.InverseTransformPoint(center);
 			if (zoomOut > 1f)
 			{
-				UnityEngine.Vector2 offset = container.anchoredPosition;
+				UnityEngine.Vector2 offset = container.anchoredPosition / scrollRect.scale;
 				container.anchoredPosition -= offset * scrollRect.scale;
 				scrollRect.scale = UnityEngine.Mathf.Clamp(scrollRect.scale / zoomOut, scrollRect.minimumScale, scrollRect.maximumScale);
 				scrollRect.SyncScale();
@@ -415,6 +415,10 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 		clearProgressButton.onClick.AddListener(ClearProgress);
 		ui.openMenu.onClick.AddListener(OpenMenu);
 		ui.closeMenu.onClick.AddListener(CloseMenu);
+		if ((bool)progress)
+		{
+			progress.onChange.AddListener(OnProgressChange);
+		}
 		scrollRect.onEndZoom.AddListener(OnScrollRectEndZoom);
 		foreach (LevelIcon levelIcon in icons)
 		{

@@ -221,10 +221,8 @@ public class Logger : MonoBehaviour
         if (state == null)
         {
             state = new LogState();
-            Reset();
+            CatchUp();
         }
-
-        CatchUp();
     }
 
     public void AttachCounter(Text counter)

@@ -4,8 +4,8 @@
  * onChange and points at a folder named after the profile id, so a profile must be opened before
  * Load or Save. Load also folds in per-level save files from an older levels folder and then
  * deletes that folder. Completing a level records it, sets the just-completed marker and awards
- * pack achievements. A coroutine started on the first Load rechecks those achievements once the
- * achievement service is active.
+ * pack achievements. A coroutine started on Load, unless one is already waiting, rechecks those
+ * achievements once the achievement service is active.
  */
 using System;
 using System.Collections;
@@ -450,6 +450,7 @@ public class Progress : MonoBehaviour
 
         if (persistence == null || state == null)
         {
+            checkAchievements = null;
             yield break;
         }
 

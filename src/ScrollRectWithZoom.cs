@@ -44,7 +44,7 @@ public class ScrollRectWithZoom : ScrollRect {
 		mode = ScrollRectWithZoomMode.None;
 		scale = minimumScale;
 		scaleDelta = 1.0f;
-		onEndZoom = new ZoomEvent();
+		onEndZoom = onEndZoom ?? new ZoomEvent();
 	}
 
 	protected override void OnEnable() {
@@ -124,6 +124,7 @@ public class ScrollRectWithZoom : ScrollRect {
 		// can occur.
 		initialFirstPosition = firstPosition;
 		initialSecondPosition = eventData.position;
+		secondPosition = initialSecondPosition;
 
 		// Store the initial distance between the fingers.
 		initialDistance = Vector2.Distance(initialFirstPosition, initialSecondPosition);

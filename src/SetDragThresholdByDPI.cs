@@ -7,6 +7,6 @@ public class SetDragThresholdByDPI : MonoBehaviour {
 
 	private void Awake() {
 		EventSystem eventSystem = GetComponent<EventSystem>();
-		eventSystem.pixelDragThreshold = Mathf.RoundToInt(dragThresholdAt96dpi * Screen.dpi / 96.0f);
+		eventSystem.pixelDragThreshold = Mathf.RoundToInt(dragThresholdAt96dpi * (Screen.dpi > 0 ? Screen.dpi : 96.0f) / 96.0f);
 	}
 }

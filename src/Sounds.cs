@@ -157,6 +157,7 @@ public class Sounds : ScriptableObject
 			return;
 
 		Loop(list[Random.Range(0, list.Length)], source, seamless);
+		source.volume = PercentageToLinear(volume);
 	}
 
 	public float DecibelsToLinear(float decibels)

@@ -52,6 +52,16 @@ namespace Tests {
         }
 
         [Fact]
+        public void OpenedOnTheTitleScreenTheCreditsTakeItsPlace () {
+            Play play = Play.AtLevelSelect();
+            Play.Find<FatController>().ShowTitleScreen();
+            play.Arrive(null);
+            Play.Find<FatController>().ShowCredits();
+            play.Arrive("Credits");
+            Assert.DoesNotContain("Press any key", play.player.Show());
+        }
+
+        [Fact]
         public void TheSavedFinalTrainShowsWithoutTheDriverAfterTheFourMonolithsAndALevelsTrainWarps () {
             Play play = Play.AtLevelSelect(s => {
                 s.finalTrain = new List<CarriageState> { CarriageState.ShownAndSlimed, CarriageState.Hidden, CarriageState.Shown };

@@ -39,7 +39,7 @@ namespace Tests {
                 StatsMessage[] messages = server.Messages;
                 Assert.True(messages[0].NewUser);
                 Assert.Equal("W", messages[0].Platform);
-                string uid = messages.Last(m => m.NewUser).User;
+                string uid = Assert.Single(messages, m => m.NewUser).User;
                 StatsMessage[] sent = messages.Where(m => !m.NewUser).ToArray();
                 Assert.All(sent, m => Assert.Equal(uid, m.User));
                 Assert.All(messages, m => Assert.Equal(6, m.Version));
@@ -73,7 +73,7 @@ namespace Tests {
             server = new Server();
             server.Start(port, null, echo: false);
             try {
-                // Only the saved queue holds the completion with its solution: catching up after a restart sends none.
+                // Only the saved queue holds the completion with its solution: a restart with a saved log queues nothing more.
                 UntilServerHas(play, () => server.Messages.Any(m => m.Level == level && m.State == 1 && !string.IsNullOrEmpty(m.Solution)));
                 StatsMessage[] messages = server.Messages;
                 Assert.True(messages[0].NewUser);
