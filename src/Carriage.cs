@@ -83,15 +83,15 @@ public class Carriage : Piece
 			float t = Mathf.Clamp01(time / duration);
 			if (t < 0.5f)
 			{
-				base.transform.localPosition = new Vector3(base.transform.localPosition.x, Easing.Quadratic.Out(t / 0.5f) * offset, base.transform.localPosition.z);
+				transform.localPosition = new Vector3(transform.localPosition.x, Easing.Quadratic.Out(t / 0.5f) * offset, transform.localPosition.z);
 			}
 			else
 			{
-				base.transform.localPosition = new Vector3(base.transform.localPosition.x, Easing.Quadratic.Out(1f - (t - 0.5f) / 0.5f) * offset, base.transform.localPosition.z);
+				transform.localPosition = new Vector3(transform.localPosition.x, Easing.Quadratic.Out(1f - (t - 0.5f) / 0.5f) * offset, transform.localPosition.z);
 			}
 			yield return null;
 		}
-		base.transform.localPosition = new Vector3(base.transform.localPosition.x, 0f, base.transform.localPosition.z);
+		transform.localPosition = new Vector3(transform.localPosition.x, 0f, transform.localPosition.z);
 	}
 
 	private void StartSlimedTransition(IEnumerator coroutine)

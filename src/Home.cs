@@ -33,13 +33,13 @@ public class Home : Piece
 	{
 		base.RestoreState();
 		StopTransition();
-		if ((bool)animator)
+		if (animator)
 		{
 			animator.SetTrigger("reset");
 			animator.SetBool("passenger", false);
 			animator.SetBool("building", false);
 		}
-		if ((bool)open)
+		if (open)
 		{
 			open.StopAndReset();
 		}
@@ -62,7 +62,7 @@ public class Home : Piece
 
 	public void Open(float stepsPerSecond)
 	{
-		if ((bool)animator)
+		if (animator)
 		{
 			StartTransition(OpenTransition(stepsPerSecond));
 		}

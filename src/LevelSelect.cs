@@ -99,7 +99,7 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 			LevelMetadata iconMetadata = levels.Metadata[icon.index];
 			if (!displayedPackSet[iconMetadata.pack])
 			{
-				icon.gameObject.SetActive(value: false);
+				icon.gameObject.SetActive(false);
 			}
 		}
 		foreach (PackName packName in packs)
@@ -110,7 +110,7 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 		{
 			if (levelConnectionLine.from.index == levels.First && levelConnectionLine.to.state == LevelIconState.Unlocked)
 			{
-				levelConnectionLine.to.animator.SetBool("Pulse", value: true);
+				levelConnectionLine.to.animator.SetBool("Pulse", true);
 			}
 		}
 		autoSize.AutoSizeContainer();
@@ -128,10 +128,10 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 				UnityEngine.Vector2 iconMax = localPosition + UnityEngine.Vector2.Scale(rect.max, localScale);
 				if (packBounds.ContainsKey(levelMetadata.pack))
 				{
-					UnityEngine.Rect value = packBounds[levelMetadata.pack];
-					value.min = UnityEngine.Vector2.Min(value.min, iconMin);
-					value.max = UnityEngine.Vector2.Max(value.max, iconMax);
-					packBounds[levelMetadata.pack] = value;
+					UnityEngine.Rect bounds = packBounds[levelMetadata.pack];
+					bounds.min = UnityEngine.Vector2.Min(bounds.min, iconMin);
+					bounds.max = UnityEngine.Vector2.Max(bounds.max, iconMax);
+					packBounds[levelMetadata.pack] = bounds;
 				}
 				else
 				{
@@ -148,12 +148,7 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 			}
 		}
 		UpdateMaximumScale();
-		scrollRect.minimumScale = UnityEngine.Mathf.Min(new float[3]
-		{
-			scrollRect.viewport.rect.size.x / scrollRect.content.rect.size.x,
-			scrollRect.viewport.rect.size.y / scrollRect.content.rect.size.y,
-			scrollRect.maximumScale
-		});
+		scrollRect.minimumScale = UnityEngine.Mathf.Min(scrollRect.viewport.rect.size.x / scrollRect.content.rect.size.x, scrollRect.viewport.rect.size.y / scrollRect.content.rect.size.y, scrollRect.maximumScale);
 		if (progress.LevelSelectScale == 0f)
 		{
 			scrollRect.scale = UnityEngine.Mathf.Clamp(UnityEngine.Mathf.Min(scrollRect.viewport.rect.size.x, scrollRect.viewport.rect.size.y) / 1200f, scrollRect.minimumScale, scrollRect.maximumScale);
@@ -175,8 +170,8 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 			{
 				continue;
 			}
-			base.StartCoroutine(Scale(icon.completed.transform, UnityEngine.Vector3.zero, UnityEngine.Vector3.one, 0.75f, 0f, DG.Tweening.Ease.OutBounce));
-			base.StartCoroutine(Scale(icon.completedText.transform, UnityEngine.Vector3.zero, UnityEngine.Vector3.one, 0.75f, 0f, DG.Tweening.Ease.OutBounce));
+			StartCoroutine(Scale(icon.completed.transform, UnityEngine.Vector3.zero, UnityEngine.Vector3.one, completeAnimationDuration, completeAnimationDelay, DG.Tweening.Ease.OutBounce));
+			StartCoroutine(Scale(icon.completedText.transform, UnityEngine.Vector3.zero, UnityEngine.Vector3.one, completeAnimationDuration, completeAnimationDelay, DG.Tweening.Ease.OutBounce));
 			UnityEngine.Vector3 boundsMin = icon.transform.position;
 			UnityEngine.Vector3 boundsMax = icon.transform.position;
 			foreach (LevelConnectionLine line in lines)
@@ -189,8 +184,8 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 			}
 			UnityEngine.Vector3 size = boundsMax - boundsMin;
 			UnityEngine.Vector3 center = (boundsMax + boundsMin) / 2f;
-			float widthRatio = size.x / ((float)UnityEngine.Screen.width * 0.5f);
-			float heightRatio = size.y / ((float)UnityEngine.Screen.height * 0.5f);
+			float widthRatio = size.x / (UnityEngine.Screen.width * 0.5f);
+			float heightRatio = size.y / (UnityEngine.Screen.height * 0.5f);
 			float zoomOut = UnityEngine.Mathf.Max(widthRatio, heightRatio);
 			container.anchoredPosition = (UnityEngine.Vector2)scrollRect.transform.InverseTransformPoint(container.position) - (UnityEngine.Vector2)scrollRect.transform.InverseTransformPoint(center);
 			if (zoomOut > 1f)
@@ -217,7 +212,7 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 			}
 			if (!line.from.gameObject.activeSelf)
 			{
-				line.gameObject.SetActive(value: false);
+				line.gameObject.SetActive(false);
 			}
 			if (line.to.prerequisites == LevelUnlockPrerequisiteLogicGate.Secondary)
 			{
@@ -231,7 +226,7 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 			{
 				continue;
 			}
-			bool unlockAllLevels = progress.UnlockAllLevels;
+			bool alreadyUnlocked = progress.UnlockAllLevels;
 			if (lastCompletedLevelType == DoorExitType.Secondary != (line.to.prerequisites == LevelUnlockPrerequisiteLogicGate.Secondary))
 			{
 				continue;
@@ -240,29 +235,29 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 			{
 				foreach (LevelConnectionLine otherLine in lines)
 				{
-					if (!(otherLine == line) && otherLine.from.state == LevelIconState.Completed && otherLine.to == line.to)
+					if (otherLine != line && otherLine.from.state == LevelIconState.Completed && otherLine.to == line.to)
 					{
-						unlockAllLevels = true;
+						alreadyUnlocked = true;
 						break;
 					}
 				}
 			}
-			if (unlockAllLevels || !IsUnlocked(line.to))
+			if (alreadyUnlocked || !IsUnlocked(line.to))
 			{
 				continue;
 			}
-			base.StartCoroutine(Scale(line.transform, new UnityEngine.Vector3(0f, 1f, 1f), UnityEngine.Vector3.one, 0.5f, 0.24975f, DG.Tweening.Ease.InCubic));
+			StartCoroutine(Scale(line.transform, new UnityEngine.Vector3(0f, 1f, 1f), UnityEngine.Vector3.one, lineAnimationDuration, lineAnimationDelay, DG.Tweening.Ease.InCubic));
 			if (toMetadata.pack == fromMetadata.pack)
 			{
 				line.to.state = LevelIconState.Locked;
 				line.to.SyncState();
-				base.StartCoroutine(Scale(line.to.locked.transform, UnityEngine.Vector3.one, UnityEngine.Vector3.zero, 0.3f, 0.74975f, DG.Tweening.Ease.InCubic));
+				StartCoroutine(Scale(line.to.locked.transform, UnityEngine.Vector3.one, UnityEngine.Vector3.zero, unlockAnimationDuration, unlockAnimationDelay, DG.Tweening.Ease.InCubic));
 				if (line.from.index == levels.First)
 				{
-					base.StartCoroutine(Pulse(line.to.animator, 1.34975f));
+					StartCoroutine(Pulse(line.to.animator, pulseAnimationDelay));
 				}
-				base.StartCoroutine(Scale(line.to.unlockedText.transform, UnityEngine.Vector3.zero, UnityEngine.Vector3.one, 0.3f, 1.0497501f, DG.Tweening.Ease.OutCubic));
-				base.StartCoroutine(Scale(line.to.unlockedBackground.transform, UnityEngine.Vector3.zero, UnityEngine.Vector3.one, 0.3f, 1.0497501f, DG.Tweening.Ease.OutCubic));
+				StartCoroutine(Scale(line.to.unlockedText.transform, UnityEngine.Vector3.zero, UnityEngine.Vector3.one, showUnlockedLabelAnimationDuration, showUnlockedLabelAnimationDelay, DG.Tweening.Ease.OutCubic));
+				StartCoroutine(Scale(line.to.unlockedBackground.transform, UnityEngine.Vector3.zero, UnityEngine.Vector3.one, showUnlockedLabelAnimationDuration, showUnlockedLabelAnimationDelay, DG.Tweening.Ease.OutCubic));
 				continue;
 			}
 			newPackUnlocked = true;
@@ -270,18 +265,18 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 			float startDelay = delay;
 			List<LevelIcon> frontier = new List<LevelIcon>();
 			frontier.Add(line.to);
-			line.to.gameObject.SetActive(value: false);
-			base.StartCoroutine(FadeIn(line.to.transform, 2f, delay));
-			delay += 0.1f;
+			line.to.gameObject.SetActive(false);
+			StartCoroutine(FadeIn(line.to.transform, fadeInDuration, delay));
+			delay += fadeInDelayIncrement;
 			for (int j = 0; j < 100; j++)
 			{
 				bool expanded = false;
 				List<LevelIcon> nextFrontier = new List<LevelIcon>();
-				foreach (LevelIcon item in frontier)
+				foreach (LevelIcon frontierIcon in frontier)
 				{
 					foreach (LevelConnectionLine nextLine in lines)
 					{
-						if (!(nextLine.from == item || nextLine.to == item))
+						if (!(nextLine.from == frontierIcon || nextLine.to == frontierIcon))
 						{
 							continue;
 						}
@@ -290,28 +285,27 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 							continue;
 						}
 						LevelMetadata nextFromMetadata = levels.Metadata[nextLine.from.index];
-						int nextFromPack = nextFromMetadata.pack;
 						LevelMetadata nextToMetadata = levels.Metadata[nextLine.to.index];
-						bool samePack = nextFromPack == nextToMetadata.pack;
-						if (!samePack && item == nextLine.to)
+						bool samePack = nextFromMetadata.pack == nextToMetadata.pack;
+						if (!samePack && frontierIcon == nextLine.to)
 						{
 							continue;
 						}
-						nextLine.gameObject.SetActive(value: false);
-						base.StartCoroutine(FadeIn(nextLine.transform, 2f, delay));
+						nextLine.gameObject.SetActive(false);
+						StartCoroutine(FadeIn(nextLine.transform, fadeInDuration, delay));
 						if (!samePack)
 						{
 							continue;
 						}
-						LevelIcon neighbour = ((nextLine.from != item) ? nextLine.from : nextLine.to);
+						LevelIcon neighbour = ((nextLine.from != frontierIcon) ? nextLine.from : nextLine.to);
 						if (!neighbour.gameObject.activeSelf)
 						{
 							continue;
 						}
 						expanded = true;
 						nextFrontier.Add(neighbour);
-						neighbour.gameObject.SetActive(value: false);
-						base.StartCoroutine(FadeIn(neighbour.transform, 2f, delay + 0.1f));
+						neighbour.gameObject.SetActive(false);
+						StartCoroutine(FadeIn(neighbour.transform, fadeInDuration, delay + fadeInDelayIncrement));
 					}
 				}
 				frontier = nextFrontier;
@@ -326,17 +320,17 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 			{
 				if (packLabel.index == toMetadata.pack)
 				{
-					packLabel.gameObject.SetActive(value: false);
-					base.StartCoroutine(FadeIn(packLabel.transform, fadeDuration, startDelay));
+					packLabel.gameObject.SetActive(false);
+					StartCoroutine(FadeIn(packLabel.transform, fadeDuration, startDelay));
 				}
 			}
 			showingPackUnlockAnimation = true;
-			base.StartCoroutine(ClearShowingPackUnlockAnimation(fadeDuration + startDelay));
+			StartCoroutine(ClearShowingPackUnlockAnimation(fadeDuration + startDelay));
 		}
 		UpdateStarColours();
 		if (newPackUnlocked)
 		{
-			base.StartCoroutine(PlayUnlockedNewPackSound());
+			StartCoroutine(PlayUnlockedNewPackSound());
 		}
 	}
 	private System.Collections.IEnumerator Scale(UnityEngine.Transform transform, UnityEngine.Vector3 startValue, UnityEngine.Vector3 endValue, float duration, float delay, DG.Tweening.Ease ease)
@@ -346,7 +340,7 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 		{
 			yield return null;
 		}
-		transform.gameObject.SetActive(value: true);
+		transform.gameObject.SetActive(true);
 		transform.DOScale(endValue, duration).SetEase(ease).SetDelay(delay);
 	}
 	private System.Collections.IEnumerator FadeIn(UnityEngine.Transform transform, float duration, float delay)
@@ -356,9 +350,9 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 			yield return null;
 		}
 		yield return new UnityEngine.WaitForSeconds(delay);
-		transform.gameObject.SetActive(value: true);
-		UnityEngine.UI.Graphic[] componentsInChildren = transform.GetComponentsInChildren<UnityEngine.UI.Graphic>();
-		foreach (UnityEngine.UI.Graphic graphic in componentsInChildren)
+		transform.gameObject.SetActive(true);
+		UnityEngine.UI.Graphic[] graphics = transform.GetComponentsInChildren<UnityEngine.UI.Graphic>();
+		foreach (UnityEngine.UI.Graphic graphic in graphics)
 		{
 			graphic.CrossFadeAlpha(0f, 0f, ignoreTimeScale: false);
 			graphic.CrossFadeAlpha(1f, duration, ignoreTimeScale: false);
@@ -371,16 +365,16 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 			yield return null;
 		}
 		yield return new UnityEngine.WaitForSeconds(delay);
-		transform.gameObject.SetActive(value: true);
-		UnityEngine.UI.Graphic[] componentsInChildren = transform.GetComponentsInChildren<UnityEngine.UI.Graphic>();
-		foreach (UnityEngine.UI.Graphic graphic in componentsInChildren)
+		transform.gameObject.SetActive(true);
+		UnityEngine.UI.Graphic[] graphics = transform.GetComponentsInChildren<UnityEngine.UI.Graphic>();
+		foreach (UnityEngine.UI.Graphic graphic in graphics)
 		{
-			UnityEngine.Color color = graphic.color;
-			UnityEngine.Color color2 = graphic.color;
-			color2.a = 0f;
-			color.a = 1f;
-			graphic.color = color;
-			graphic.DOColor(color2, duration).SetEase(DG.Tweening.Ease.OutCubic);
+			UnityEngine.Color startColor = graphic.color;
+			UnityEngine.Color endColor = graphic.color;
+			endColor.a = 0f;
+			startColor.a = 1f;
+			graphic.color = startColor;
+			graphic.DOColor(endColor, duration).SetEase(DG.Tweening.Ease.OutCubic);
 		}
 	}
 	private System.Collections.IEnumerator ClearShowingPackUnlockAnimation(float delay)
@@ -402,20 +396,20 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 	}
 	private System.Collections.IEnumerator Pulse(UnityEngine.Animator animator, float delay)
 	{
-		animator.SetBool("Pulse", value: false);
+		animator.SetBool("Pulse", false);
 		while (controller.Transitioning)
 		{
 			yield return null;
 		}
 		yield return new UnityEngine.WaitForSeconds(delay);
-		animator.SetBool("Pulse", value: true);
+		animator.SetBool("Pulse", true);
 	}
 	private void OnEnable()
 	{
 		clearProgressButton.onClick.AddListener(ClearProgress);
 		ui.openMenu.onClick.AddListener(OpenMenu);
 		ui.closeMenu.onClick.AddListener(CloseMenu);
-		if ((bool)progress)
+		if (progress)
 		{
 			progress.onChange.AddListener(OnProgressChange);
 		}
@@ -430,7 +424,7 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 		clearProgressButton.onClick.RemoveListener(ClearProgress);
 		ui.openMenu.onClick.RemoveListener(OpenMenu);
 		ui.closeMenu.onClick.RemoveListener(CloseMenu);
-		if ((bool)progress)
+		if (progress)
 		{
 			progress.onChange.RemoveListener(OnProgressChange);
 		}
@@ -463,10 +457,10 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 			levelMetadata = levels.Metadata[levelIcon.index];
 			if (levelMetadata.pack == pack)
 			{
-				UnityEngine.RectTransform component = levelIcon.GetComponent<UnityEngine.RectTransform>();
-				UnityEngine.Rect rect = component.rect;
-				UnityEngine.Vector2 localPosition = component.localPosition;
-				UnityEngine.Vector2 localScale = component.localScale;
+				UnityEngine.RectTransform rectTransform = levelIcon.GetComponent<UnityEngine.RectTransform>();
+				UnityEngine.Rect rect = rectTransform.rect;
+				UnityEngine.Vector2 localPosition = rectTransform.localPosition;
+				UnityEngine.Vector2 localScale = rectTransform.localScale;
 				UnityEngine.Vector2 iconMin = localPosition + UnityEngine.Vector2.Scale(rect.min, localScale);
 				UnityEngine.Vector2 iconMax = localPosition + UnityEngine.Vector2.Scale(rect.max, localScale);
 				if (first)
@@ -511,12 +505,12 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 	}
 	private void UpdateMaximumScale()
 	{
-		if (!(minimumPackHeight == float.PositiveInfinity))
+		if (minimumPackHeight != float.PositiveInfinity)
 		{
 			float maximumScale = scrollRect.viewport.rect.size.y / (minimumPackHeight + autoSize.padding.y * 2f);
 			if (scrollRect.maximumScale != maximumScale)
 			{
-				scrollRect.maximumScale = scrollRect.viewport.rect.size.y / (minimumPackHeight + autoSize.padding.y * 2f);
+				scrollRect.maximumScale = maximumScale;
 				if (scrollRect.scale > scrollRect.maximumScale)
 				{
 					scrollRect.scale = scrollRect.maximumScale;
@@ -527,12 +521,7 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 	}
 	private void UpdateMinimumScale()
 	{
-		float minimumScale = UnityEngine.Mathf.Min(new float[3]
-		{
-			scrollRect.viewport.rect.size.x / scrollRect.content.rect.size.x,
-			scrollRect.viewport.rect.size.y / scrollRect.content.rect.size.y,
-			scrollRect.maximumScale
-		});
+		float minimumScale = UnityEngine.Mathf.Min(scrollRect.viewport.rect.size.x / scrollRect.content.rect.size.x, scrollRect.viewport.rect.size.y / scrollRect.content.rect.size.y, scrollRect.maximumScale);
 		if (scrollRect.minimumScale != minimumScale)
 		{
 			scrollRect.scale *= minimumScale / scrollRect.minimumScale;
@@ -567,10 +556,10 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 			levelIcon.animator.enabled = (levelIcon.button.enabled = levelIcon.state != LevelIconState.Locked);
 			levelIcon.SyncState();
 		}
-		foreach (LevelIcon levelIcon2 in icons)
+		foreach (LevelIcon icon in icons)
 		{
-			LevelMetadata levelMetadata2 = levels.Metadata[levelIcon2.index];
-			levelIcon2.gameObject.SetActive(displayedPackSet[levelMetadata2.pack]);
+			LevelMetadata iconMetadata = levels.Metadata[icon.index];
+			icon.gameObject.SetActive(displayedPackSet[iconMetadata.pack]);
 		}
 		foreach (PackName packName in packs)
 		{
@@ -586,17 +575,15 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 			{
 				levelConnectionLine.Dashed = !progress.IsCompleted(levelConnectionLine.from.index);
 			}
-			LevelMetadata levelMetadata3 = levels.Metadata[levelConnectionLine.from.index];
-			LevelPack levelPack = levels.Packs[levelMetadata3.pack];
-			LevelMetadata levelMetadata4 = levels.Metadata[levelConnectionLine.to.index];
-			LevelPack levelPack2 = levels.Packs[levelMetadata4.pack];
+			LevelMetadata fromMetadata = levels.Metadata[levelConnectionLine.from.index];
+			LevelMetadata toMetadata = levels.Metadata[levelConnectionLine.to.index];
+			LevelPack toPack = levels.Packs[toMetadata.pack];
 			levelConnectionLine.SetColor();
 			levelConnectionLine.FadeLeft = !levelConnectionLine.from.gameObject.activeSelf;
-			levelConnectionLine.FadeRight = ((levelPack2.bonus && levelMetadata3.pack != levelMetadata4.pack) || !levelConnectionLine.to.gameObject.activeSelf);
+			levelConnectionLine.FadeRight = ((toPack.bonus && fromMetadata.pack != toMetadata.pack) || !levelConnectionLine.to.gameObject.activeSelf);
 			levelConnectionLine.gameObject.SetActive(levelConnectionLine.from.gameObject.activeSelf);
 		}
-		AutoSizeRectTransform containerAutoSize = container.GetComponent<AutoSizeRectTransform>();
-		containerAutoSize.AutoSizeContainer();
+		container.GetComponent<AutoSizeRectTransform>().AutoSizeContainer();
 		UpdateStarColours();
 	}
 	private void UpdateStarColours()
@@ -632,11 +619,11 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 		}
 		if (progress.HasUnlockedFinalLevelFourMonoliths())
 		{
-			foreach (LevelIcon levelIcon2 in icons)
+			foreach (LevelIcon finalIcon in icons)
 			{
-				if (levelIcon2.index == levels.Final)
+				if (finalIcon.index == levels.Final)
 				{
-					levelIcon2.animator.runtimeAnimatorController = levelIcon2.whiteStarAnimatorController;
+					finalIcon.animator.runtimeAnimatorController = finalIcon.whiteStarAnimatorController;
 				}
 			}
 			return;
@@ -654,11 +641,11 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 		}
 		if (progress.HasUnlockedFinalLevelTwoMonoliths())
 		{
-			foreach (LevelIcon levelIcon3 in icons)
+			foreach (LevelIcon finalIcon in icons)
 			{
-				if (levelIcon3.index == levels.Final)
+				if (finalIcon.index == levels.Final)
 				{
-					levelIcon3.animator.runtimeAnimatorController = levelIcon3.whiteStarAnimatorController;
+					finalIcon.animator.runtimeAnimatorController = finalIcon.whiteStarAnimatorController;
 				}
 			}
 			return;
@@ -771,8 +758,8 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 	}
 	private System.Collections.IEnumerator OpenMenuTransition()
 	{
-		ui.menu.gameObject.SetActive(value: true);
-		ui.menuButtons.gameObject.SetActive(value: true);
+		ui.menu.gameObject.SetActive(true);
+		ui.menuButtons.gameObject.SetActive(true);
 		float time = 0f;
 		while (time < 0.5f)
 		{
@@ -828,8 +815,8 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 			}
 			yield return null;
 		}
-		ui.menu.gameObject.SetActive(value: false);
-		ui.menuButtons.gameObject.SetActive(value: false);
+		ui.menu.gameObject.SetActive(false);
+		ui.menuButtons.gameObject.SetActive(false);
 		group.alpha = (ui.buttons.alpha = 1f);
 		SetInteractable(interactable: true);
 		UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(ui.openMenu.gameObject);
@@ -837,12 +824,12 @@ public class LevelSelect : UnityEngine.MonoBehaviour
 	}
 	public LevelIcon GetIcon(int index)
 	{
-		LevelIcon[] componentsInChildren = GetComponentsInChildren<LevelIcon>(includeInactive: true);
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		LevelIcon[] allIcons = GetComponentsInChildren<LevelIcon>(includeInactive: true);
+		for (int i = 0; i < allIcons.Length; i++)
 		{
-			if (componentsInChildren[i].index == index)
+			if (allIcons[i].index == index)
 			{
-				return componentsInChildren[i];
+				return allIcons[i];
 			}
 		}
 		return null;

@@ -44,8 +44,8 @@ public class Passenger : Piece
 		base.RestoreState();
 		StopTransition();
 		turning = false;
-		base.gameObject.SetActive(true);
-		if ((bool)animator)
+		gameObject.SetActive(true);
+		if (animator)
 		{
 			animator.SetTrigger("trigger_reset");
 			animator.SetBool("riding", false);
@@ -69,7 +69,7 @@ public class Passenger : Piece
 
 	public void Board(Carriage carriage, float stepsPerSecond, Quaternion? rotation = null)
 	{
-		if ((bool)animator)
+		if (animator)
 		{
 			StartTransition(BoardTransition(carriage, stepsPerSecond, rotation));
 		}
@@ -91,10 +91,10 @@ public class Passenger : Piece
 	{
 		animator.SetFloat("jump_and_fall_multiplier", stepsPerSecond);
 		animator.SetTrigger("trigger_jump");
-		base.transform.parent = carriage.transform;
-		Vector3 initialPosition = base.transform.localPosition;
+		transform.parent = carriage.transform;
+		Vector3 initialPosition = transform.localPosition;
 		Vector3 finalPosition = new Vector3(0f, 1.05f, 0f);
-		Quaternion initialRotation = base.transform.localRotation;
+		Quaternion initialRotation = transform.localRotation;
 		Quaternion finalRotation = Quaternion.identity;
 		if (rotation.HasValue)
 		{
@@ -107,8 +107,8 @@ public class Passenger : Piece
 		{
 			time += Time.deltaTime;
 			float percentage = Easing.Quadratic.InOut(Mathf.Max(0f, time / duration));
-			base.transform.localPosition = Vector3.Lerp(initialPosition, finalPosition, percentage);
-			base.transform.localRotation = Quaternion.Lerp(initialRotation, finalRotation, percentage);
+			transform.localPosition = Vector3.Lerp(initialPosition, finalPosition, percentage);
+			transform.localRotation = Quaternion.Lerp(initialRotation, finalRotation, percentage);
 			yield return null;
 			if (!riding)
 			{
@@ -116,13 +116,13 @@ public class Passenger : Piece
 				riding = true;
 			}
 		}
-		base.transform.localPosition = finalPosition;
-		base.transform.localRotation = finalRotation;
+		transform.localPosition = finalPosition;
+		transform.localRotation = finalRotation;
 	}
 
 	public void Alight(Home home, float stepsPerSecond)
 	{
-		if ((bool)animator)
+		if (animator)
 		{
 			StartTransition(AlightTransition(home, stepsPerSecond));
 		}
@@ -144,10 +144,10 @@ public class Passenger : Piece
 	{
 		animator.SetFloat("jump_and_fall_multiplier", stepsPerSecond);
 		animator.SetTrigger("trigger_jump");
-		base.transform.parent = base.transform.parent.parent;
-		Vector3 initialPosition = base.transform.localPosition;
+		transform.parent = transform.parent.parent;
+		Vector3 initialPosition = transform.localPosition;
 		Vector3 finalPosition = home.transform.localPosition;
-		Quaternion initialRotation = base.transform.localRotation;
+		Quaternion initialRotation = transform.localRotation;
 		Quaternion finalRotation = Quaternion.LookRotation(direction.ToVector3(), Vector3.up);
 		float time = -0.75f / stepsPerSecond;
 		float duration = 2f / stepsPerSecond;
@@ -155,28 +155,28 @@ public class Passenger : Piece
 		{
 			time += Time.deltaTime;
 			float percentage = Easing.Quadratic.InOut(Mathf.Max(0f, time / duration));
-			base.transform.localPosition = Vector3.Lerp(initialPosition, finalPosition, percentage);
-			base.transform.localRotation = Quaternion.Lerp(initialRotation, finalRotation, percentage);
+			transform.localPosition = Vector3.Lerp(initialPosition, finalPosition, percentage);
+			transform.localRotation = Quaternion.Lerp(initialRotation, finalRotation, percentage);
 			yield return null;
 		}
-		base.transform.localPosition = finalPosition;
-		base.transform.localRotation = finalRotation;
+		transform.localPosition = finalPosition;
+		transform.localRotation = finalRotation;
 		time = 0f;
 		duration = 1f / stepsPerSecond;
-		Vector3 initialScale = base.transform.localScale;
+		Vector3 initialScale = transform.localScale;
 		Vector3 finalScale = new Vector3(1f, 0f, 1f);
-		initialPosition = base.transform.localPosition;
+		initialPosition = transform.localPosition;
 		finalPosition = new Vector3(0f, -0.3f, 0f) + initialPosition;
 		while (time <= duration)
 		{
 			time += Time.deltaTime;
 			float percentage = Easing.Quadratic.InOut(time / duration);
-			base.transform.localScale = Vector3.Lerp(initialScale, finalScale, percentage);
-			base.transform.localPosition = Vector3.Lerp(initialPosition, finalPosition, percentage);
+			transform.localScale = Vector3.Lerp(initialScale, finalScale, percentage);
+			transform.localPosition = Vector3.Lerp(initialPosition, finalPosition, percentage);
 			yield return null;
 		}
-		base.transform.localScale = finalScale;
-		base.gameObject.SetActive(false);
+		transform.localScale = finalScale;
+		gameObject.SetActive(false);
 	}
 
 	public void TurnToFaceDirection(float stepsPerSecond)
@@ -201,23 +201,23 @@ public class Passenger : Piece
 
 	private IEnumerator RotateToTransition(Quaternion finalRotation, float stepsPerSecond)
 	{
-		Quaternion initialRotation = base.transform.localRotation;
+		Quaternion initialRotation = transform.localRotation;
 		float time = 0f;
 		float duration = 2f / stepsPerSecond;
 		while (time <= duration)
 		{
 			time += Time.deltaTime;
 			float percentage = Easing.Quadratic.InOut(time / duration);
-			base.transform.localRotation = Quaternion.Lerp(initialRotation, finalRotation, percentage);
+			transform.localRotation = Quaternion.Lerp(initialRotation, finalRotation, percentage);
 			yield return null;
 		}
-		base.transform.localRotation = finalRotation;
+		transform.localRotation = finalRotation;
 		turning = false;
 	}
 
 	public void Bounce(Carriage carriage, float stepsPerSecond)
 	{
-		if ((bool)animator)
+		if (animator)
 		{
 			StartTransition(BounceTransition(carriage, stepsPerSecond));
 		}
@@ -227,10 +227,10 @@ public class Passenger : Piece
 	{
 		animator.SetFloat("jump_and_fall_multiplier", stepsPerSecond / 1.25f);
 		animator.SetTrigger("trigger_jump");
-		Vector3 initialPosition = base.transform.localPosition;
+		Vector3 initialPosition = transform.localPosition;
 		Vector3 finalPosition = Vector3.Lerp(initialPosition, carriage.transform.localPosition, 0.8f);
 		Vector3 heightOffset = new Vector3(0f, 0.65f, 0f);
-		Quaternion initialRotation = base.transform.localRotation;
+		Quaternion initialRotation = transform.localRotation;
 		Quaternion finalRotation = Quaternion.LookRotation(direction.ToVector3(), Vector3.up);
 		float time = -0.75f / stepsPerSecond;
 		float duration = 2.5f / stepsPerSecond;
@@ -265,11 +265,11 @@ public class Passenger : Piece
 				halfPercentage = 1f - (percentage - 0.5f) / 0.5f;
 			}
 			float easedHalfPercentage = Easing.Quadratic.InOut(halfPercentage);
-			base.transform.localPosition = Vector3.Lerp(initialPosition, finalPosition, easedHalfPercentage) + heightOffset * (1f + Mathf.Pow(halfPercentage - 1f, 3f));
-			base.transform.localRotation = Quaternion.Lerp(initialRotation, finalRotation, easedHalfPercentage);
+			transform.localPosition = Vector3.Lerp(initialPosition, finalPosition, easedHalfPercentage) + heightOffset * (1f + Mathf.Pow(halfPercentage - 1f, 3f));
+			transform.localRotation = Quaternion.Lerp(initialRotation, finalRotation, easedHalfPercentage);
 			yield return null;
 		}
-		base.transform.localPosition = initialPosition;
-		base.transform.localRotation = finalRotation;
+		transform.localPosition = initialPosition;
+		transform.localRotation = finalRotation;
 	}
 }

@@ -48,18 +48,18 @@ public class Piece : MonoBehaviour
 
 	public void SetTransformFromState()
 	{
-		base.transform.localPosition = position.ToVector3();
-		base.transform.localRotation = Quaternion.LookRotation(direction.ToVector3(), Vector3.up);
-		base.transform.localScale = Vector3.one;
+		transform.localPosition = position.ToVector3();
+		transform.localRotation = Quaternion.LookRotation(direction.ToVector3(), Vector3.up);
+		transform.localScale = Vector3.one;
 	}
 
 	public Vector2i CalculateDirection()
 	{
-		return Vector2i.FromVector3(base.transform.localRotation * Vector3.forward);
+		return Vector2i.FromVector3(transform.localRotation * Vector3.forward);
 	}
 
 	public Vector2i CalculatePosition()
 	{
-		return Vector2i.FromVector3(base.transform.localPosition);
+		return Vector2i.FromVector3(transform.localPosition);
 	}
 }

@@ -23,7 +23,7 @@ public class ShowVersionNumber : MonoBehaviour
         // Get build number by reading manifest file
         string buildNumber = null;
         TextAsset manifestAsset = Resources.Load<TextAsset>("UnityCloudBuildManifest.json");
-        if ((bool)manifestAsset)
+        if (manifestAsset)
         {
             UnityCloudBuildManifest manifest = JsonUtility.FromJson<UnityCloudBuildManifest>(manifestAsset.text);
             buildNumber = manifest.buildNumber;

@@ -96,21 +96,21 @@ public class Track : Piece
 		switch (type)
 		{
 		case TrackType.Curved:
-			vector = GetPositionAlongCurved((!(heading == direction)) ? (0f - t) : t);
+			vector = GetPositionAlongCurved(heading != direction ? -t : t);
 			break;
 		case TrackType.Straight:
-			vector = GetPositionAlongStraight((!(heading == direction)) ? (0f - t) : t);
+			vector = GetPositionAlongStraight(heading != direction ? -t : t);
 			break;
 		case TrackType.Crossing:
-			vector = new Vector3(t * (float)heading.x, 0f, (float)(-heading.y) * t);
+			vector = new Vector3(t * heading.x, 0f, -heading.y * t);
 			break;
 		}
-		return base.transform.localRotation * vector + base.transform.localPosition;
+		return transform.localRotation * vector + transform.localPosition;
 	}
 
 	private Vector3 GetPositionAlongCurved(float t)
 	{
-		float f = (0.5f - t) * (float)Mathf.PI / 2f;
+		float f = (0.5f - t) * Mathf.PI / 2f;
 		return new Vector3(0.5f - Mathf.Cos(f) * 0.5f, 0f, 0.5f - Mathf.Sin(f) * 0.5f);
 	}
 
