@@ -106,7 +106,7 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 		offset = Vector3.zero;
 		squasher = GetComponent<Squasher>();
 
-		HideActivateTileIndicator();
+		HideActiveTileIndicator();
 		normalBuildMode = BuildMode.Detect;
 	}
 
@@ -119,7 +119,7 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 			if (Input.touchCount > 1 && !moved)
 			{
 				mode = BuildMode.None;
-				HideActivateTileIndicator();
+				HideActiveTileIndicator();
 				autoSize.StartLateDrag();
 			}
 			else
@@ -153,11 +153,11 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 					}
 					// Calculate the direction to move in - the lead direction in camera space
 					var dir = level.container.TransformVector(lead.ToVector3());
-					var right = (Vector2)Camera.main.worldToCameraMatrix.MultiplyVector(dir);
-					right.Normalize();
+					var scrollDirection = (Vector2)Camera.main.worldToCameraMatrix.MultiplyVector(dir);
+					scrollDirection.Normalize();
 					// Scroll the camera
 					var diagonal = Mathf.Sqrt(Screen.width * Screen.width + Screen.height * Screen.height);
-					autoSize.Offset += right * Time.unscaledDeltaTime * autoSize.Scale * diagonal * 0.1f;
+					autoSize.Offset += scrollDirection * Time.unscaledDeltaTime * autoSize.Scale * diagonal * 0.1f;
 					UpdateDrawing(ScreenToLevel(lastScreenPosition));
 				}
 			}
@@ -304,7 +304,7 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 				}
 				else
 				{
-					HideActivateTileIndicator();
+					HideActiveTileIndicator();
 				}
 			}
 		}
@@ -411,14 +411,14 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 		{
 			// If the user's not pressing on a straight itself, then fix
 			// being "between two notches" using the function below
-			var crossingsOnly = (track == null && wormhole == null);
-			var twin = GetClosestTrack(position, tile, crossingsOnly, TrackType.Partial);
-			if (twin)
+			var checkDiagonals = (track == null && wormhole == null);
+			var closestPartial = GetClosestTrack(position, tile, checkDiagonals, TrackType.Partial);
+			if (closestPartial)
 			{
-				if (twin.direction != tile - twin.position)
+				if (closestPartial.direction != tile - closestPartial.position)
 				{
 					// Found a straight - use that instead
-					track = twin;
+					track = closestPartial;
 					tile = track.position;
 					touchStarted = tile;
 					offset = Vector3.zero;
@@ -472,15 +472,15 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 					for (var i = 0; i < 5; i++)
 					{
 						p += dir;
-						var track2 = GetTrack(p);
-						if (!track2)
+						var nearbyTrack = GetTrack(p);
+						if (!nearbyTrack)
 						{
 							break;
 						}
-						if (!track2.locked)
+						if (!nearbyTrack.locked)
 						{
 							activeTrack = p;
-							track = track2;
+							track = nearbyTrack;
 							break;
 						}
 					}
@@ -516,7 +516,7 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 		else
 		{
 			mode = BuildMode.None;
-			HideActivateTileIndicator();
+			HideActiveTileIndicator();
 		}
 	}
 
@@ -592,7 +592,7 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 
 		mode = BuildMode.None;
 		StopCoroutine("ShowActiveTileIndicatorIfNotSquashing");
-		HideActivateTileIndicator();
+		HideActiveTileIndicator();
 		if (Input.mousePresent)
 		{
 			StartCoroutine("FadeActiveTileIndicator");
@@ -690,13 +690,13 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 				}
 				else
 				{
-					HideActivateTileIndicator();
+					HideActiveTileIndicator();
 					mode = BuildMode.None;
 				}
 			}
 			else
 			{
-				HideActivateTileIndicator();
+				HideActiveTileIndicator();
 			}
 			return;
 		}
@@ -707,13 +707,13 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 			return;
 		}
 		moved = true;
-		IEnumerable<Vector2i> altPosition = null;
+		IEnumerable<Vector2i> altPath = null;
 		var current = GetTrack(activeTrack);
 		if (current != null && current.type == TrackType.Partial)
 		{
-			altPosition = level.FindPath(activeTrack, position, 3);
+			altPath = level.FindPath(activeTrack, position, 3);
 		}
-		if (altPosition != null)
+		if (altPath != null)
 		{
 			var hovering = GetTrack(position);
 			if (hovering != null)
@@ -721,7 +721,7 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 				// No alternative path when hovering over a crossing
 				if (hovering.type == TrackType.Crossing)
 				{
-					altPosition = null;
+					altPath = null;
 				}
 			}
 		}
@@ -747,13 +747,13 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 			}
 			else
 			{
-				HideActivateTileIndicator();
+				HideActiveTileIndicator();
 				mode = BuildMode.None;
 			}
 		}
 		else
 		{
-			HideActivateTileIndicator();
+			HideActiveTileIndicator();
 		}
 	}
 
@@ -815,8 +815,8 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 				var forward = GetTrack(activeTrack + from.direction);
 				if (forward != null && forward.type == TrackType.Crossing)
 				{
-					var forward2 = GetTrack(forward.position + from.direction);
-					if ((forward2 != null && forward2.type == TrackType.Partial) || mode == BuildMode.None)
+					var pastCrossing = GetTrack(forward.position + from.direction);
+					if ((pastCrossing != null && pastCrossing.type == TrackType.Partial) || mode == BuildMode.None)
 					{
 						level.Disconnect(forward.position, from.direction);
 						level.Disconnect(forward.position, -from.direction);
@@ -828,7 +828,7 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 						else
 						{
 							mode = BuildMode.None;
-							HideActivateTileIndicator();
+							HideActiveTileIndicator();
 						}
 						return true;
 					}
@@ -962,27 +962,27 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 							// Find the leading connection of the partial and its other connection
 							var direction = from.direction;
 							var otherConnection = from.GetOtherConnection(direction);
-							var indicatorTrack = GetTrack(target + direction);
-							var indicatorTrack2 = GetTrack(target + otherConnection);
+							var directionNeighbour = GetTrack(target + direction);
+							var otherNeighbour = GetTrack(target + otherConnection);
 							// Only consider straights
-							if (indicatorTrack && indicatorTrack.type != TrackType.Partial)
+							if (directionNeighbour && directionNeighbour.type != TrackType.Partial)
 							{
-								indicatorTrack = null;
+								directionNeighbour = null;
 							}
-							if (indicatorTrack2 && indicatorTrack2.type != TrackType.Partial)
+							if (otherNeighbour && otherNeighbour.type != TrackType.Partial)
 							{
-								indicatorTrack2 = null;
+								otherNeighbour = null;
 							}
 							// Don't mess with ambigious directions and cases
-							if (indicatorTrack && indicatorTrack2)
+							if (directionNeighbour && otherNeighbour)
 							{
 								return false;
 							}
-							if (indicatorTrack)
+							if (directionNeighbour)
 							{
 								joinD = direction;
 							}
-							else if (indicatorTrack2)
+							else if (otherNeighbour)
 							{
 								joinD = otherConnection;
 							}
@@ -1108,7 +1108,7 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 		else if (!level.GetPieceAt<Wormhole>(activeTrack))
 		{
 			mode = BuildMode.None;
-			HideActivateTileIndicator();
+			HideActiveTileIndicator();
 		}
 
 		if (activeTrack == touchStarted)
@@ -1153,7 +1153,7 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 			if (wormhole.Twin.position == activeTrack + directionInt + directionInt)
 			{
 				mode = BuildMode.None;
-				HideActivateTileIndicator();
+				HideActiveTileIndicator();
 				return;
 			}
 			// Connect out of the wormhole and continue drawing from there
@@ -1198,7 +1198,7 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 			if (first == null || !first.Connected(-directionInt))
 			{
 				mode = BuildMode.None;
-				HideActivateTileIndicator();
+				HideActiveTileIndicator();
 				return;
 			}
 			// Or we're moving onto an adjacent straight, so continue drawing from there
@@ -1298,20 +1298,20 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 			var dir = from.direction;
 			var other = from.GetOtherConnection(dir);
 			// Calculate the length of the track in either direction
-			var l1 = CalculateTrackLength(activeTrack, dir);
-			var l2 = CalculateTrackLength(activeTrack, other);
-			var t1 = GetTrack(activeTrack + dir);
-			var t2 = GetTrack(activeTrack + other);
+			var dirLength = CalculateTrackLength(activeTrack, dir);
+			var otherLength = CalculateTrackLength(activeTrack, other);
+			var dirTrack = GetTrack(activeTrack + dir);
+			var otherTrack = GetTrack(activeTrack + other);
 			Vector2i best;
-			if (t1 && t1.type == TrackType.Partial)
+			if (dirTrack && dirTrack.type == TrackType.Partial)
 			{
 				best = dir;
 			}
-			else if (t2 && t2.type == TrackType.Partial)
+			else if (otherTrack && otherTrack.type == TrackType.Partial)
 			{
 				best = other;
 			}
-			else if (t1 && t1.type == TrackType.Crossing)
+			else if (dirTrack && dirTrack.type == TrackType.Crossing)
 			{
 				var extra = GetTrack(activeTrack + dir + dir);
 				// If there's a straight beyond the crossing, disconnect towards it
@@ -1324,7 +1324,7 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 					best = other;
 				}
 			}
-			else if (t2 && t2.type == TrackType.Crossing)
+			else if (otherTrack && otherTrack.type == TrackType.Crossing)
 			{
 				var extra = GetTrack(activeTrack + other + other);
 				if (extra && extra.type == TrackType.Partial)
@@ -1337,7 +1337,7 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 				}
 			}
 			// If there's a wormhole that continues on into a straight, disconnect towards it
-			else if (!t1)
+			else if (!dirTrack)
 			{
 				var dirWormhole = level.GetPieceAt<Wormhole>(activeTrack + dir);
 				var track = dirWormhole ? GetTrack(dirWormhole.Twin.position + dir) : null;
@@ -1350,7 +1350,7 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 					best = other;
 				}
 			}
-			else if (!t2)
+			else if (!otherTrack)
 			{
 				var otherWormhole = level.GetPieceAt<Wormhole>(activeTrack + other);
 				var track = otherWormhole ? GetTrack(otherWormhole.Twin.position + other) : null;
@@ -1364,11 +1364,11 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 				}
 			}
 			// Disconnect the shorter side
-			else if (l1 < l2)
+			else if (dirLength < otherLength)
 			{
 				best = dir;
 			}
-			else if (l2 < l1)
+			else if (otherLength < dirLength)
 			{
 				best = other;
 			}
@@ -1382,19 +1382,19 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 				best = dir;
 			}
 			// Keep the side that is connected in the drag direction
-			else if (t1.Connected(directionInt))
+			else if (dirTrack.Connected(directionInt))
 			{
 				best = other;
 			}
-			else if (t2.Connected(directionInt))
+			else if (otherTrack.Connected(directionInt))
 			{
 				best = dir;
 			}
-			else if (t2.type == TrackType.Partial && t1.type == TrackType.Straight)
+			else if (otherTrack.type == TrackType.Partial && dirTrack.type == TrackType.Straight)
 			{
 				best = dir;
 			}
-			else if (t1.type == TrackType.Partial && t2.type == TrackType.Straight)
+			else if (dirTrack.type == TrackType.Partial && otherTrack.type == TrackType.Straight)
 			{
 				best = other;
 			}
@@ -1416,10 +1416,10 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 			}
 			level.Disconnect(activeTrack, best);
 			splitPiece = GetTrack(activeTrack + best);
-			var wormhole3 = level.GetPieceAt<Wormhole>(activeTrack + best);
-			if (wormhole3)
+			var bestWormhole = level.GetPieceAt<Wormhole>(activeTrack + best);
+			if (bestWormhole)
 			{
-				splitPiece = GetTrack(wormhole3.Twin.position + best);
+				splitPiece = GetTrack(bestWormhole.Twin.position + best);
 			}
 			else if (splitPiece != null && splitPiece.type == TrackType.Crossing)
 			{
@@ -1440,29 +1440,29 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 		if (splitPiece != null)
 		{
 			directionInt = -splitPiece.direction;
-			var split2 = GetTrack(splitPiece.position - directionInt);
-			if (split2 == null)
+			var splitNeighbour = GetTrack(splitPiece.position - directionInt);
+			if (splitNeighbour == null)
 			{
-				var split3 = level.GetPieceAt<Wormhole>(splitPiece.position - directionInt);
-				split2 = GetTrack(split3.Twin.position - directionInt);
+				var splitWormhole = level.GetPieceAt<Wormhole>(splitPiece.position - directionInt);
+				splitNeighbour = GetTrack(splitWormhole.Twin.position - directionInt);
 				// If the wormhole leads onto a straight, disconnect that straight
-				if (split2 != null && split2.type == TrackType.Partial)
+				if (splitNeighbour != null && splitNeighbour.type == TrackType.Partial)
 				{
-					level.Disconnect(split3.Twin.position - directionInt, directionInt);
+					level.Disconnect(splitWormhole.Twin.position - directionInt, directionInt);
 				}
 			}
-			else if (split2.type == TrackType.Partial)
+			else if (splitNeighbour.type == TrackType.Partial)
 			{
 				level.Disconnect(splitPiece.position, -directionInt);
 			}
 			// Disconnect a crossing that leads onto a straight
-			else if (split2.type == TrackType.Crossing)
+			else if (splitNeighbour.type == TrackType.Crossing)
 			{
-				var diag = GetTrack(split2.position - directionInt);
-				if (diag != null && diag.type == TrackType.Partial)
+				var pastCrossing = GetTrack(splitNeighbour.position - directionInt);
+				if (pastCrossing != null && pastCrossing.type == TrackType.Partial)
 				{
-					level.Disconnect(split2.position, directionInt);
-					level.Disconnect(split2.position, -directionInt);
+					level.Disconnect(splitNeighbour.position, directionInt);
+					level.Disconnect(splitNeighbour.position, -directionInt);
 				}
 			}
 		}
@@ -1474,7 +1474,7 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 	{
 		var current = start;
 		var max = 1000;
-		var max2 = 2000;
+		var lockedMax = 2000;
 		for (var i = 0; i < max; i++)
 		{
 			current += direction;
@@ -1490,7 +1490,7 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 				{
 					return max - i;
 				}
-				return max2 - i;
+				return lockedMax - i;
 			}
 			else if (here.type == TrackType.Partial)
 			{
@@ -1603,15 +1603,15 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 	// Converts a screen position to a level-space position
 	Vector3 ScreenToLevel(Vector3 screen)
 	{
-		var camera = level.container;
+		var container = level.container;
 		var main = Camera.main;
 		var ray = main.ScreenPointToRay(screen);
 		// Intersect with the level plane, slightly raised
-		var axis = new Plane(camera.up, camera.position + new Vector3(0f, 0.3f, 0f));
+		var plane = new Plane(container.up, container.position + new Vector3(0f, 0.3f, 0f));
 		var dist = 0f;
-		if (axis.Raycast(ray, out dist))
+		if (plane.Raycast(ray, out dist))
 		{
-			return camera.InverseTransformPoint(ray.GetPoint(dist));
+			return container.InverseTransformPoint(ray.GetPoint(dist));
 		}
 		return screen;
 	}
@@ -1695,7 +1695,7 @@ public class Build : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
 	// The active tile indicator highlights the selected tile. It is more opaque while the pointer is
 	// down than while hovering, and fades back when the pointer is released.
 
-	public void HideActivateTileIndicator()
+	public void HideActiveTileIndicator()
 	{
 		if (activeTileIndicator)
 		{

@@ -516,7 +516,7 @@ public class Game : MonoBehaviour
 
         if (simulator.StartSimulation()) {
             build.enabled = false;
-            build.HideActivateTileIndicator();
+            build.HideActiveTileIndicator();
             ui.fastForwardSimulation.gameObject.SetActive(true);
             ui.startSimulation.gameObject.SetActive(false);
             ui.stopSimulation.gameObject.SetActive(true);

@@ -182,12 +182,12 @@ public class GameState : ISerializationCallbackReceiver
         if (id != reference.id)
         {
             // We will store all merged progresses in one when saving, keeping the oldest id.
-            long oldId = Math.Max(id, reference.id);
+            long droppedId = Math.Max(id, reference.id);
             // Example: local id 500 and reference id 300 leave id 300 and add 500 to merged.
             id = Math.Min(id, reference.id);
-            if (merged.IndexOf(oldId) == -1)
+            if (merged.IndexOf(droppedId) == -1)
             {
-                merged.Add(oldId);
+                merged.Add(droppedId);
             }
         }
 

@@ -51,8 +51,8 @@ public class LevelConnectionLine : ConnectionLine
 
     public void SetColor()
     {
-        int id0 = GetIconPack(from), id1 = GetIconPack(to);
-        if (id0 == -1 || id0 != id1)
+        int fromPack = GetIconPack(from), toPack = GetIconPack(to);
+        if (fromPack == -1 || fromPack != toPack)
             dashedLine.leftColor = dashedLine.rightColor = solidLine.leftColor = solidLine.rightColor = interPackColor;
         else
         {

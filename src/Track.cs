@@ -79,11 +79,11 @@ public class Track : Piece
 		{
 			return Vector2i.zero;
 		}
-		foreach (Vector2i connection2 in connections)
+		foreach (Vector2i other in connections)
 		{
-			if (connection2 != connection)
+			if (other != connection)
 			{
-				return connection2;
+				return other;
 			}
 		}
 		return Vector2i.zero;
@@ -91,21 +91,21 @@ public class Track : Piece
 
 	public Vector3 GetPositionAlong(Vector2i heading, float t)
 	{
-		Vector3 vector = Vector3.zero;
+		Vector3 localOffset = Vector3.zero;
 		t = Mathf.Clamp(t, -0.5f, 0.5f);
 		switch (type)
 		{
 		case TrackType.Curved:
-			vector = GetPositionAlongCurved(heading != direction ? -t : t);
+			localOffset = GetPositionAlongCurved(heading != direction ? -t : t);
 			break;
 		case TrackType.Straight:
-			vector = GetPositionAlongStraight(heading != direction ? -t : t);
+			localOffset = GetPositionAlongStraight(heading != direction ? -t : t);
 			break;
 		case TrackType.Crossing:
-			vector = new Vector3(t * heading.x, 0f, -heading.y * t);
+			localOffset = new Vector3(t * heading.x, 0f, -heading.y * t);
 			break;
 		}
-		return transform.localRotation * vector + transform.localPosition;
+		return transform.localRotation * localOffset + transform.localPosition;
 	}
 
 	private Vector3 GetPositionAlongCurved(float t)

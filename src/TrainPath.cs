@@ -89,15 +89,15 @@ public class TrainPath
 		}
 		float p2_distance = distance - 0.5f;
 		int p2_index = Mathf.RoundToInt(p2_distance);
-		Piece p3 = GetPiece(p2_distance);
+		Piece p2_piece = GetPiece(p2_distance);
 		Vector3 p2_position;
 		// Likewise, a look-behind that lands on a wormhole is moved from the previous piece onto
 		// the twin, which is the exit side.
-		if (p3 is Wormhole)
+		if (p2_piece is Wormhole)
 		{
-			Wormhole p3_wormhole = p3 as Wormhole;
+			Wormhole p2_wormhole = p2_piece as Wormhole;
 			Piece p0 = GetPiece(p2_index - 1);
-			p2_position = GetTransformPosition(p2_distance - 1) - p0.transform.localPosition + p3_wormhole.Twin.transform.localPosition;
+			p2_position = GetTransformPosition(p2_distance - 1) - p0.transform.localPosition + p2_wormhole.Twin.transform.localPosition;
 		}
 		else
 		{
