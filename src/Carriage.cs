@@ -9,7 +9,7 @@ public class Carriage : Piece
 
 	public ParticleSystem stinkLines;
 
-	private int slimeOpacity;
+	private int slimeOpacityId;
 
 	private Material slimeMaterial;
 
@@ -30,7 +30,7 @@ public class Carriage : Piece
 	protected override void Awake()
 	{
 		base.Awake();
-		slimeOpacity = Shader.PropertyToID("_opacity");
+		slimeOpacityId = Shader.PropertyToID("_opacity");
 		slimeMaterial = slimeRenderer.material;
 		SetSlime(0f);
 		slimy = false;
@@ -111,7 +111,7 @@ public class Carriage : Piece
 
 	private void SetSlime(float value)
 	{
-		slimeMaterial.SetFloat(slimeOpacity, value);
+		slimeMaterial.SetFloat(slimeOpacityId, value);
 	}
 
 	public void Slimed(float stepsPerSecond)

@@ -72,21 +72,21 @@ public class Door : Piece
 		return open;
 	}
 
-	public void Open(float delay = 1f)
+	public void Open(float duration = 1f)
 	{
 		if (!open)
 		{
-			doors.OpenDoor(delay);
+			doors.OpenDoor(duration);
 			open = true;
 			sounds.Play(sounds.door_open, audio);
 		}
 	}
 
-	public void Close(float delay = 1f)
+	public void Close(float duration = 1f)
 	{
 		if (open)
 		{
-			doors.CloseDoor(delay);
+			doors.CloseDoor(duration);
 			open = false;
 			sounds.Play(sounds.door_close, audio);
 		}

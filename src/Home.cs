@@ -13,7 +13,7 @@ public class Home : Piece
 
 	private IEnumerator transition;
 
-	private OpenAnimation open;
+	private OpenAnimation openAnimation;
 
 	public override bool Blocking
 	{
@@ -26,7 +26,7 @@ public class Home : Piece
 	private void Start()
 	{
 		animator = GetComponentInChildren<Animator>();
-		open = GetComponentInChildren<OpenAnimation>();
+		openAnimation = GetComponentInChildren<OpenAnimation>();
 	}
 
 	public override void RestoreState()
@@ -39,9 +39,9 @@ public class Home : Piece
 			animator.SetBool("passenger", false);
 			animator.SetBool("building", false);
 		}
-		if (open)
+		if (openAnimation)
 		{
-			open.StopAndReset();
+			openAnimation.StopAndReset();
 		}
 	}
 

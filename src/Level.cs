@@ -696,11 +696,11 @@ public class Level : MonoBehaviour
       Remove(trackBeforeHead);
     }
 
-    var clip = sounds.track_remove[UnityEngine.Random.Range(0, sounds.track_remove.Length)];
+    var sound = sounds.track_remove[UnityEngine.Random.Range(0, sounds.track_remove.Length)];
 
     if (wormhole)
     {
-      clip = sounds.track_remove_wormhole[UnityEngine.Random.Range(0, sounds.track_remove_wormhole.Length)];
+      sound = sounds.track_remove_wormhole[UnityEngine.Random.Range(0, sounds.track_remove_wormhole.Length)];
     }
 
     if (trackAfterHead.type != TrackType.Crossing)
@@ -713,14 +713,14 @@ public class Level : MonoBehaviour
       }
 
       PushUndo(PieceAction.Removed, trackAfterHead.type, trackAfterHead.position, trackAfterHead.direction);
-      Remove(trackAfterHead, (clip == null || clip.clip == null) ? 0f : clip.clip.length);
+      Remove(trackAfterHead, (sound == null || sound.clip == null) ? 0f : sound.clip.length);
     }
 
     CalculateIfCanResetChanges();
     UpdateWormholeTracks();
     UpdatePlatforms();
 
-    sounds.Play(clip, trackAfterHead.audio);
+    sounds.Play(sound, trackAfterHead.audio);
 
     return true;
   }
@@ -1006,19 +1006,19 @@ public class Level : MonoBehaviour
 
     foreach (Vector2i initialDirection in head.Connections)
     {
-      Vector2i directionAtEnd = end;
+      Vector2i position = end;
       Vector2i direction = initialDirection;
 
       for (int i = 0; i < maxLength; i += 1)
       {
-        directionAtEnd += direction;
+        position += direction;
 
-        if (directionAtEnd == start)
+        if (position == start)
         {
-          return WalkTrack(directionAtEnd, -direction, i + 1);
+          return WalkTrack(position, -direction, i + 1);
         }
 
-        head = GetPieceAt<Track>(directionAtEnd);
+        head = GetPieceAt<Track>(position);
 
         if (!head || head.type == TrackType.Partial)
         {
@@ -1111,10 +1111,10 @@ public class Level : MonoBehaviour
     }
 
     var directionsCount = directions.Count - 1;
-    var bytes = (int)Mathf.Ceil(directionsCount / 4.0F);
-    var bits = new byte[bytes + 1];
+    var byteCount = (int)Mathf.Ceil(directionsCount / 4.0F);
+    var bits = new byte[byteCount + 1];
     bits[0] = (byte)directionsCount;
-    for (int i = 0; i < bytes; i++)
+    for (int i = 0; i < byteCount; i++)
     {
       byte bitsByte = 0;
       for (int j = 0; j < 4; j += 1)

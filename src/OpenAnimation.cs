@@ -7,19 +7,19 @@ public class OpenAnimation : MonoBehaviour
 {
     Transform[] allChildren;
     Animator anim;
-    float opacity1;
-    float opacity2;
-    Tweener opacity1Tween;
-    Tweener opacity2Tween;
-    bool trigger1;
-    bool trigger2;
+    float otherOpacity;
+    float stickerOpacity;
+    Tweener otherOpacityTween;
+    Tweener stickerOpacityTween;
+    bool tapeFadeStarted;
+    bool poofStarted;
 
     void Start()
     {
         allChildren = GetComponentsInChildren<Transform>();
         anim = transform.GetComponent<Animator>();
-        opacity1 = 1;
-        opacity2 = 1;
+        otherOpacity = 1;
+        stickerOpacity = 1;
     }
 
     void Update()
@@ -30,51 +30,51 @@ public class OpenAnimation : MonoBehaviour
             {
                 if (child.name == "sticker")
                 {
-                    child.GetComponent<Renderer>().material.SetFloat("_opacity", opacity2);
+                    child.GetComponent<Renderer>().material.SetFloat("_opacity", stickerOpacity);
                 }
                 else
                 {
-                    child.GetComponent<Renderer>().material.SetFloat("_opacity", opacity1);
+                    child.GetComponent<Renderer>().material.SetFloat("_opacity", otherOpacity);
                 }
             }
         }
 
         if (anim.GetBool("passenger"))
         {
-            if (!trigger1)
+            if (!tapeFadeStarted)
             {
                 StartCoroutine("TapeFadeAway");
-                trigger1 = true;
+                tapeFadeStarted = true;
             }
         }
         else
         {
-            if (trigger1)
+            if (tapeFadeStarted)
             {
                 StopCoroutine("TapeFadeAway");
-                opacity1Tween.Kill();
-                opacity2Tween.Kill();
-                opacity1 = 1;
-                opacity2 = 1;
-                trigger1 = false;
+                otherOpacityTween.Kill();
+                stickerOpacityTween.Kill();
+                otherOpacity = 1;
+                stickerOpacity = 1;
+                tapeFadeStarted = false;
             }
         }
 
         if (anim.GetBool("building"))
         {
-            if (!trigger2)
+            if (!poofStarted)
             {
                 StartCoroutine("Poof");
-                trigger2 = true;
+                poofStarted = true;
             }
         }
         else
         {
-            if (trigger2)
+            if (poofStarted)
             {
                 StopCoroutine("Poof");
                 transform.GetComponent<ParticleSystem>().Stop();
-                trigger2 = false;
+                poofStarted = false;
             }
         }
     }
@@ -82,10 +82,10 @@ public class OpenAnimation : MonoBehaviour
     IEnumerator TapeFadeAway()
     {
         yield return new WaitForSeconds(0.15f);
-        opacity2Tween = DOTween.To(() => opacity2, x => opacity2 = x, 0f, 0.5f);
+        stickerOpacityTween = DOTween.To(() => stickerOpacity, x => stickerOpacity = x, 0f, 0.5f);
 
         yield return new WaitForSeconds(0.4f);
-        opacity1Tween = DOTween.To(() => opacity1, x => opacity1 = x, 0f, 0.5f);
+        otherOpacityTween = DOTween.To(() => otherOpacity, x => otherOpacity = x, 0f, 0.5f);
     }
 
     IEnumerator Poof()
@@ -100,21 +100,21 @@ public class OpenAnimation : MonoBehaviour
         StopCoroutine("Poof");
         transform.GetComponent<ParticleSystem>().Clear();
 
-        if (opacity1Tween != null)
+        if (otherOpacityTween != null)
         {
-            opacity1Tween.Kill();
-            opacity1Tween = null;
+            otherOpacityTween.Kill();
+            otherOpacityTween = null;
         }
 
-        if (opacity2Tween != null)
+        if (stickerOpacityTween != null)
         {
-            opacity2Tween.Kill();
-            opacity2Tween = null;
+            stickerOpacityTween.Kill();
+            stickerOpacityTween = null;
         }
 
-        opacity1 = 1;
-        opacity2 = 1;
-        trigger1 = false;
-        trigger2 = false;
+        otherOpacity = 1;
+        stickerOpacity = 1;
+        tapeFadeStarted = false;
+        poofStarted = false;
     }
 }

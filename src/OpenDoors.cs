@@ -39,37 +39,37 @@ public class OpenDoors : MonoBehaviour
         skinnedMeshRenderer.SetBlendShapeWeight(0, openState2);
     }
 
-    public void OpenDoor(float delay = 1f)
+    public void OpenDoor(float duration = 1f)
     {
         StopTransition();
         tween.Kill();
         tween2.Kill();
 
-        if (delay == 0)
+        if (duration == 0)
         {
             openState1 = 0f;
             openState2 = 100f;
         }
         else
         {
-            StartTransition(OpenDoorTransition(delay));
+            StartTransition(OpenDoorTransition(duration));
         }
     }
 
-    public void CloseDoor(float delay = 1f)
+    public void CloseDoor(float duration = 1f)
     {
         StopTransition();
         tween.Kill();
         tween2.Kill();
 
-        if (delay == 0)
+        if (duration == 0)
         {
             openState1 = 0;
             openState2 = 0;
         }
         else
         {
-            StartTransition(CloseDoorTransition(delay));
+            StartTransition(CloseDoorTransition(duration));
         }
     }
 
@@ -87,30 +87,30 @@ public class OpenDoors : MonoBehaviour
         StartCoroutine(transition = enumerator);
     }
 
-    IEnumerator OpenDoorTransition(float delay)
+    IEnumerator OpenDoorTransition(float duration)
     {
         openState1 = 0f;
         openState2 = 0f;
 
-        tween = DOTween.To(() => openState1, x => openState1 = x, 100f, delay / 3).SetEase(Ease.Linear);
-        yield return new WaitForSeconds(delay / 3);
+        tween = DOTween.To(() => openState1, x => openState1 = x, 100f, duration / 3).SetEase(Ease.Linear);
+        yield return new WaitForSeconds(duration / 3);
 
-        tween2 = DOTween.To(() => openState2, x => openState2 = x, 100f, delay / 4).SetEase(Ease.Linear);
-        tween = DOTween.To(() => openState1, x => openState1 = x, 0f, delay / 4).SetEase(Ease.Linear);
+        tween2 = DOTween.To(() => openState2, x => openState2 = x, 100f, duration / 4).SetEase(Ease.Linear);
+        tween = DOTween.To(() => openState1, x => openState1 = x, 0f, duration / 4).SetEase(Ease.Linear);
 
         StopTransition();
     }
 
-    IEnumerator CloseDoorTransition(float delay)
+    IEnumerator CloseDoorTransition(float duration)
     {
         openState1 = 0f;
         openState2 = 100f;
 
-        tween2 = DOTween.To(() => openState2, x => openState2 = x, 0f, delay / 4).SetEase(Ease.InSine);
-        tween = DOTween.To(() => openState1, x => openState1 = x, 100f, delay / 2).SetEase(Ease.OutSine);
+        tween2 = DOTween.To(() => openState2, x => openState2 = x, 0f, duration / 4).SetEase(Ease.InSine);
+        tween = DOTween.To(() => openState1, x => openState1 = x, 100f, duration / 2).SetEase(Ease.OutSine);
 
-        yield return new WaitForSeconds(delay / 2);
-        tween = DOTween.To(() => openState1, x => openState1 = x, 0f, delay / 3).SetEase(Ease.OutBounce);
+        yield return new WaitForSeconds(duration / 2);
+        tween = DOTween.To(() => openState1, x => openState1 = x, 0f, duration / 3).SetEase(Ease.OutBounce);
 
         StopTransition();
     }

@@ -360,10 +360,10 @@ public class Simulator : MonoBehaviour
                                 {
                                     position -= exitDoor.direction;
 
-                                    Door innerExit = level.GetPieceAt<Door>(position);
-                                    if (innerExit && innerExit.Type == DoorType.OuterExit)
+                                    Door outerExit = level.GetPieceAt<Door>(position);
+                                    if (outerExit && outerExit.Type == DoorType.OuterExit)
                                     {
-                                        innerExit.Flash();
+                                        outerExit.Flash();
                                         break;
                                     }
                                 }
@@ -811,40 +811,40 @@ public class Simulator : MonoBehaviour
 
     private void UpdateTrainTransform(Train train)
     {
-        float position = train.progress + train.GetDistanceOffset(time - step);
+        float distance = train.progress + train.GetDistanceOffset(time - step);
 
         switch (state)
         {
             case SimulationState.Running:
-                train.UpdateTransformFromPath(position);
+                train.UpdateTransformFromPath(distance);
                 break;
             case SimulationState.Intro:
                 if (train.curve)
                 {
-                    train.locomotive.transform.rotation = Quaternion.LookRotation(GetPositionAlongCurve(train.curve, -position - 0.5f) - GetPositionAlongCurve(train.curve, -position + 0.5f), Vector3.up);
-                    train.locomotive.transform.position = GetPositionAlongCurve(train.curve, -position) - train.locomotive.transform.up * 0.3f;
+                    train.locomotive.transform.rotation = Quaternion.LookRotation(GetPositionAlongCurve(train.curve, -distance - 0.5f) - GetPositionAlongCurve(train.curve, -distance + 0.5f), Vector3.up);
+                    train.locomotive.transform.position = GetPositionAlongCurve(train.curve, -distance) - train.locomotive.transform.up * 0.3f;
 
                     foreach (Carriage carriage in train.carriages)
                     {
-                        position -= 1;
+                        distance -= 1;
 
-                        carriage.transform.rotation = Quaternion.LookRotation(GetPositionAlongCurve(train.curve, -position - 0.5f) - GetPositionAlongCurve(train.curve, -position + 0.5f), Vector3.up);
-                        carriage.transform.position = GetPositionAlongCurve(train.curve, -position) - carriage.transform.up * 0.3f;
+                        carriage.transform.rotation = Quaternion.LookRotation(GetPositionAlongCurve(train.curve, -distance - 0.5f) - GetPositionAlongCurve(train.curve, -distance + 0.5f), Vector3.up);
+                        carriage.transform.position = GetPositionAlongCurve(train.curve, -distance) - carriage.transform.up * 0.3f;
                     }
                 }
                 break;
             case SimulationState.Outro:
                 if (train.curve)
                 {
-                    train.locomotive.transform.rotation = Quaternion.LookRotation(GetPositionAlongCurve(train.curve, position + 0.5f) - GetPositionAlongCurve(train.curve, position - 0.5f), Vector3.up);
-                    train.locomotive.transform.position = GetPositionAlongCurve(train.curve, position) - train.locomotive.transform.up * 0.3f;
+                    train.locomotive.transform.rotation = Quaternion.LookRotation(GetPositionAlongCurve(train.curve, distance + 0.5f) - GetPositionAlongCurve(train.curve, distance - 0.5f), Vector3.up);
+                    train.locomotive.transform.position = GetPositionAlongCurve(train.curve, distance) - train.locomotive.transform.up * 0.3f;
 
                     foreach (Carriage carriage in train.carriages)
                     {
-                        position -= 1;
+                        distance -= 1;
 
-                        carriage.transform.rotation = Quaternion.LookRotation(GetPositionAlongCurve(train.curve, position + 0.5f) - GetPositionAlongCurve(train.curve, position - 0.5f), Vector3.up);
-                        carriage.transform.position = GetPositionAlongCurve(train.curve, position) - carriage.transform.up * 0.3f;
+                        carriage.transform.rotation = Quaternion.LookRotation(GetPositionAlongCurve(train.curve, distance + 0.5f) - GetPositionAlongCurve(train.curve, distance - 0.5f), Vector3.up);
+                        carriage.transform.position = GetPositionAlongCurve(train.curve, distance) - carriage.transform.up * 0.3f;
                     }
                 }
                 break;
@@ -1331,13 +1331,13 @@ public class Simulator : MonoBehaviour
     {
         foreach (Train train in trains)
         {
-            int position = train.carriages.IndexOf(carriage);
-            if (position == -1)
+            int carriageIndex = train.carriages.IndexOf(carriage);
+            if (carriageIndex == -1)
             {
                 continue;
             }
 
-            return ShouldHideAtProgress(train.progress - position - 1);
+            return ShouldHideAtProgress(train.progress - carriageIndex - 1);
         }
 
         return false;

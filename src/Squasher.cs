@@ -221,9 +221,9 @@ public class Squasher : MonoBehaviour
 		if (!neutralScales.ContainsKey(transform))
 			neutralScales[transform] = transform.parent.localScale;
 
-		var scaleMultiplier = neutralScales[transform];
+		var neutralScale = neutralScales[transform];
 
-		transform.parent.localScale = Vector3.Scale(scale, scaleMultiplier);
+		transform.parent.localScale = Vector3.Scale(scale, neutralScale);
 		transform.localScale = new Vector3(1 / scale.x, 1 / scale.y, 1 / scale.z);
 	}
 

@@ -21,7 +21,7 @@ public class SwipeTutorial : MonoBehaviour
 	private bool fingerWasDown;
 	private bool delayingAfterTrackDrawn;
 	private bool hasWaitedForTrackToBeDrawn;
-	private float fingerLifted;
+	private float fingerLiftedTime;
 
 	private Vector2i exit;
 	private Vector3 position;
@@ -82,14 +82,14 @@ public class SwipeTutorial : MonoBehaviour
 
 			if (level.GetPieces<Track>().Count > 2)
 			{
-				fingerLifted = Time.time;
+				fingerLiftedTime = Time.time;
 				delayingAfterTrackDrawn = true;
 			}
 		}
 
 		if (delayingAfterTrackDrawn)
 		{
-			if (Time.time - fingerLifted < delayAfterDrawingTrack)
+			if (Time.time - fingerLiftedTime < delayAfterDrawingTrack)
 			{
 				return false;
 			}
