@@ -42,7 +42,7 @@ public class AutoReset : MonoBehaviour {
     } else if (Input.GetMouseButtonUp(0)) {
       StartCountDown();
     } else if (hasPressedMouseButtonSinceReset && !Input.GetMouseButton(0)) {
-      Vector2 mousePosition = (Vector2) Input.mousePosition;
+      Vector2 mousePosition = Input.mousePosition;
       if (mousePosition != previousMousePosition) {
         // Mouse moved. Reset the ticker.
         if (countDown != null) {

@@ -132,21 +132,21 @@ public class AutoSizeCamera : MonoBehaviour {
     }
 
     private Rect GetScreenFitRect() {
-        Vector2 center = camera.WorldToScreenPoint(Vector3.zero);
+        Vector2 originOnScreen = camera.WorldToScreenPoint(Vector3.zero);
         Rect result = default(Rect);
         for (int ii = 0; ii < points.Count; ii++) {
             var corners = ii < 4 ? cornersPadding : cornersNoPadding;
-            result = ExpandRectForCorners(result, points[ii], center, corners);
+            result = ExpandRectForCorners(result, points[ii], originOnScreen, corners);
         }
         for (int ii = 0; ii < pointsAddedManually.Count; ii++) {
-            result = ExpandRectForCorners(result, pointsAddedManually[ii], center, cornersNoPadding);
+            result = ExpandRectForCorners(result, pointsAddedManually[ii], originOnScreen, cornersNoPadding);
         }
         return result;
     }
 
-    private Rect ExpandRectForCorners(Rect rect, Vector2 point, Vector2 center, Vector3[] corners) {
+    private Rect ExpandRectForCorners(Rect rect, Vector2 point, Vector2 originOnScreen, Vector3[] corners) {
         foreach (Vector3 corner in corners) {
-            Vector2 vec = (Vector2)camera.WorldToScreenPoint(new Vector3(point.x, 0, point.y) + corner) - center;
+            Vector2 vec = (Vector2)camera.WorldToScreenPoint(new Vector3(point.x, 0, point.y) + corner) - originOnScreen;
             rect.max = Vector2.Max(rect.max, vec);
             rect.min = Vector2.Min(rect.min, vec);
         }
@@ -224,8 +224,8 @@ public class AutoSizeCamera : MonoBehaviour {
                 ClearOffsetTween();
             }
             else if (dragging) {
-                Vector3 md = -t0.deltaPosition / dt;
-                velocity = Vector3.Lerp(velocity, md, dt * 10);
+                Vector3 dragVelocity = -t0.deltaPosition / dt;
+                velocity = Vector3.Lerp(velocity, dragVelocity, dt * 10);
                 if (t0.phase == TouchPhase.Moved) {
                     midpoint = t0.position;
                     offset = initialMidpoint - midpoint;
@@ -267,8 +267,8 @@ public class AutoSizeCamera : MonoBehaviour {
                     secondPosition = t1.position;
 
                     float initialDistance = Vector2.Distance(initialFirstPosition, initialSecondPosition);
-                    float distance = Vector2.Distance(firstPosition, secondPosition);
-                    scale = initialScale * distance / initialDistance;
+                    float fingerDistance = Vector2.Distance(firstPosition, secondPosition);
+                    scale = initialScale * fingerDistance / initialDistance;
 
                     midpoint = (firstPosition + secondPosition) / 2 - screenCenter;
 

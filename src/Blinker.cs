@@ -18,8 +18,8 @@ public class Blinker : MonoBehaviour {
         StopCoroutine("Blink");
     }
 
-    IEnumerator Blink(float blink) {
-        yield return new WaitForSeconds(blink);
+    IEnumerator Blink(float initialDelay) {
+        yield return new WaitForSeconds(initialDelay);
         for (;;) {
             SetBlinkState(_blink, 1);
             yield return new WaitForSeconds(0.05f);

@@ -156,7 +156,7 @@ public class Credits : MonoBehaviour
         controller.ShowLevelSelect();
     }
 
-    private IEnumerator WarpTransition(Transform transform, Vector3 initialScale, Vector3 intermediateScale, Vector3 finalScale, Vector3 initialPositionOffset, Vector3 finalPositionOffset, float delay, float duration)
+    private IEnumerator WarpTransition(Transform target, Vector3 initialScale, Vector3 intermediateScale, Vector3 finalScale, Vector3 initialPositionOffset, Vector3 finalPositionOffset, float delay, float duration)
     {
         if (delay > 0)
         {
@@ -175,18 +175,18 @@ public class Credits : MonoBehaviour
 
             if (percentage < 0.5f)
             {
-                transform.localScale = Vector3.Lerp(initialScale, intermediateScale, percentage * 2f);
+                target.localScale = Vector3.Lerp(initialScale, intermediateScale, percentage * 2f);
             }
             else
             {
-                transform.localScale = Vector3.Lerp(intermediateScale, finalScale, (percentage - 0.5f) * 2f);
-                transform.position += Vector3.Lerp(initialPositionOffset, finalPositionOffset, (percentage - 0.5f) * 2f);
+                target.localScale = Vector3.Lerp(intermediateScale, finalScale, (percentage - 0.5f) * 2f);
+                target.position += Vector3.Lerp(initialPositionOffset, finalPositionOffset, (percentage - 0.5f) * 2f);
             }
 
             yield return null;
         }
 
-        transform.localScale = finalScale;
-        transform.gameObject.SetActive(false);
+        target.localScale = finalScale;
+        target.gameObject.SetActive(false);
     }
 }

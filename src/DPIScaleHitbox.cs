@@ -25,8 +25,8 @@ public class DPIScaleHitbox : MonoBehaviour
     private void LateUpdate()
     {
         var rectSize = rectTransform.rect.size;
-        var parentLocalScale = transform.parent.lossyScale;
-        var sizeWithPadding = rectSize + new Vector2(paddingInInches.x / parentLocalScale.x, paddingInInches.y / parentLocalScale.y) * dpi;
+        var parentLossyScale = transform.parent.lossyScale;
+        var sizeWithPadding = rectSize + new Vector2(paddingInInches.x / parentLossyScale.x, paddingInInches.y / parentLossyScale.y) * dpi;
         rectTransform.localScale = new Vector3(sizeWithPadding.x / rectSize.x, sizeWithPadding.y / rectSize.y, 1);
     }
 }

@@ -508,7 +508,7 @@ public class FatController : MonoBehaviour {
         levelSelect.group.alpha = 0f;
         levelSelect.ui.buttons.alpha = 0f;
 
-        yield return null; // allow groupSizeFitter to layout contents
+        yield return null; // allow layout fitters to layout contents
 
         Vector2 screenCenter = new Vector2(Screen.width, Screen.height) / 2f;
 
@@ -790,8 +790,8 @@ public class FatController : MonoBehaviour {
 
         Vector3 finalCameraTargetOffset = moveTrainAlongSpline.cameraTargetOffset;
         Vector3 initialCameraTargetOffset = finalCameraTargetOffset + new Vector3(0f, 10f, 0f);
-        Vector2 initialContainerPosition = optionsMenuRectTransform.anchoredPosition;
-        Vector2 finalContainerPosition = initialContainerPosition + new Vector2(0f, Screen.height * 0.5f);
+        Vector2 initialOptionsMenuPosition = optionsMenuRectTransform.anchoredPosition;
+        Vector2 finalOptionsMenuPosition = initialOptionsMenuPosition + new Vector2(0f, Screen.height * 0.5f);
 
         float elapsed = 0f;
 
@@ -809,7 +809,7 @@ public class FatController : MonoBehaviour {
             moveTrainAlongSpline.cameraTargetOffset = Vector3.Lerp(initialCameraTargetOffset, finalCameraTargetOffset, t);
             moveTrainAlongSpline.UpdateCamera();
 
-            optionsMenuRectTransform.anchoredPosition = Vector2.Lerp(initialContainerPosition, finalContainerPosition, t);
+            optionsMenuRectTransform.anchoredPosition = Vector2.Lerp(initialOptionsMenuPosition, finalOptionsMenuPosition, t);
 
             yield return null;
         }

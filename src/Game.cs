@@ -241,16 +241,16 @@ public class Game : MonoBehaviour
 
         if (interactable) {
             if (timeElapsed < LEVEL_SELECT_TIME && timeElapsed + Time.unscaledDeltaTime >= LEVEL_SELECT_TIME) {
-                int complete = -1;
+                int completedPack = -1;
                 bool anyIncompleteInCompletePack = false;
 
                 for (int i = 0; i < levels.Metadata.Count; ++i) {
                     if (progress.IsCompleted(i)) {
                         LevelMetadata metadata = levels.Metadata[i];
 
-                        if (metadata.pack != complete) {
-                            if (complete == -1) {
-                                complete = metadata.pack;
+                        if (metadata.pack != completedPack) {
+                            if (completedPack == -1) {
+                                completedPack = metadata.pack;
                             }
                             else {
                                 anyIncompleteInCompletePack = true;

@@ -113,7 +113,6 @@ public class MoveTrainAlongSpline : MonoBehaviour
     {
         Vector3 worldPos = GetPositionAlongSpline(t);
 
-        Vector3 oldPoint = Vector3.zero;
         float oldSize = 0;
         float oldPosition = t;
 
@@ -131,7 +130,6 @@ public class MoveTrainAlongSpline : MonoBehaviour
             }
 
             oldSize = size;
-            oldPoint = point;
             oldPosition = t;
         }
 
@@ -142,7 +140,6 @@ public class MoveTrainAlongSpline : MonoBehaviour
     {
         Vector3 worldPos = GetPositionAlongSpline(t);
 
-        Vector3 oldPoint = Vector3.zero;
         float oldSize = 0;
         float oldPosition = t;
 
@@ -160,7 +157,6 @@ public class MoveTrainAlongSpline : MonoBehaviour
             }
 
             oldSize = size;
-            oldPoint = point;
             oldPosition = t;
         }
 

@@ -373,8 +373,7 @@ public class Progress : MonoBehaviour
 
     public bool IsCompleted(int level)
     {
-        int foundIndex = state.completedLevels.IndexOf(level);
-        return foundIndex != -1;
+        return state.completedLevels.IndexOf(level) != -1;
     }
 
     /// <summary>
@@ -541,8 +540,7 @@ public class Progress : MonoBehaviour
 
     public bool IsSecondaryCompleted(int level)
     {
-        int foundIndex = state.completedSecondaryLevels.IndexOf(level);
-        return foundIndex != -1;
+        return state.completedSecondaryLevels.IndexOf(level) != -1;
     }
 
     /// <summary>
@@ -565,8 +563,7 @@ public class Progress : MonoBehaviour
 
     public bool IsSecretCompleted(int level)
     {
-        int foundIndex = state.completedSecrets.IndexOf(level);
-        return foundIndex != -1;
+        return state.completedSecrets.IndexOf(level) != -1;
     }
 
     /// <summary>

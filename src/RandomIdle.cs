@@ -10,7 +10,7 @@ using UnityEngine;
 public class RandomIdle : MonoBehaviour
 {
     float delay;
-    float delay2;
+    float idleInterval;
 	float randomIdle;
 
 // Use this for initialization
@@ -47,8 +47,8 @@ void Start () {
 
       while(true)
       {
-		delay2 = Random.Range(3f, 15f);
-        yield return new WaitForSeconds(delay2);
+		idleInterval = Random.Range(3f, 15f);
+        yield return new WaitForSeconds(idleInterval);
 		 // The integer Random.Range excludes its maximum, giving 0 to 3, so trigger_idle02 fires
 		 // in three cases out of four and trigger_idle03 in one.
 		 randomIdle = Random.Range(0, 4);

@@ -81,13 +81,13 @@ public class SecretSolutionDisplay : MonoBehaviour {
 	}
 
 	private void Setup() {
-		int secreted = progress.HasCompletedFinalLevelWithTwoMonoliths() ? secondStageIndex : firstStageIndex;
-		bool unlocked = progress.IsSecretCompleted(secreted);
+		int secretLevel = progress.HasCompletedFinalLevelWithTwoMonoliths() ? secondStageIndex : firstStageIndex;
+		bool unlocked = progress.IsSecretCompleted(secretLevel);
 
 		if (unlocked) {
 			// We have to read the stage's color to find the appropriate
 			// material for the beam.
-			LevelPackColor color = progress.levels.GetColor(secreted, false);
+			LevelPackColor color = progress.levels.GetColor(secretLevel, false);
 
 			monolith.ResetTo(raisedY);
 			monolith.SetMaterial(color.monolith);

@@ -42,7 +42,7 @@ public class SecretSolutionMarker : MonoBehaviour {
 	private Beam beam;
 	private Monolith monolith;
 	private Transform squashCollider;
-	private List<Transform> childSquashColliders;
+	private List<Transform> secretSquashColliders;
 	private Squasher squasher;
 
 	private void OnEnable() {
@@ -50,12 +50,12 @@ public class SecretSolutionMarker : MonoBehaviour {
 		beam = GetComponent<Beam>();
 		monolith = GetComponent<Monolith>();
 
-		childSquashColliders = new List<Transform>();
+		secretSquashColliders = new List<Transform>();
 		foreach (Home home in FindObjectsOfType<Home>()) {
 			if (home.secret) {
 				Transform collider = Squasher.FindCollider(home.transform);
 				if (collider) {
-					childSquashColliders.Add(collider);
+					secretSquashColliders.Add(collider);
 				}
 			}
 		}
@@ -63,7 +63,7 @@ public class SecretSolutionMarker : MonoBehaviour {
 			if (passenger.secret) {
 				Transform collider = Squasher.FindCollider(passenger.transform);
 				if (collider) {
-					childSquashColliders.Add(collider);
+					secretSquashColliders.Add(collider);
 				}
 			}
 		}
@@ -109,16 +109,16 @@ public class SecretSolutionMarker : MonoBehaviour {
 
 	private void OnSquash(Transform squashed) {
 		if (squashed == squashCollider) {
-			foreach (Transform childSquashCollider in childSquashColliders) {
-				squasher.Pin(childSquashCollider);
+			foreach (Transform secretSquashCollider in secretSquashColliders) {
+				squasher.Pin(secretSquashCollider);
 			}
 		}
 	}
 
 	private void OnUnsquash(Transform unsquashed) {
 		if (unsquashed == squashCollider) {
-			foreach (Transform childSquashCollider in childSquashColliders) {
-				squasher.Unpin(childSquashCollider);
+			foreach (Transform secretSquashCollider in secretSquashColliders) {
+				squasher.Unpin(secretSquashCollider);
 			}
 		}
 	}

@@ -43,17 +43,17 @@ public class Strings : ScriptableObject
 		var languageHeader = lines[0];
 
 
-		var languageLines = languageHeader.Split(new[] { '\t' });
+		var languageColumns = languageHeader.Split(new[] { '\t' });
 
-		if (languageLines.Length <= 2)
+		if (languageColumns.Length <= 2)
 		{
 			Debug.LogError("No languages to import");
 			return;
 		}
 
-		supportedLanguages = new SystemLanguage[languageLines.Length - 2];
+		supportedLanguages = new SystemLanguage[languageColumns.Length - 2];
 		for(var i=0; i<supportedLanguages.Length; i++) {
-			supportedLanguages[i] = (SystemLanguage) Enum.Parse(typeof(SystemLanguage), languageLines[i+2]);
+			supportedLanguages[i] = (SystemLanguage) Enum.Parse(typeof(SystemLanguage), languageColumns[i+2]);
 		}
 
 

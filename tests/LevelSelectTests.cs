@@ -1,6 +1,6 @@
 // The level select and its options menu, played from the example's input: the map from progress and the
 // connections' gates, the completion and new pack animations, picking a level, panning and zooming, and each
-// job of the options menu.
+// action of the options menu.
 using System.IO;
 using System.Linq;
 using Example;
